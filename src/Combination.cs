@@ -1,0 +1,314 @@
+using Android.Util;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace PuyottoAnlyzer
+{
+    /// <summary>
+    /// 組み合わせ
+    /// </summary>
+    public static class Combination
+    {
+        /// <summary>
+        /// 列挙
+        /// </summary>
+        public static IEnumerable<T[]> Enumerate<T>(IEnumerable<T> items, int k, bool withRepetition)
+        {
+            if (k == 1)
+            {
+                foreach (var item in items)
+                    yield return new[] { item };
+            }
+            else
+            {
+                using var iter = items.GetEnumerator();
+
+                while (iter.MoveNext())
+                {
+                    var item = iter.Current;
+                    var leftside = new[] { item };
+                    var rest = withRepetition ? items : items.SkipWhile(e => !e.Equals(item)).Skip(1).ToList();
+
+                    foreach (var rightside in Enumerate(rest, k - 1, withRepetition))
+                        yield return leftside.Concat(rightside).ToArray();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Neshiパターン取得
+        /// </summary>
+        /// <param name="NurikaeNum">残りぬりかえ数</param>
+        /// <returns></returns>
+        public static IEnumerable<int[]> GetNurikaePattern(int NurikaeNum)
+        {
+            int intCols = 8;
+            int intRows = 6;
+            int[] NurikaeTypes = Enumerable.Range(0, intCols * intRows).ToArray();
+            return Enumerate(NurikaeTypes, NurikaeNum, false);
+        }
+
+        /// <summary>
+        /// Neshiパターン取得
+        /// </summary>
+        /// <param name="NurikaeNum">残りぬりかえ数</param>
+        /// <returns></returns>
+        public static IEnumerable<int[]> GetNurikaePattern(PuyoNode node, int NurikaeNum)
+        {
+            IEnumerable<int[]> val = null;
+            try
+            {
+                List<int> NurikaeTypes = new List<int>();
+
+                for (int x = 0; x < 8; x++)
+                {
+                    for (int y = 0; y < 6; y++)
+                    {
+                        if (NurikaeCheck(node.NowPuyoColor[x + (8 * y)]) && node.NowPuyoColor[x + (8 * y)] != ResultView.NurikaePuyoColor)
+                        {
+                            string NowPoint = node.NowPointPuyoColor[x + (8 * y)];
+                            if (NowPoint.Length > 1)
+                            {
+                                int Num1 = int.Parse(NowPoint[0].ToString());
+                                int Num2 = int.Parse(NowPoint[1].ToString());
+                                NurikaeTypes.Add(Num1 + Num2 * 8);
+                            }
+                        }
+                    }
+                }
+
+                val = Combination.Enumerate(NurikaeTypes, NurikaeNum, false);
+            }
+            catch (Exception e)
+            {
+                Log.Debug("ぷよっと解析くん GetNurikaePattern", e.Message);
+            }
+            return val;
+        }
+
+        /// <summary>
+        /// Neshiパターン取得5色ばん
+        /// </summary>
+        /// <param name="NurikaeNum">残りぬりかえ数</param>
+        /// <returns></returns>
+        public static int[] GetNurikaePattern_5colors(int[] PuyoColor, int NurikaeNum)
+        {
+            int[] Patterns = new int[48];
+
+            try
+            {
+                //コピー
+                Array.Copy(PuyoColor, Patterns, PuyoColor.Length);
+
+                //次のぬりかえ色に置き換え
+                int Count = 0;
+                PuyoNode NurikaeNode = new PuyoNode();
+                int NextNurikaeColor;
+                for (int x = 0; x < 8; x++)
+                {
+                    for (int y = 0; y < 6; y++)
+                    {
+                        if (NurikaeCheck(Patterns[x + (8 * y)]) && Patterns[x + (8 * y)] == ResultView.NurikaePuyoColor)
+                        {
+                            if (y - 1 >= 0 && Patterns[x + 8 * (y - 1)] != ResultView.NurikaePuyoColor && NurikaeCheck(Patterns[x + 8 * (y - 1)]))
+                            {
+                                NextNurikaeColor = Patterns[x + 8 * (y - 1)];
+                                Patterns[x + 8 * (y - 1)] = ResultView.NurikaePuyoColor;
+                                if (NurikaeNode.GetPuyoDelteNum(x, y - 1, 0, Patterns, x + (y - 1) * 8) >= 4)
+                                {
+                                    Patterns[x + 8 * (y - 1)] = NextNurikaeColor;
+                                }
+                                else
+                                {
+                                    Count++;
+                                    ResultView.NurikaePuyoColors[x + 8 * (y - 1)] = ResultView.NurikaePuyoColor;
+                                    if (Count >= NurikaeNum)
+                                    {
+                                        return Patterns;
+                                    }
+                                }
+                            }
+                            if (y + 1 < 6 && Patterns[x + 8 * (y + 1)] != ResultView.NurikaePuyoColor && NurikaeCheck(Patterns[x + 8 * (y + 1)]))
+                            {
+                                NextNurikaeColor = Patterns[x + 8 * (y + 1)];
+                                Patterns[x + 8 * (y + 1)] = ResultView.NurikaePuyoColor;
+                                if (NurikaeNode.GetPuyoDelteNum(x, y + 1, 0, Patterns, x + (y + 1) * 8) >= 4)
+                                {
+                                    Patterns[x + 8 * (y + 1)] = NextNurikaeColor;
+                                }
+                                else
+                                {
+                                    Count++;
+                                    ResultView.NurikaePuyoColors[x + 8 * (y + 1)] = ResultView.NurikaePuyoColor;
+                                    if (Count >= NurikaeNum)
+                                    {
+                                        return Patterns;
+                                    }
+                                }
+                            }
+                            if (x - 1 >= 0 && Patterns[x - 1 + 8 * y] != ResultView.NurikaePuyoColor && NurikaeCheck(Patterns[x - 1 + 8 * y]))
+                            {
+                                NextNurikaeColor = Patterns[x - 1 + 8 * y];
+                                Patterns[x - 1 + 8 * y] = ResultView.NurikaePuyoColor;
+                                if (NurikaeNode.GetPuyoDelteNum(x - 1, y, 0, Patterns, x - 1 + y * 8) >= 4)
+                                {
+                                    Patterns[x - 1 + 8 * y] = NextNurikaeColor;
+                                }
+                                else
+                                {
+                                    Count++;
+                                    ResultView.NurikaePuyoColors[x - 1 + 8 * y] = ResultView.NurikaePuyoColor;
+                                    if (Count >= NurikaeNum)
+                                    {
+                                        return Patterns;
+                                    }
+                                }
+                            }
+                            if (x + 1 < 8 && Patterns[x + 1 + 8 * y] != ResultView.NurikaePuyoColor && NurikaeCheck(Patterns[x + 1 + 8 * y]))
+                            {
+                                NextNurikaeColor = Patterns[x + 1 + 8 * y];
+                                Patterns[x + 1 + 8 * y] = ResultView.NurikaePuyoColor;
+                                if (NurikaeNode.GetPuyoDelteNum(x + 1, y, 0, Patterns, x + 1 + y * 8) >= 4)
+                                {
+                                    Patterns[x + 1 + 8 * y] = NextNurikaeColor;
+                                }
+                                else
+                                {
+                                    Count++;
+                                    ResultView.NurikaePuyoColors[x + 1 + 8 * y] = ResultView.NurikaePuyoColor;
+                                    if (Count >= NurikaeNum)
+                                    {
+                                        return Patterns;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+
+                // 置き換えられていない色を置き換え
+                for (int x = 0; x < 8; x++)
+                {
+                    for (int y = 0; y < 6; y++)
+                    {
+                        if (NurikaeCheck(Patterns[x + 8 * y]) && Patterns[x + 8 * y] != ResultView.NurikaePuyoColor)
+                        {
+                            NextNurikaeColor = Patterns[x + 8 * y];
+                            Patterns[x + 8 * y] = ResultView.NurikaePuyoColor;
+                            if (NurikaeNode.GetPuyoDelteNum(x, y, 0, Patterns, x + y * 8) >= 4)
+                            {
+                                Patterns[x + 8 * y] = NextNurikaeColor;
+                            }
+                            else
+                            {
+                                Count++;
+                                ResultView.NurikaePuyoColors[x + 8 * y] = ResultView.NurikaePuyoColor;
+                                if (Count >= NurikaeNum)
+                                {
+                                    return Patterns;
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Log.Debug("ぷよっと解析くん GetNurikaePattern_5colors", e.Message);
+            }
+            return Patterns;
+        }
+
+        /// <summary>
+        /// Neshiパターン取得
+        /// </summary>
+        /// <param name="NurikaeNum">残りぬりかえ数</param>
+        /// <returns></returns>
+        public static IEnumerable<int[]> GetNurikaePattern_2color(PuyoNode node, int NurikaeNum)
+        {
+            IEnumerable<int[]> val = null;
+            try
+            {
+                List<int> NurikaeTypes = new List<int>();
+
+                for (int x = 0; x < 8; x++)
+                {
+                    for (int y = 0; y < 6; y++)
+                    {
+                        if (NurikaeCheck(node.LastPuyoColor[x + (8 * y)]) && node.LastPuyoColor[x + (8 * y)] != ResultView.NurikaePuyoColor) //次のぬりかえ色以外
+                        {
+                            string NowPoint = node.NowPointPuyoColor[x + (8 * y)];
+                            if (NowPoint.Length > 1)
+                            {
+                                int Num1 = int.Parse(NowPoint[0].ToString());
+                                int Num2 = int.Parse(NowPoint[1].ToString());
+                                if (y - 1 >= 0 && node.PuyoRensaInfo[x + (8 * (y - 1))] != null)
+                                {
+                                    NurikaeTypes.Add(Num1 + Num2 * 8);
+                                }
+                                else if (y + 1 < 6 && node.PuyoRensaInfo[x + (8 * (y + 1))] != null)
+                                {
+                                    NurikaeTypes.Add(Num1 + Num2 * 8);
+                                }
+                                else if (x - 1 >= 0 && node.PuyoRensaInfo[x - 1 + (8 * y)] != null)
+                                {
+                                    NurikaeTypes.Add(Num1 + Num2 * 8);
+                                }
+                                else if (x + 1 < 8 && node.PuyoRensaInfo[x + 1 + (8 * y)] != null)
+                                {
+                                    NurikaeTypes.Add(Num1 + Num2 * 8);
+                                }
+                            }
+                        }
+                    }
+                }
+
+                if (NurikaeTypes.Count < NurikaeNum)
+                {
+                    NurikaeNum = NurikaeTypes.Count;
+                }
+
+                val = Combination.Enumerate(NurikaeTypes, NurikaeNum, false);
+            }
+            catch (Exception e)
+            {
+                Log.Debug("ぷよっと解析くん GetNurikaePattern_2color", e.Message);
+            }
+            return val;
+        }
+
+        /// <summary>
+        /// ぬりかえ可能な色かチェック
+        /// </summary>
+        /// <param name="PuyoColor"></param>
+        /// <returns>true:ぬりかえ可能　false:ぬりかえ不可</returns>
+        public static bool NurikaeCheck(int PuyoColor)
+        {
+            bool blCheck = false;
+
+            try
+            {
+                if (PuyoColor == 0)//黒のとき
+                {
+                    return blCheck;
+                }
+                else if (PuyoColor == 8 && !LayerService.DispStatesNurikae[8])//固ぷよのとき
+                {
+                    return blCheck;
+                }
+                else if (PuyoColor == 9 && !LayerService.DispStatesNurikae[9])//鉄ぷよのとき
+                {
+                    return blCheck;
+                }
+                blCheck = true;
+            }
+            catch (Exception e)
+            {
+                Log.Debug("ぷよっと解析くん NurikaeCheck", e.Message);
+            }
+
+            return blCheck;
+        }
+    }
+}
