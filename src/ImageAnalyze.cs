@@ -15,6 +15,9 @@ namespace PuyottoAnlyzer
 {
     class ImageAnalyze
     {
+        /// <summary>解析エラーの段階（値は呼び出し側の結果コード）</summary>
+        public enum ImageAnalyzeErrorLevel { BadConditionCalibration = 5 }
+
         /// <summary>
         /// 盤面表示エリア検出
         /// </summary>

@@ -254,6 +254,201 @@ namespace PuyottoAnlyzer
         float o_y;
         #endregion
 
+        #region// 他のパートから使う値と処理
+        /// <summary>メインスレッド（ルーパー）への投稿用</summary>
+        static readonly Handler h = new Handler(Looper.MainLooper);
+
+        /// <summary>
+        /// Modes unlocked by a reward or a purchase, set by ViewModelHome before the service
+        /// starts; CheckExpDate switches them off when they expire.
+        /// </summary>
+        public static bool blHeartDelMode;
+        public static bool blHeartNotDelMode;
+        public static bool blHeartNotNazoriMode;
+        public static bool blPrizmDelMode;
+        public static bool blPrizmNotNazoriMode;
+        public static bool blChancePuyoDelMode;
+        public static bool blChancePuyoNotNazoriMode;
+        public static bool blOjamaPuyoDelMode;
+        public static bool blNazorikesiAutoNinshikiMode;
+        public static bool blAutoAnalyzeMode;
+        public static bool blNurikaeSupportMode;
+        public static bool blDoujiDelMode;
+        public static bool blOneChainMode;
+        public static bool blNazoriSupportMode;
+        /// <summary>全消し優先</summary>
+        public static bool blAllDel;
+
+        /// <summary>配色変更の編集モード（0:なし 1:色変更 2:消す 3:消さない）</summary>
+        int intChangeMode;
+        /// <summary>盤面の読み取り</summary>
+        PuyoInfo mPuyoInfo = new PuyoInfo();
+        /// <summary>なぞり順の探索</summary>
+        NazoriAnalyzeAI mNazoriAnalyzeAI = new NazoriAnalyzeAI();
+
+        /// <summary>リアルタイム解析のティックが解析中（多重実行の防止）</summary>
+        bool blTimerAnalyzeNow;
+        /// <summary>サポートモードで次のティックに画面を確かめる</summary>
+        bool blTimerNazoriOK;
+        /// <summary>盤面・ネクストが前回の読み取りと同じか（今回と前回のティック）</summary>
+        bool blSame;
+        bool blNextSame;
+        bool blBeforeSame;
+        bool blBeforeNextSame;
+        /// <summary>画面の状態（0:通常 1:チャンス 2:暗転）の今回と前回</summary>
+        int intTiming;
+        int intBeforeTiming;
+        /// <summary>前回の盤面(48)とネクスト(8)</summary>
+        int[] BeforePuyoColors;
+        int[] BeforeNextPuyoColors;
+        /// <summary>ティックの解析を行うのはこのサービス自身</summary>
+        LayerService pActivity => this;
+
+        /// <summary>ティック1回分の解析をUIスレッドの外で行い、結果コードを返す</summary>
+        public Task<int> TimerMode(int intMode)
+        {
+            return Task.Run(() => AnalyzeStart(intMode));
+        }
+
+        /// <summary>
+        /// Normal-mode counterpart of TimerAnalyzeNG: 0 (analysed or skipped), 3 (no route) and
+        /// 4 (too little damage) keep the loop running; the other codes stop it with
+        /// TimerAnalyzeNG's toasts.
+        /// </summary>
+        private bool TimerAnalyzeStopTogu(int intResult)
+        {
+            switch (intResult)
+            {
+                case 0:
+                case 3:
+                case 4:
+                    return true;
+                default:
+                    return TimerAnalyzeNG(intResult);
+            }
+        }
+
+        /// <summary>
+        /// The latest screen image as an ARGB_8888 bitmap in screen pixels, or null when there is
+        /// none. The RGBA rows carry padding up to RowStride, so the copy is made at the padded
+        /// width and then cut to the screen size.
+        /// </summary>
+        public Bitmap GetScreenshot()
+        {
+            Android.Media.Image image = imageReader.AcquireLatestImage();
+            if (image == null)
+            {
+                return null;
+            }
+            Android.Media.Image.Plane plane = image.GetPlanes()[0];
+            Bitmap bitmapPadded = Bitmap.CreateBitmap(plane.RowStride / plane.PixelStride, image.Height, Bitmap.Config.Argb8888);
+            bitmapPadded.CopyPixelsFromBuffer(plane.Buffer);
+            image.Close();
+            Bitmap bitmap = Bitmap.CreateBitmap(bitmapPadded, 0, 0, intHardwareWidth, intHardwareHeight);
+            bitmapPadded.Dispose();
+            return bitmap;
+        }
+
+        /// <summary>デバッグ用に画像をアプリのフォルダへPNGで保存</summary>
+        void SaveToFile(Bitmap bitmap)
+        {
+            using (System.IO.Stream stream = System.IO.File.Create(FilesDir + "/screenshot_" + DateTime.Now.ToString("yyyyMMdd_HHmmss_fff") + ".png"))
+            {
+                bitmap.Compress(Bitmap.CompressFormat.Png, 100, stream);
+            }
+        }
+
+        public static async void ToastAnywhere(string text)
+        {
+            await Task.Run(() => MakeMyToast(global::Android.App.Application.Context, text, 2000));
+        }
+
+        public static async void ToastAnywhereShort(string text)
+        {
+            await Task.Run(() => MakeMyToast(global::Android.App.Application.Context, text, 700));
+        }
+
+        /// <summary>
+        /// Shows the text in its own toast_anywhere overlay window for dispTime milliseconds, as
+        /// LayerServiceForGacha.MakeMyToast does; the add and the removal are posted to h, so this
+        /// may be called from any thread.
+        /// </summary>
+        static void MakeMyToast(Context context, string message, long dispTime)
+        {
+            View toastView = LayoutInflater.From(context).Inflate(Resource.Layout.toast_anywhere, null);
+            TextView textView = toastView.FindViewById<TextView>(Resource.Id.AnyText);
+            textView.SetText(message, TextView.BufferType.Spannable);
+            textView.Background = context.GetDrawable(Resource.Drawable.frame_outline_toast);
+            WindowManagerLayoutParams param = new WindowManagerLayoutParams(
+                    ViewGroup.LayoutParams.WrapContent,
+                    ViewGroup.LayoutParams.WrapContent,
+                    windowManagerTypes,
+                    WindowManagerFlags.LayoutInsetDecor | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.NotTouchModal | WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchable,
+                    Android.Graphics.Format.Translucent)
+            {
+                Gravity = GravityFlags.Top | GravityFlags.CenterHorizontal,
+                X = 0,
+                Y = intHardwareHeight * 13 / 32
+            };
+            h.Post(new Java.Lang.Runnable(() => windowManager.AddView(toastView, param)));
+            h.PostDelayed(new Java.Lang.Runnable(() => windowManager.RemoveView(toastView)), dispTime);
+        }
+
+        /// <summary>アクセシビリティーの通知を起こす（resultView.BestNodeをなぞらせる）</summary>
+        private void SendMyAccessibilityEvent()
+        {
+            if (mAccessibilityManager.IsEnabled)
+            {
+                // The gacha service leaves the mode at 1, so tracing mode is set back each time.
+                MyAccessibilityService.m_AccessibilityMode = 0;
+                AccessibilityEvent accessibilityEvent;
+                if ((int)Android.OS.Build.VERSION.SdkInt >= 33)
+                {
+                    accessibilityEvent = new AccessibilityEvent();
+                }
+                else
+                {
+                    accessibilityEvent = AccessibilityEvent.Obtain();
+                }
+                accessibilityEvent.EventType = EventTypes.Announcement;
+                accessibilityEvent.PackageName = ApplicationContext.PackageName;
+                mAccessibilityManager.SendAccessibilityEvent(accessibilityEvent);
+            }
+            else
+            {
+                ToastAnywhere("アクセシビリティーが有効になっていないためタッチ支援モードは機能していません。");
+            }
+        }
+
+        /// <summary>
+        /// Releases the virtual display when the projection is stopped; AnalyzeStart sets it up
+        /// again while mVirtualDisplay is null.
+        /// </summary>
+        class MediaProjectionCallback : MediaProjection.Callback
+        {
+            public override void OnStop()
+            {
+                if (mVirtualDisplay != null)
+                {
+                    mVirtualDisplay.Release();
+                    mVirtualDisplay = null;
+                }
+            }
+        }
+
+        /// <summary>Binding is not supported; the service is only started.</summary>
+        public override IBinder OnBind(Intent intent)
+        {
+            return null;
+        }
+
+        /// <summary>Nothing registers this service as a touch listener, so a touch is never consumed here.</summary>
+        public bool OnTouch(View v, MotionEvent e)
+        {
+            return false;
+        }
+        #endregion
+
         /// <summary>ライフサイクル イベントで、最初のときだけ実行されます。</summary>
         /// <summary>他のActivityと同様にサービス イベントを定義できますが、</summary>
         /// <summary>Android ランタイムによって、適切なハンドラーが呼び出されます。</summary>

@@ -19,10 +19,10 @@ namespace PuyottoAnlyzer
     public class ProductRecyclerViewAdapter : RecyclerView.Adapter
     {
         public Context mContext;
-        public List<ProductDetails> mProductDetails;
+        public IList<ProductDetails> mProductDetails;
         public ProductRecyclerViewAdapterListener mCustomAdapterListener;
 
-        public ProductRecyclerViewAdapter(Context context, List<ProductDetails> productDetails, ProductRecyclerViewAdapterListener customAdapterListener)
+        public ProductRecyclerViewAdapter(Context context, IList<ProductDetails> productDetails, ProductRecyclerViewAdapterListener customAdapterListener)
         {
             mContext = context;
             mProductDetails = productDetails;
