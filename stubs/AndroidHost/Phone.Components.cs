@@ -258,3 +258,31 @@ namespace StandIn
         }
     }
 }
+
+namespace StandIn
+{
+    public static partial class Phone
+    {
+        /// <summary>A new phone for the next run (a test): no activity, service, window, dialog or prompt, a fresh data folder.</summary>
+        public static void Reset(string dataDir)
+        {
+            Idle();
+            Run(() =>
+            {
+                foreach (var s in Services.Values.ToList()) { try { s.OnDestroy(); } catch (Exception) { } }
+                foreach (var a in Activities.ToList()) { try { a.PerformDestroy(); } catch (Exception) { } }
+                Services.Clear(); Activities.Clear(); Windows.Clear(); Dialogs.Clear(); Prompts.Clear(); Gestures.Clear();
+                lock (Toasts) Toasts.Clear();
+                TakeRecord();
+                if (AccessibilityService != null) SetAccessibility(false);
+                OverlayPermission = false;
+                Screen = null;
+                DisplayWidth = 1080; DisplayHeight = 2400;
+                LastCrash = null;
+            });
+            Idle();
+            DataDir = dataDir;
+            SharedPreferencesFile.Reset();
+        }
+    }
+}

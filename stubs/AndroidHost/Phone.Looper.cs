@@ -64,7 +64,7 @@ namespace StandIn
         }
 
         /// <summary>An exception that escapes a looper call ends the app on Android; here it is printed and kept.</summary>
-        public static Exception LastCrash { get; private set; }
+        public static Exception LastCrash { get; set; }
 
         private static void Crash(Exception e)
         {
