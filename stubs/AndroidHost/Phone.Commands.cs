@@ -59,15 +59,17 @@ namespace StandIn
             if (TopActivity?.ContentView != null) yield return TopActivity.ContentView;
         }
 
-        /// <summary>The shown view with that id (`LAYOUT/ID` picks a window); an invisible or gone one takes no touch.</summary>
+        /// <summary>The shown view with that id (`LAYOUT/ID` picks a window, `ID:N` the Nth shown); an invisible or gone one takes no touch.</summary>
         public static View Find(string spec)
         {
             string layout = null, name = spec;
-            if (spec.Contains('/')) { layout = spec.Substring(0, spec.IndexOf('/')); name = spec.Substring(spec.IndexOf('/') + 1); }
+            int nth = 1;
+            if (name.Contains(':')) { nth = int.Parse(name.Substring(name.IndexOf(':') + 1)); name = name.Remove(name.IndexOf(':')); }
+            if (name.Contains('/')) { layout = name.Substring(0, name.IndexOf('/')); name = name.Substring(name.IndexOf('/') + 1); }
             int id = IdOf(name);
             var roots = TouchRoots().Where(r => layout == null || r.LayoutName == layout).ToList();
-            var found = roots.Select(r => r.FindViewById(id)).Where(v => v != null).ToList();
-            var shown = found.FirstOrDefault(v => v.IsShown);
+            var found = roots.SelectMany(Descendants).Where(v => v.Id == id).ToList();
+            var shown = found.Where(v => v.IsShown).ElementAtOrDefault(nth - 1);
             if (shown != null) return shown;
             throw new InvalidOperationException(found.Count > 0 ? spec + " is not shown" : "no view " + spec + " on the screen");
         }
