@@ -82,13 +82,18 @@ namespace Android.BillingClient.Api
         public Task<BillingResult> AcknowledgePurchaseAsync(AcknowledgePurchaseParams acknowledgeParams) =>
             Task.FromResult(Answer(IsReady && StandIn.Store.Acknowledge(acknowledgeParams.purchaseToken)));
 
-        /// <summary>Opens the purchase flow for the product in the params; its outcome comes to the listener on the main looper.</summary>
+        /// <summary>Opens Play's purchase screen over the activity (which pauses) for the product in the params; its outcome comes to the listener on the main looper, then the activity resumes.</summary>
         public BillingResult LaunchBillingFlow(Android.App.Activity activity, BillingFlowParams flowParams)
         {
             ProductDetails product = flowParams.productDetailsParamsList[0].productDetails;
             (BillingResponseCode code, IList<Purchase> purchases) = StandIn.Store.Buy(product.ProductId, product.ProductType);
             StandIn.Phone.Record("billing: purchase of " + product.ProductId + ": " + code);
-            StandIn.Phone.Post(() => listener.OnPurchasesUpdated(new BillingResult(code), purchases));
+            StandIn.Phone.Post(() =>
+            {
+                StandIn.Phone.Pause(activity);
+                listener.OnPurchasesUpdated(new BillingResult(code), purchases);
+                StandIn.Phone.Resume(activity);
+            });
             return new BillingResult(BillingResponseCode.Ok);
         }
     }

@@ -55,13 +55,13 @@ namespace StandIn
             return activity;
         }
 
-        private static void Pause(Activity a)
+        internal static void Pause(Activity a)
         {
             a.PerformPause();
             (a as AndroidX.Fragment.App.FragmentActivity)?.SupportFragmentManager.DispatchPause();
         }
 
-        private static void Resume(Activity a)
+        internal static void Resume(Activity a)
         {
             a.PerformResume();
             (a as AndroidX.Fragment.App.FragmentActivity)?.SupportFragmentManager.DispatchResume();
