@@ -1312,7 +1312,7 @@ namespace PuyottoAnlyzer
         {
             // Gate for the gacha start button. It shows the accessibility dialog and returns false
             // when the service is off, and returns false when a check throws. For an expired mode
-            // it stops both services and offers the ad.
+            // it stops both services, offers the ad and returns false.
             bool blRet = true;
             // GACHA_SUPPORT is 13. No chip exists for it, so only this method checks its expiry.
             int intMode = (int)Mode.GACHA_SUPPORT;
@@ -1356,17 +1356,16 @@ namespace PuyottoAnlyzer
                         // no chip to update for mode 13.
                         mSelectMode = intMode;
                         mViewModelMain.RewardedAdViewStart(Activity, this);
-                        blRet = true;
                     });
 
                     builder.SetNegativeButton(GetString(Resource.String.menu_inquiry_submit_cancel), (s, a) =>
                     {
-                        blRet = false;
                     });
                     builder.SetCancelable(false);
-                    // Show does not block; execution continues to the return below while the
-                    // dialog is still open.
+                    // Show does not block, so nothing starts now; once the ad has moved the
+                    // expiry, the user presses start again.
                     builder.Create().Show();
+                    blRet = false;
                 }
 
             }
