@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Android.App;
 using Android.Views;
@@ -32,6 +33,7 @@ namespace StandIn
                 case "accessibility": SetAccessibility(arg == "on"); break;
                 case "wait": Wait(int.Parse(arg)); break;
                 case "back": Run(Back); break;
+                case "launch": Launch(App.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)); break;
                 default: throw new ArgumentException("unknown command: " + words[0]);
             }
             Idle();
@@ -130,7 +132,7 @@ namespace StandIn
                     if (d is AndroidX.AppCompat.App.AlertDialog a)
                     {
                         sb.AppendLine("  title: " + a.Title);
-                        sb.AppendLine("  message: " + a.Message);
+                        sb.AppendLine("  message: " + a.Message?.Replace("\n", "\\n"));
                         foreach (var b in a.Buttons) sb.AppendLine("  button " + (b.Key == -1 ? "positive" : b.Key == -2 ? "negative" : "neutral") + ": " + b.Value.Text);
                     }
                     if (d.ContentView != null) Tree(sb, d.ContentView, 1);
