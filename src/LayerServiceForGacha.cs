@@ -104,7 +104,8 @@ namespace PuyottoAnlyzer
         int LastTargetX;
         int LastTargetY;
         /// <summary>
-        /// Set by the start button; the GachaStart loop keeps running only while this is true.
+        /// Set by the start button and cleared by it and by OnDestroy; the GachaStart loop keeps
+        /// running only while this is true.
         /// </summary>
         bool blGachaNow;
         /// <summary>
@@ -236,9 +237,10 @@ namespace PuyottoAnlyzer
         /// </summary>
         public override void OnDestroy()
         {
-            // Removes the overlay windows added in UpdateWindowManager, otherwise they would stay
-            // on screen after the service ends.
+            // Ends the tap loop after its current pass and removes the overlay windows added in
+            // UpdateWindowManager, otherwise they would stay on screen after the service ends.
             base.OnDestroy();
+            blGachaNow = false;
 
             // The null checks cover the case where OverlayView failed before inflating a view.
             if (ViewGachaMain != null)
