@@ -40,26 +40,26 @@ namespace PuyottoAnlyzer
             // turns any failure into a toast instead of an exception.
             try
             {
-                MaterialSwitch blRed = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtRed);
-                MaterialSwitch blBlue = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtBlue);
-                MaterialSwitch blGreen = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtGreen);
-                MaterialSwitch blYellow = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtYellow);
-                MaterialSwitch blViolet = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtViolet);
-                MaterialSwitch blHeart = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtHeart);
-                MaterialSwitch blCrystal = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtCrystal);
-                MaterialSwitch blOjama = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtOjama);
-                MaterialSwitch blKata = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtKata);
-                NumberPicker nspPuyoShurui = overLaySetting.FindViewById<NumberPicker>(Resource.Id.spnPuyoShurui);
-                NumberPicker npcMaxNazori = overLaySetting.FindViewById<NumberPicker>(Resource.Id.npcMaxNazori);
-                NumberPicker npcRensaColor = overLaySetting.FindViewById<NumberPicker>(Resource.Id.npcRensaColor);
-                NumberPicker npcRensaKeisu = overLaySetting.FindViewById<NumberPicker>(Resource.Id.npcRensaKeisu);
-                NumberPicker npcDoujiKeisu = overLaySetting.FindViewById<NumberPicker>(Resource.Id.npcDoujiKeisu);
-                MaterialButton btnColorPriOn = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnColorPriOn);
-                MaterialButton btnColorPriOns = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnColorPriOns);
-                MaterialButton btnColorPriA = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnColorPriA);
-                CheckBox cbxAllDel = overLaySetting.FindViewById<CheckBox>(Resource.Id.cbxAllDel);
-                NumberPicker nspLevel = overLaySetting.FindViewById<NumberPicker>(Resource.Id.nspLevel);
-                NumberPicker nspParallel = overLaySetting.FindViewById<NumberPicker>(Resource.Id.nspParallel);
+                MaterialSwitch blRed = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi1);
+                MaterialSwitch blBlue = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi2);
+                MaterialSwitch blGreen = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi3);
+                MaterialSwitch blYellow = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi4);
+                MaterialSwitch blViolet = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi5);
+                MaterialSwitch blHeart = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi6);
+                MaterialSwitch blCrystal = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi7);
+                MaterialSwitch blOjama = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi8);
+                MaterialSwitch blKata = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi9);
+                NumberPicker nspPuyoShurui = overLaySetting.FindViewById<NumberPicker>(Resource.Id.PuyoPicker1);
+                NumberPicker npcMaxNazori = overLaySetting.FindViewById<NumberPicker>(Resource.Id.NazorikeshiNumPicker);
+                NumberPicker npcRensaColor = overLaySetting.FindViewById<NumberPicker>(Resource.Id.RensaColorPicker);
+                NumberPicker npcRensaKeisu = overLaySetting.FindViewById<NumberPicker>(Resource.Id.rensaKeisuPicker);
+                NumberPicker npcDoujiKeisu = overLaySetting.FindViewById<NumberPicker>(Resource.Id.doujiKeisuPicker);
+                MaterialButton btnColorPriOn = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityHiEn);
+                MaterialButton btnColorPriOns = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityLowSonData);
+                MaterialButton btnColorPriA = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityMiddle);
+                CheckBox cbxAllDel = overLaySetting.FindViewById<CheckBox>(Resource.Id.chkAllDel);
+                NumberPicker nspLevel = overLaySetting.FindViewById<NumberPicker>(Resource.Id.threadNumPicker);
+                NumberPicker nspParallel = overLaySetting.FindViewById<NumberPicker>(Resource.Id.numberPickerThreadMax);
 
                 // Only the switch widgets are set here; DispStates is not written directly, so any
                 // change to the flags depends on whatever reacts to the switches.
@@ -239,26 +239,26 @@ namespace PuyottoAnlyzer
             {
                 try
                 {
-                    MaterialSwitch blRed = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtRed);
-                    MaterialSwitch blBlue = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtBlue);
-                    MaterialSwitch blGreen = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtGreen);
-                    MaterialSwitch blYellow = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtYellow);
-                    MaterialSwitch blViolet = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtViolet);
-                    MaterialSwitch blHeart = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtHeart);
-                    MaterialSwitch blCrystal = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtCrystal);
-                    MaterialSwitch blOjama = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtOjama);
-                    MaterialSwitch blKata = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtKata);
-                    NumberPicker nspPuyoShurui = overLaySetting.FindViewById<NumberPicker>(Resource.Id.spnPuyoShurui);
-                    NumberPicker npcMaxNazori = overLaySetting.FindViewById<NumberPicker>(Resource.Id.npcMaxNazori);
-                    NumberPicker npcRensaColor = overLaySetting.FindViewById<NumberPicker>(Resource.Id.npcRensaColor);
-                    NumberPicker npcRensaKeisu = overLaySetting.FindViewById<NumberPicker>(Resource.Id.npcRensaKeisu);
-                    NumberPicker npcDoujiKeisu = overLaySetting.FindViewById<NumberPicker>(Resource.Id.npcDoujiKeisu);
-                    MaterialButton btnColorPriOn = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnColorPriOn);
-                    MaterialButton btnColorPriOns = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnColorPriOns);
-                    MaterialButton btnColorPriA = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnColorPriA);
-                    CheckBox cbxAllDel = overLaySetting.FindViewById<CheckBox>(Resource.Id.cbxAllDel);
-                    NumberPicker nspLevel = overLaySetting.FindViewById<NumberPicker>(Resource.Id.nspLevel);
-                    NumberPicker nspParallel = overLaySetting.FindViewById<NumberPicker>(Resource.Id.nspParallel);
+                    MaterialSwitch blRed = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi1);
+                    MaterialSwitch blBlue = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi2);
+                    MaterialSwitch blGreen = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi3);
+                    MaterialSwitch blYellow = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi4);
+                    MaterialSwitch blViolet = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi5);
+                    MaterialSwitch blHeart = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi6);
+                    MaterialSwitch blCrystal = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi7);
+                    MaterialSwitch blOjama = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi8);
+                    MaterialSwitch blKata = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi9);
+                    NumberPicker nspPuyoShurui = overLaySetting.FindViewById<NumberPicker>(Resource.Id.PuyoPicker1);
+                    NumberPicker npcMaxNazori = overLaySetting.FindViewById<NumberPicker>(Resource.Id.NazorikeshiNumPicker);
+                    NumberPicker npcRensaColor = overLaySetting.FindViewById<NumberPicker>(Resource.Id.RensaColorPicker);
+                    NumberPicker npcRensaKeisu = overLaySetting.FindViewById<NumberPicker>(Resource.Id.rensaKeisuPicker);
+                    NumberPicker npcDoujiKeisu = overLaySetting.FindViewById<NumberPicker>(Resource.Id.doujiKeisuPicker);
+                    MaterialButton btnColorPriOn = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityHiEn);
+                    MaterialButton btnColorPriOns = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityLowSonData);
+                    MaterialButton btnColorPriA = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityMiddle);
+                    CheckBox cbxAllDel = overLaySetting.FindViewById<CheckBox>(Resource.Id.chkAllDel);
+                    NumberPicker nspLevel = overLaySetting.FindViewById<NumberPicker>(Resource.Id.threadNumPicker);
+                    NumberPicker nspParallel = overLaySetting.FindViewById<NumberPicker>(Resource.Id.numberPickerThreadMax);
 
                     // These keys, including the "sClystal" spelling, must match SettingSave
                     // exactly. Any switch with no stored value defaults to on.
@@ -272,12 +272,12 @@ namespace PuyottoAnlyzer
                     blOjama.Checked = pref.GetBoolean("sOjama", true);
                     blKata.Checked = pref.GetBoolean("sKata", true);
                     // The piece type is stored as "number:label". A bare "1" is swapped for the
-                    // first entry of the puyoshurui resource array before parsing, so it still
+                    // first entry of the PuyoShuruis resource array before parsing, so it still
                     // gets a label.
                     strPuyoShurui = pref.GetString("spnPuyoShurui", "1:グミ");
                     if (strPuyoShurui == "1")
                     {
-                        strPuyoShurui = this.Resources.GetStringArray(Resource.Array.puyoshurui)[0];
+                        strPuyoShurui = this.Resources.GetStringArray(Resource.Array.PuyoShuruis)[0];
                     }
                     // Only the number before the colon is used, and the picker receives it minus
                     // one. A stored "3:label" therefore sets the picker to 2. A value with no

@@ -46,20 +46,18 @@ namespace PuyottoAnlyzer
         /// <param name="blChecked">変更後のチェック状態</param>
         private void ChangeNurikaeColor(int NurikaeColor, bool blChecked)
         {
-            // The switches are looked up on every call, not cached. If an id is missing from
-            // overLaySetting, FindViewById returns null and the assignments below throw, and
-            // nothing in this method catches that.
-            MaterialSwitch swcRE = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.switch_RE);
-            MaterialSwitch swcCY = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.switch_CY);
-            MaterialSwitch swcBG = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.switch_BG);
-            MaterialSwitch swcGE = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.switch_GE);
-            MaterialSwitch swcMA = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.switch_MA);
-            MaterialSwitch swcWH = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.switch_WH);
-            MaterialSwitch swcYE = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.switch_YE);
+            // The switches are looked up on every call, not cached.
+            MaterialSwitch swcRE = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.nurikaeswi1);
+            MaterialSwitch swcCY = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.nurikaeswi2);
+            MaterialSwitch swcBG = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.nurikaeswi3);
+            MaterialSwitch swcGE = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.nurikaeswi4);
+            MaterialSwitch swcMA = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.nurikaeswi5);
+            MaterialSwitch swcWH = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.nurikaeswi6);
+            MaterialSwitch swcYE = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.nurikaeswi7);
 
-            // The codes map 1 to RE, 2 to CY, 3 to BG, 4 to GE, 5 to MA, 6 to WH and 7 to YE. Each
-            // case clears the six other switches and never touches the chosen one. For example,
-            // NurikaeColor 4 clears RE, CY, BG, MA, WH and YE and leaves GE as it was.
+            // Code N is nurikaeswiN (1 to 7). Each case clears the six other switches and never
+            // touches the chosen one. For example, NurikaeColor 4 clears switches 1, 2, 3, 5, 6
+            // and 7 and leaves switch 4 as it was.
             switch (NurikaeColor)
             {
                 case 1: //赤
