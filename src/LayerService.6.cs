@@ -2,11 +2,11 @@
  * Sets up three parts of the floating overlay: seven recolour switches kept to at most one on, a
  * preset panel whose six radio buttons are split across two radio groups, and a manual-save panel
  * with four direction buttons and two toggle groups. Each setup method looks up its views once,
- * starts its panel invisible, and attaches lambdas that capture those views. Choosing a preset
- * passes one of the keys pref to pref6 to SettingLoad and then calls ParamSetting(1) and
- * UpdateWindowManager(1). Save passes the checked preset's key to SettingSave. In the manual-save
- * panel the toggle groups only change the labels and visibility of the direction buttons, and each
- * direction button always sends the same word to ManualSavePanelMove.
+ * attaches lambdas that capture those views. Choosing a preset passes one of the keys pref to
+ * pref6 to SettingLoad and AreaLoad and then calls ParamSetting(1) and UpdateWindowManager(1). Save
+ * passes the checked preset's key to SettingSave. In the manual-save panel the toggle groups change
+ * the labels and visibility of the direction buttons, ManualSavePanelMove reads their checked
+ * buttons, and each direction button always sends the same word to it.
  */
 using Android;
 using Android.Annotations;
@@ -144,11 +144,9 @@ namespace PuyottoAnlyzer
         {
             try
             {
-                // presetLayout is a field, so the close handler and PresetLayout_Touch can reach
-                // it. The panel starts invisible.
+                // presetLayout is a field, so PresetLayout_Touch can reach it.
                 presetLayout = (LinearLayout)overLayPreset.FindViewById(Resource.Id.linearLayout0);
                 presetLayout.Touch += PresetLayout_Touch;
-                presetLayout.Visibility = ViewStates.Invisible;
                 // A RadioGroup keeps only one checked button among its own children. Because the
                 // six presets are split across two groups, the two handlers below clear the other
                 // row by hand so that only one preset is selected across both rows.
@@ -183,10 +181,11 @@ namespace PuyottoAnlyzer
                     // "pref5".
                     if (e.IsChecked == true)
                     {
-                        // The key goes to SettingLoad before ParamSetting(1) and
-                        // UpdateWindowManager(1) are called. All six handlers make the same three
+                        // The key goes to SettingLoad and AreaLoad before ParamSetting(1) and
+                        // UpdateWindowManager(1) are called. All six handlers make the same four
                         // calls in this order, and only the key differs.
                         SettingLoad("pref");
+                        AreaLoad("pref");
                         ParamSetting(1);
                         UpdateWindowManager(1);
                     }
@@ -197,6 +196,7 @@ namespace PuyottoAnlyzer
                     if (e.IsChecked == true)
                     {
                         SettingLoad("pref2");
+                        AreaLoad("pref2");
                         ParamSetting(1);
                         UpdateWindowManager(1);
                     }
@@ -207,6 +207,7 @@ namespace PuyottoAnlyzer
                     if (e.IsChecked == true)
                     {
                         SettingLoad("pref3");
+                        AreaLoad("pref3");
                         ParamSetting(1);
                         UpdateWindowManager(1);
                     }
@@ -218,6 +219,7 @@ namespace PuyottoAnlyzer
                     if (e.IsChecked == true)
                     {
                         SettingLoad("pref4");
+                        AreaLoad("pref4");
                         ParamSetting(1);
                         UpdateWindowManager(1);
                     }
@@ -228,6 +230,7 @@ namespace PuyottoAnlyzer
                     if (e.IsChecked == true)
                     {
                         SettingLoad("pref5");
+                        AreaLoad("pref5");
                         ParamSetting(1);
                         UpdateWindowManager(1);
                     }
@@ -238,6 +241,7 @@ namespace PuyottoAnlyzer
                     if (e.IsChecked == true)
                     {
                         SettingLoad("pref6");
+                        AreaLoad("pref6");
                         ParamSetting(1);
                         UpdateWindowManager(1);
                     }
@@ -277,7 +281,7 @@ namespace PuyottoAnlyzer
                 {
                     // Close only hides the panel. The handlers stay attached and the radio
                     // selection is kept for the next time the panel is shown.
-                    presetLayout.Visibility = ViewStates.Invisible;
+                    overLayPreset.FindViewById(Resource.Id.overLayPresetLayout).Visibility = ViewStates.Invisible;
                 };
             }
             catch (System.Exception ex)
