@@ -987,31 +987,31 @@ namespace PuyottoAnlyzer
                 //認識ゆるゆる対応
                 ClearDisplay();
                 
-                // The board-area overlay's visibility decides which way manual adjustment is
-                // toggled. The button, the board-area overlay and the trace-number overlay are
-                // shown or hidden together.
-                if (overLayPuyoArea.FindViewById(Resource.Id.LzyPuyoArea).Visibility == ViewStates.Invisible)
+                // The board frame's visibility decides which way manual adjustment is toggled. The
+                // manual-save panel, the board frame and the trace-number frame are shown or
+                // hidden together.
+                if (overLayPuyoArea.FindViewById(Resource.Id.framePuyoArea).Visibility == ViewStates.Invisible)
                 {
                     
                     //表示時は設定たたむ
                     overLaySetting.FindViewById<LinearLayout>(Resource.Id.lnrSetting).Visibility = ViewStates.Invisible;
-                    //ﾏﾆｭｱﾙ保存ボタン表示
-                    overLayManualSave.FindViewById<Button>(Resource.Id.btnManualSave).Visibility = ViewStates.Visible;
-                    // Both area overlays become visible so the user can adjust them by touch, and
-                    // the settings panel is collapsed first so it does not cover them.
-                    overLayPuyoArea.FindViewById(Resource.Id.LzyPuyoArea).Visibility = ViewStates.Visible;
-                    overLayTraceNumArea.FindViewById(Resource.Id.LzyTraceNumArea).Visibility = ViewStates.Visible;
+                    //ﾏﾆｭｱﾙ保存画面表示
+                    overLayManualSave.FindViewById(Resource.Id.overLayManualSaveLayout).Visibility = ViewStates.Visible;
+                    // Both frames become visible so the user can adjust them by touch, and the
+                    // settings panel is collapsed first so it does not cover them.
+                    overLayPuyoArea.FindViewById(Resource.Id.framePuyoArea).Visibility = ViewStates.Visible;
+                    overLayTraceNumArea.FindViewById(Resource.Id.frameTraceNumArea).Visibility = ViewStates.Visible;
                     ToastAnywhere("タッチして調整します。");
                 }
                 else
                 {
-                    //ﾏﾆｭｱﾙ保存ボタン非表示
-                    overLayManualSave.FindViewById<Button>(Resource.Id.btnManualSave).Visibility = ViewStates.Invisible;
+                    //ﾏﾆｭｱﾙ保存画面非表示
+                    overLayManualSave.FindViewById(Resource.Id.overLayManualSaveLayout).Visibility = ViewStates.Invisible;
 
-                    // Leaving adjustment hides the save button and both area overlays, but the
-                    // settings panel is not reopened.
-                    overLayPuyoArea.FindViewById(Resource.Id.LzyPuyoArea).Visibility = ViewStates.Invisible;
-                    overLayTraceNumArea.FindViewById(Resource.Id.LzyTraceNumArea).Visibility = ViewStates.Invisible;
+                    // Leaving adjustment hides the panel and both frames, but the settings panel is
+                    // not reopened.
+                    overLayPuyoArea.FindViewById(Resource.Id.framePuyoArea).Visibility = ViewStates.Invisible;
+                    overLayTraceNumArea.FindViewById(Resource.Id.frameTraceNumArea).Visibility = ViewStates.Invisible;
                 }
                 // Only the board-area window gets its layout params re-applied after the toggle.
                 windowManager.UpdateViewLayout(overLayPuyoArea, paramPuyoArea);

@@ -748,10 +748,10 @@ namespace PuyottoAnlyzer
                 overLayTraceNumArea.FindViewById(Resource.Id.frameTraceNumArea).Visibility = ViewStates.Visible;
             }
 
-            var tbtnAdjustMovePosition = manualSaveLayout.FindViewById<MaterialButton>(Resource.Id.tbtnAdjustMovePosition);
-            var tbtnAdjustMode = manualSaveLayout.FindViewById<MaterialButton>(Resource.Id.tbtnAdjustMode);
-            // With tbtnAdjustMovePosition unchecked the window moves; when it is checked the
-            // window is resized instead.
+            var tbtnAdjustMovePosition = manualSaveLayout.FindViewById<MaterialButton>(Resource.Id.btnSizeOne);
+            var tbtnAdjustMode = manualSaveLayout.FindViewById<MaterialButton>(Resource.Id.btnNext);
+            // With btnSizeOne unchecked the window moves; when it is checked the window is resized
+            // instead.
             if (!tbtnAdjustMovePosition.Checked)
             {
                 // A move is applied only while the window stays strictly inside the screen on that
@@ -782,7 +782,7 @@ namespace PuyottoAnlyzer
                     paramPuyoArea.Width = intHardwareWidth / 3;
                 }
 
-                // With tbtnAdjustMode checked, height ignores the vertical step and follows width
+                // With btnNext checked, height ignores the vertical step and follows width
                 // at 49:64 in integer maths, so 640 wide gives 490 and 600 wide gives 459.
                 // Otherwise height is bounded like width, by intHardwareHeight / 5 and
                 // intHardwareHeight.

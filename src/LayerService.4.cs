@@ -71,7 +71,7 @@ namespace PuyottoAnlyzer
                         paramPuyoArea.Width = intHardwareWidth / 3;
                     }
 
-                    if (manualSaveLayout.FindViewById<MaterialButton>(Resource.Id.button).Checked)
+                    if (manualSaveLayout.FindViewById<MaterialButton>(Resource.Id.btnNext).Checked)
                     {
                         // With the toggle checked, height follows width at a fixed 64:49 ratio and
                         // vertical drag is ignored. With integer division a width of 640 gives

@@ -303,7 +303,6 @@ namespace PuyottoAnlyzer
                 // looked up inside this layout.
                 manualSaveLayout = overLayManualSave.FindViewById<LinearLayout>(Resource.Id.linearLayout4);
                 manualSaveLayout.Touch += ManualSaveLayout_Touch;
-                manualSaveLayout.Visibility = ViewStates.Invisible;
 
                 // Each direction button sends a fixed word to ManualSavePanelMove whatever its
                 // label shows. For example, this button sends "up" both when it reads ↑ and when

@@ -40,11 +40,9 @@ namespace PuyottoAnlyzer
             // can then be partly set up.
             try
             {
-                // The menu panel starts Invisible and is not shown anywhere in this method, and
-                // ChangeMenuLayout_Touch handles touches on it.
+                // ChangeMenuLayout_Touch handles touches on the menu panel.
                 changeMenuLayout = overLayChangeMenu.FindViewById<LinearLayout>(Resource.Id.changeMenu);
                 changeMenuLayout.Touch += ChangeMenuLayout_Touch;
-                changeMenuLayout.Visibility = ViewStates.Invisible;
                 // selectMode1 and selectMode2 are two RadioGroups that act as one group, so that
                 // rb2, rb4, rbH and rbNH can be split across two rows while still excluding each
                 // other.

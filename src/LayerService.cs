@@ -115,25 +115,23 @@ namespace PuyottoAnlyzer
         public static ResultView resultView;
 
         /// <summary>
-        /// Inner layout of the lock panel, found in OverlayView; it starts Invisible and receives
-        /// LockLayout_Touch.
+        /// Inner layout of the lock panel, found in OverlayView; it receives LockLayout_Touch.
         /// </summary>
         public LinearLayout lockLayout;
 
         /// <summary>
-        /// Inner layout of the puyo-area panel; it starts Invisible, and its tvSize and tvPosition
-        /// children carry the touch handlers.
+        /// Inner layout of the puyo-area panel; its tvSize and tvPosition children carry the touch
+        /// handlers.
         /// </summary>
         public LinearLayout puyoAreaLayout;
 
         /// <summary>
-        /// Inner layout of the trace-number panel; it starts Invisible and holds
-        /// tvTraceNumPosition.
+        /// Inner layout of the trace-number panel; it holds tvTraceNumPosition.
         /// </summary>
         public LinearLayout traceNumAreaLayout;
 
         /// <summary>
-        /// Inner layout of the change panel; it starts Invisible and receives ChangeLayout_Touch.
+        /// Inner layout of the change panel; it receives ChangeLayout_Touch.
         /// </summary>
         public LinearLayout changeLayout;
 
@@ -1009,19 +1007,14 @@ namespace PuyottoAnlyzer
                 resultView = overLayView2.FindViewById<ResultView>(Resource.Id.result_view);
                 lockLayout = (LinearLayout)overLayLock.FindViewById(Resource.Id.resizeLinearLayout);
                 lockLayout.Touch += LockLayout_Touch;
-                // The lock, area and change layouts start Invisible; they are attached to the
-                // window manager but show nothing until switched on.
-                lockLayout.Visibility = ViewStates.Invisible;
 
                 puyoAreaLayout = (LinearLayout)overLayPuyoArea.FindViewById(Resource.Id.puyoAreaLayout);
-                puyoAreaLayout.Visibility = ViewStates.Invisible;
                 tvSize = overLayPuyoArea.FindViewById<TextView>(Resource.Id.tvSize);
                 tvSize.Touch += PuyoArea_tvSize_Touch;
                 tvPosition = overLayPuyoArea.FindViewById<TextView>(Resource.Id.tvPosition);
                 tvPosition.Touch += PuyoArea_tvPosition_Touch;
 
                 traceNumAreaLayout = (LinearLayout)overLayTraceNumArea.FindViewById(Resource.Id.traceNumAreaLayout);
-                traceNumAreaLayout.Visibility = ViewStates.Invisible;
                 // The search runs within traceNumAreaLayout, so reusing the tvPosition id from the
                 // puyo-area panel does not clash.
                 tvTraceNumPosition = traceNumAreaLayout.FindViewById<TextView>(Resource.Id.tvPosition);
@@ -1029,7 +1022,6 @@ namespace PuyottoAnlyzer
 
                 changeLayout = (LinearLayout)overLayChange.FindViewById(Resource.Id.changeLinearLayout);
                 changeLayout.Touch += ChangeLayout_Touch;
-                changeLayout.Visibility = ViewStates.Invisible;
 
                 // The menus are set up before settings load, so the loaded values land on views
                 // that already exist.
