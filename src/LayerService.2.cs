@@ -598,7 +598,7 @@ namespace PuyottoAnlyzer
                     // The side is saved as a sentinel X, because PositionLoad only compares it
                     // with half the width. The full width means right. 1 means left, and 0 is
                     // avoided because 0 reads back as "never saved".
-                    if (paramScaling.Gravity == (GravityFlags.End | GravityFlags.Top))
+                    if (paramScaling.Gravity != (GravityFlags.Start | GravityFlags.Top))
                     {
                         PositionSave("paramScaling", intHardwareWidth, paramScaling.Y);
                     }

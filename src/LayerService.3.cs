@@ -334,17 +334,18 @@ namespace PuyottoAnlyzer
             {
                 Button btnScale = (Button)overLayScaling.FindViewById(Resource.Id.btnSCale);
                 Button btnLayActiveSetting = (Button)overLayScaling.FindViewById(Resource.Id.btnLayActiveSetting);
-                Button btnLayLock = (Button)overLayScaling.FindViewById(Resource.Id.btnLayLock);
+                Button btnLayLock = (Button)overLayScaling.FindViewById(Resource.Id.btnLock);
                 Button btnLayPreset = (Button)overLayScaling.FindViewById(Resource.Id.btnLayPreset);
                 Button btnLayManualSave = (Button)overLayScaling.FindViewById(Resource.Id.btnLayManualSave);
 
                 if (overLayView.FindViewById(Resource.Id.overLayViewLayout).Visibility == ViewStates.Invisible)
                 {
-                    // Expanding shows the main layout and the settings, preset and manual-save
-                    // buttons, and relabels the scale button.
+                    // Expanding shows the main layout and the settings, lock, preset and
+                    // manual-save buttons, and relabels the scale button.
                     overLayView.FindViewById(Resource.Id.overLayViewLayout).Visibility = ViewStates.Visible;
                     btnScale.Text = "縮小";
                     btnLayActiveSetting.Visibility = ViewStates.Visible;
+                    btnLayLock.Visibility = ViewStates.Visible;
                     btnLayPreset.Visibility = ViewStates.Visible;
                     btnLayManualSave.Visibility = ViewStates.Visible;
                 }
@@ -356,8 +357,8 @@ namespace PuyottoAnlyzer
                     overLayView.FindViewById(Resource.Id.overLayViewLayout).Visibility = ViewStates.Invisible;
 
                     overLaySetting.FindViewById(Resource.Id.switchSetting).Visibility = ViewStates.Invisible;
-                    overLayLock.FindViewById(Resource.Id.overLayLayout).Visibility = ViewStates.Invisible;
-                    overLayChange.FindViewById(Resource.Id.overLayChangeLayout).Visibility = ViewStates.Invisible;
+                    overLayLock.FindViewById(Resource.Id.LLResultDisp).Visibility = ViewStates.Invisible;
+                    overLayChange.FindViewById(Resource.Id.LLResultItemArea).Visibility = ViewStates.Invisible;
                     overLayChangeMenu.FindViewById(Resource.Id.overLayChangeMenuLayout).Visibility = ViewStates.Invisible;
                     overLayPreset.FindViewById(Resource.Id.overLayPresetLayout).Visibility = ViewStates.Invisible;
                     overLayPuyoArea.FindViewById(Resource.Id.framePuyoArea).Visibility = ViewStates.Invisible;
@@ -394,12 +395,12 @@ namespace PuyottoAnlyzer
         {
             try
             {
-                Button btnLayLock = (Button)overLayScaling.FindViewById(Resource.Id.btnLayLock);
+                Button btnLayLock = (Button)overLayScaling.FindViewById(Resource.Id.btnLock);
 
-                if (overLayLock.FindViewById(Resource.Id.overLayLayout).Visibility == ViewStates.Invisible)
+                if (overLayLock.FindViewById(Resource.Id.LLResultDisp).Visibility == ViewStates.Invisible)
                 {
-                    overLayLock.FindViewById(Resource.Id.overLayLayout).Visibility = ViewStates.Visible;
-                    overLayChange.FindViewById(Resource.Id.overLayChangeLayout).Visibility = ViewStates.Invisible;
+                    overLayLock.FindViewById(Resource.Id.LLResultDisp).Visibility = ViewStates.Visible;
+                    overLayChange.FindViewById(Resource.Id.LLResultItemArea).Visibility = ViewStates.Invisible;
                     overLayChangeMenu.FindViewById(Resource.Id.overLayChangeMenuLayout).Visibility = ViewStates.Invisible;
                     overLayPreset.FindViewById(Resource.Id.overLayPresetLayout).Visibility = ViewStates.Invisible;
                     btnLayLock.Text = "Un\nLock";
@@ -407,7 +408,7 @@ namespace PuyottoAnlyzer
                 else
                 {
 
-                    overLayLock.FindViewById(Resource.Id.overLayLayout).Visibility = ViewStates.Invisible;
+                    overLayLock.FindViewById(Resource.Id.LLResultDisp).Visibility = ViewStates.Invisible;
                     btnLayLock.Text = "Lock";
                 }
 
@@ -457,7 +458,7 @@ namespace PuyottoAnlyzer
 
                 for (int j = 0; j < 6; j++)
                 {
-                    if (ResultView.PuyoPoints[i + (8 * j)].X - tmpHeight < intClickX && ResultView.PuyoPoints[i + (8 * j)].X + tmpHeight > intClickX && ResultView.PuyoPoints[i + (8 * j)].Y - tmpWidth < intClickY && ResultView.PuyoPoints[i + (8 * j)].Y + tmpWidth > intClickY)
+                    if (ResultView.PuyoPoints[i + (8 * j)].X - tmpWidth < intClickX && ResultView.PuyoPoints[i + (8 * j)].X + tmpWidth > intClickX && ResultView.PuyoPoints[i + (8 * j)].Y - tmpHeight < intClickY && ResultView.PuyoPoints[i + (8 * j)].Y + tmpHeight > intClickY)
                     {
                         // Each hit flips the flag, so a second tap on the same cell undoes the
                         // first.
@@ -486,16 +487,16 @@ namespace PuyottoAnlyzer
             {
                 Button btnLayActiveSetting = (Button)overLayScaling.FindViewById(Resource.Id.btnLayActiveSetting);
 
-                if (overLayChange.FindViewById(Resource.Id.overLayChangeLayout).Visibility == ViewStates.Invisible)
+                if (overLayChange.FindViewById(Resource.Id.LLResultItemArea).Visibility == ViewStates.Invisible)
                 {
-                    overLayChange.FindViewById(Resource.Id.overLayChangeLayout).Visibility = ViewStates.Visible;
+                    overLayChange.FindViewById(Resource.Id.LLResultItemArea).Visibility = ViewStates.Visible;
                     overLayChangeMenu.FindViewById(Resource.Id.overLayChangeMenuLayout).Visibility = ViewStates.Visible;
-                    overLayLock.FindViewById(Resource.Id.overLayLayout).Visibility = ViewStates.Invisible;
+                    overLayLock.FindViewById(Resource.Id.LLResultDisp).Visibility = ViewStates.Invisible;
                     overLayPreset.FindViewById(Resource.Id.overLayPresetLayout).Visibility = ViewStates.Invisible;
                 }
                 else
                 {
-                    overLayChange.FindViewById(Resource.Id.overLayChangeLayout).Visibility = ViewStates.Invisible;
+                    overLayChange.FindViewById(Resource.Id.LLResultItemArea).Visibility = ViewStates.Invisible;
                     overLayChangeMenu.FindViewById(Resource.Id.overLayChangeMenuLayout).Visibility = ViewStates.Invisible;
                 }
 
@@ -543,7 +544,7 @@ namespace PuyottoAnlyzer
             {
                 for (int j = 0; j < 6; j++)
                 {
-                    if (ResultView.PuyoPoints[i + (8 * j)].X - tmpHeight < intClickX && ResultView.PuyoPoints[i + (8 * j)].X + tmpHeight > intClickX && ResultView.PuyoPoints[i + (8 * j)].Y - tmpWidth < intClickY && ResultView.PuyoPoints[i + (8 * j)].Y + tmpWidth > intClickY)
+                    if (ResultView.PuyoPoints[i + (8 * j)].X - tmpWidth < intClickX && ResultView.PuyoPoints[i + (8 * j)].X + tmpWidth > intClickX && ResultView.PuyoPoints[i + (8 * j)].Y - tmpHeight < intClickY && ResultView.PuyoPoints[i + (8 * j)].Y + tmpHeight > intClickY)
                     {
                         switch (intChangeMode)
                         {
@@ -577,7 +578,7 @@ namespace PuyottoAnlyzer
                 }
                 // Next-piece cells are tested inside the outer loop with the same i, so
                 // NextPuyoPoints indices 0 to 7 are each checked once per tap.
-                if (ResultView.NextPuyoPoints[i].X - tmpHeight_Next < intClickX && ResultView.NextPuyoPoints[i].X + tmpHeight_Next > intClickX && ResultView.NextPuyoPoints[i].Y - tmpWidth_Next < intClickY && ResultView.NextPuyoPoints[i].Y + tmpWidth_Next > intClickY)
+                if (ResultView.NextPuyoPoints[i].X - tmpWidth_Next < intClickX && ResultView.NextPuyoPoints[i].X + tmpWidth_Next > intClickX && ResultView.NextPuyoPoints[i].Y - tmpHeight_Next < intClickY && ResultView.NextPuyoPoints[i].Y + tmpHeight_Next > intClickY)
                 {
                     switch (intChangeMode)
                     {
@@ -609,8 +610,8 @@ namespace PuyottoAnlyzer
                 if (overLayPreset.FindViewById(Resource.Id.overLayPresetLayout).Visibility == ViewStates.Invisible)
                 {
                     overLayPreset.FindViewById(Resource.Id.overLayPresetLayout).Visibility = ViewStates.Visible;
-                    overLayLock.FindViewById(Resource.Id.overLayLayout).Visibility = ViewStates.Invisible;
-                    overLayChange.FindViewById(Resource.Id.overLayChangeLayout).Visibility = ViewStates.Invisible;
+                    overLayLock.FindViewById(Resource.Id.LLResultDisp).Visibility = ViewStates.Invisible;
+                    overLayChange.FindViewById(Resource.Id.LLResultItemArea).Visibility = ViewStates.Invisible;
                     overLayChangeMenu.FindViewById(Resource.Id.overLayChangeMenuLayout).Visibility = ViewStates.Invisible;
                     overLayPuyoArea.FindViewById(Resource.Id.framePuyoArea).Visibility = ViewStates.Invisible;
                     overLayTraceNumArea.FindViewById(Resource.Id.frameTraceNumArea).Visibility = ViewStates.Invisible;
@@ -674,7 +675,7 @@ namespace PuyottoAnlyzer
                     int dy = (int)e.Event.RawY - _oy;
                     paramChangeMenu.X = paramChangeMenu.X + dx;
                     paramChangeMenu.Y = paramChangeMenu.Y + dy;
-                    windowManager.UpdateViewLayout(changeMenuLayout, paramChangeMenu);
+                    windowManager.UpdateViewLayout(overLayChangeMenu, paramChangeMenu);
                     break;
                 case MotionEventActions.Down:
                     break;
