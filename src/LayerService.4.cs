@@ -249,7 +249,7 @@ namespace PuyottoAnlyzer
                     // UIThread に処理を投げるハンドラ
                     Java.Lang.Runnable runnable = new Java.Lang.Runnable(() =>
                     {
-                        Chip chip_hearteffect_arrange = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chip_hearteffect_arrange);
+                        Chip chip_hearteffect_arrange = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chipH);
                         chip_hearteffect_arrange.Checked = false;
                         chip_hearteffect_arrange.Enabled = false;
                     });
@@ -268,7 +268,7 @@ namespace PuyottoAnlyzer
                     // UIThread に処理を投げるハンドラ
                     Java.Lang.Runnable runnable = new Java.Lang.Runnable(() =>
                     {
-                        Chip chip_noteffect_arrange = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chip_noteffect_arrange);
+                        Chip chip_noteffect_arrange = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chipNH);
                         chip_noteffect_arrange.Checked = false;
                         chip_noteffect_arrange.Enabled = false; });
                     h.Post(runnable);
@@ -282,7 +282,7 @@ namespace PuyottoAnlyzer
                     // UIThread に処理を投げるハンドラ
                     Java.Lang.Runnable runnable = new Java.Lang.Runnable(() =>
                     {
-                        Chip chip_prizm_arrange = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chip_prizm_arrange);
+                        Chip chip_prizm_arrange = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chipP);
                         chip_prizm_arrange.Checked = false;
                         chip_prizm_arrange.Enabled = false;
                     });
@@ -297,7 +297,7 @@ namespace PuyottoAnlyzer
                     // UIThread に処理を投げるハンドラ
                     Java.Lang.Runnable runnable = new Java.Lang.Runnable(() =>
                     {
-                        Chip chip_chancepuyo_arrange = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chip_chancepuyo_arrange);
+                        Chip chip_chancepuyo_arrange = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chipC);
                         chip_chancepuyo_arrange.Checked = false;
                         chip_chancepuyo_arrange.Enabled = false;
                     });
@@ -317,15 +317,15 @@ namespace PuyottoAnlyzer
                         // UIThread に処理を投げるハンドラ
                         Java.Lang.Runnable runnable = new Java.Lang.Runnable(() =>
                         {
-                            Chip chip_noeffect_nonazori = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chip_noeffect_nonazori);
+                            Chip chip_noeffect_nonazori = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chipNN);
                             chip_noeffect_nonazori.Checked = false;
                             chip_noeffect_nonazori.Enabled = false;
 
-                            Chip chip_prizm_nonazori = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chip_prizm_nonazori);
+                            Chip chip_prizm_nonazori = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chipNPN);
                             chip_prizm_nonazori.Checked = false;
                             chip_prizm_nonazori.Enabled = false;
 
-                            Chip chip_chancepuyo_nonazori = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chip_chancepuyo_nonazori);
+                            Chip chip_chancepuyo_nonazori = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chipNCN);
                             chip_chancepuyo_nonazori.Checked = false;
                             chip_chancepuyo_nonazori.Enabled = false;
                         });
@@ -343,7 +343,7 @@ namespace PuyottoAnlyzer
                     // UIThread に処理を投げるハンドラ
                     Java.Lang.Runnable runnable = new Java.Lang.Runnable(() =>
                     {
-                        Chip chip_ojamapuyo_arrange = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chip_ojamapuyo_arrange);
+                        Chip chip_ojamapuyo_arrange = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chipO);
                         chip_ojamapuyo_arrange.Checked = false;
                         chip_ojamapuyo_arrange.Enabled = false;
                     });
@@ -352,12 +352,12 @@ namespace PuyottoAnlyzer
                     blExpFlag = true;
                 }
                 viewExpDate = pref.GetString("NazoriExpDate", mSimpleDateFormat.Format(mCalendar.Time));
-                if (!blSubs && ResultView.blNazorikesiAuto == true && now.CompareTo(mSimpleDateFormat.Parse(viewExpDate)) > 0)
+                if (!blSubs && blNazorikesiAutoNinshikiMode == true && now.CompareTo(mSimpleDateFormat.Parse(viewExpDate)) > 0)
                 {
                     // UIThread に処理を投げるハンドラ
                     Java.Lang.Runnable runnable = new Java.Lang.Runnable(() =>
                     {
-                        Chip chip_nazoriauto_nonazori = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chip_nazoriauto_nonazori);
+                        Chip chip_nazoriauto_nonazori = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chipAns);
                         chip_nazoriauto_nonazori.Checked = false;
                         chip_nazoriauto_nonazori.Enabled = false;
                     });
@@ -371,7 +371,7 @@ namespace PuyottoAnlyzer
                     // UIThread に処理を投げるハンドラ
                     Java.Lang.Runnable runnable = new Java.Lang.Runnable(() =>
                     {
-                        Chip chip_auto_any = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chip_auto_any);
+                        Chip chip_auto_any = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chipRT);
                         chip_auto_any.Checked = false;
                         chip_auto_any.Enabled = false;
                     });
@@ -385,7 +385,7 @@ namespace PuyottoAnlyzer
                     // UIThread に処理を投げるハンドラ
                     Java.Lang.Runnable runnable = new Java.Lang.Runnable(() =>
                     {
-                        Chip chip_nazorisupport_any = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chip_nazorisupport_any);
+                        Chip chip_nazorisupport_any = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chipSpA);
                         chip_nazorisupport_any.Checked = false;
                         chip_nazorisupport_any.Enabled = false;
                     });
@@ -395,17 +395,17 @@ namespace PuyottoAnlyzer
                 }
                 viewExpDate = pref.GetString("NurikaeSupportModeExpDate", mSimpleDateFormat.Format(mCalendar.Time));
                 // Here the mode flag is cleared inside the posted runnable, not on the calling
-                // thread, so it stays true until h runs the runnable. Expiry also checks the
-                // box_nomal button and disables both on and off buttons.
+                // thread, so it stays true until h runs the runnable. Expiry also checks the normal
+                // search-mode button and disables both recolour-mode buttons.
                 if (!blSubs && NazoriAnalyzeAI.blNurikaeSupportMode == true && now.CompareTo(mSimpleDateFormat.Parse(viewExpDate)) > 0)
                 {
                     // UIThread に処理を投げるハンドラ
                     Java.Lang.Runnable runnable = new Java.Lang.Runnable(() =>
                     {
                         NazoriAnalyzeAI.blNurikaeSupportMode = false;
-                        overLaySetting.FindViewById<MaterialButton>(Resource.Id.box_nomal).Checked = true;
-                        MaterialButton button_nurikaeoff = overLaySetting.FindViewById<MaterialButton>(Resource.Id.button_nurikaeoff);
-                        MaterialButton button_nurikaeon = overLaySetting.FindViewById<MaterialButton>(Resource.Id.button_nurikaeon);
+                        overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPuyopuyoSKYModeChance).Checked = true;
+                        MaterialButton button_nurikaeoff = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnSummonersWarModeChance);
+                        MaterialButton button_nurikaeon = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnGourmetModeChance);
                         button_nurikaeoff.Enabled = false;
                         button_nurikaeon.Enabled = false;
                     });
@@ -421,7 +421,7 @@ namespace PuyottoAnlyzer
                     // UIThread に処理を投げるハンドラ
                     Java.Lang.Runnable runnable = new Java.Lang.Runnable(() =>
                     {
-                        Chip chip_doujimark_arrange = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chip_doujimark_arrange);
+                        Chip chip_doujimark_arrange = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chipDA);
                         chip_doujimark_arrange.Checked = false;
                         chip_doujimark_arrange.Enabled = false;
                     });
@@ -436,7 +436,7 @@ namespace PuyottoAnlyzer
                     // UIThread に処理を投げるハンドラ
                     Java.Lang.Runnable runnable = new Java.Lang.Runnable(() =>
                     {
-                        Chip chip_1ren_arrange = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chip_1ren_arrange);
+                        Chip chip_1ren_arrange = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chip1);
                         chip_1ren_arrange.Checked = false;
                         chip_1ren_arrange.Enabled = false;
                     });
