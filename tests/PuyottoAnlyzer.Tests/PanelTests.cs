@@ -1,0 +1,234 @@
+using Android.App;
+using Android.Content;
+using Android.Graphics;
+using Android.Media.Projection;
+using Android.Views;
+using Android.Widget;
+using Google.Android.Material.Chip;
+using StandIn;
+using Xunit;
+
+namespace PuyottoAnlyzer.Tests
+{
+    /// <summary>The overlay's panels (issue 6), with LayerService started as the home page starts it.</summary>
+    public class PanelTests : PhoneTest
+    {
+        // Centres of field cell (x, y) on the synthetic board: x = 92 + 128x, y = Rows[y].
+        private static readonly int[] Rows = { 1436, 1556, 1677, 1798, 1918, 2039 };
+
+        // A full board with many chains (rows top to bottom), and its next row.
+        private static readonly int[] Board =
+        {
+            2,3,4,5,2,3,4,5,
+            1,4,5,2,3,4,5,2,
+            1,5,2,3,4,5,2,3,
+            3,1,3,4,5,2,3,4,
+            1,4,5,2,3,4,5,2,
+            1,5,2,3,4,5,2,3,
+        };
+        private static readonly int[] Next = { 2, 3, 4, 5, 2, 3, 4, 5 };
+
+        public PanelTests()
+        {
+            // Statics outlive a service, as in one process; the home page sets these before the start.
+            LayerService.blHeartDelMode = LayerService.blOjamaPuyoDelMode = LayerService.blNazorikesiAutoNinshikiMode = LayerService.blOneChainMode = false;
+            NazoriAnalyzeAI.blHeartDelMode = NazoriAnalyzeAI.blOjamaPuyoDelMode = NazoriAnalyzeAI.blOneChainMode = NazoriAnalyzeAI.blNurikaeSupportMode = false;
+            NazoriAnalyzeAI.intMode = 0;
+            NazoriAnalyzeAI.strDeleteMethod = "hitofude";
+            ResultView.blNazorikesiAuto = false;
+            ResultView.NotDelPuyoPoints = new bool[48];
+            ResultView.ChangePuyoColors = new int[48];
+            ResultView.ChangeNextPuyoColors = new int[8];
+            LayerService.m_strNazoriNinshikiMethod = "pattern1";
+            LayerService.m_strScreenShotSave = "false";
+        }
+
+        /// <summary>Starts LayerService with the intent Fragment_Home builds and the consent the capture prompt returns.</summary>
+        private static void StartOverlay(int hoursAgo = 0)
+        {
+            Phone.OverlayPermission = true;
+            Phone.Run(() =>
+            {
+                var context = Application.Context;
+                var intent = new Intent(context, typeof(LayerService));
+                intent.AddFlags(ActivityFlags.NewTask);
+                intent.PutExtra("request", "start_service_normal");
+                intent.PutExtra("DensityDpi", (int)context.Resources.DisplayMetrics.DensityDpi);
+                intent.PutExtra("blSubs", ViewModelMain.blSubs);
+                var start = Java.Util.Calendar.GetInstance(new Java.Util.Locale("ja", "JP", "JP"));
+                start.Add(Java.Util.CalendarField.Hour, -hoursAgo);
+                intent.PutExtra("StartDateTime", new Java.Text.SimpleDateFormat("yyyy/MM/dd HH:mm:ss", new Java.Util.Locale("ja", "JP", "JP")).Format(start.Time));
+                intent.PutExtra("data", new Intent(MediaProjectionManager.ActionScreenCapture).PutExtra(Phone.ConsentExtra, true));
+                context.StartForegroundService(intent);
+            });
+            Phone.Idle();
+        }
+
+        /// <summary>The synthetic board of notes/analysis-core.md §2.7 on the display.</summary>
+        private static void ShowBoard()
+        {
+            Color[] colours = { Color.Black, Color.Rgb(230, 40, 30), Color.Rgb(30, 150, 230), Color.Rgb(40, 200, 60), Color.Rgb(230, 200, 30), Color.Rgb(150, 40, 220) };
+            var b = Bitmap.CreateBitmap(1080, 2400, Bitmap.Config.Argb8888);
+            void Disc(int cx, int cy, int r, Color c)
+            {
+                for (int y = cy - r; y <= cy + r; y++)
+                    for (int x = cx - r; x <= cx + r; x++)
+                        if ((x - cx) * (x - cx) + (y - cy) * (y - cy) <= r * r) b.SetPixel(x, y, c);
+            }
+            for (int y = 1312; y <= 2104; y++)
+                for (int x = 24; x <= 1056; x++) b.SetPixel(x, y, x < 28 || x > 1052 || y < 1316 || y > 2100 ? Color.White : Color.Rgb(185, 210, 205));
+            for (int i = 0; i < 48; i++) Disc(92 + 128 * (i % 8), Rows[i / 8], 52, colours[Board[i]]);
+            for (int i = 0; i < 8; i++) Disc(92 + 128 * i, 1345, 24, colours[Next[i]]);
+            Phone.Run(() => Phone.SetScreen(b));
+        }
+
+        private static void Until(Func<bool> done)
+        {
+            for (int i = 0; i < 600 && !Phone.Run(done); i++) Phone.Wait(50);
+            Assert.True(Phone.Run(done));
+        }
+
+        private static bool ToastShown(string text) => Phone.Windows.Any(w => w.Root.LayoutName == "toast_anywhere" && w.Root.FindViewById<TextView>(Resource.Id.AnyText).Text == text);
+
+        /// <summary>Calibrates on the board with 読込 and runs one analysis with 解析.</summary>
+        private static List<System.Drawing.Point> CalibrateAndAnalyse()
+        {
+            Do("tap fab_setting", "tap btnSave");
+            Until(() => LayerService.intAverageColor != 0 && ToastShown("ぷよエリアを保存しました。設定値の保存は【読込】から【プリセット保存】を利用してください。"));
+            return Analyse();
+        }
+
+        private static List<System.Drawing.Point> Analyse()
+        {
+            Do("tap fab_camera");
+            Until(() => LayerService.resultView.BestNode != null);
+            return LayerService.resultView.BestNode.DeletePuyoPointOrder;
+        }
+
+        [Fact]
+        public void SettingsPanelSetsTheSearchAndResetPutsItBack()
+        {
+            NazoriAnalyzeAI.blNurikaeSupportMode = true;
+            StartOverlay();
+            Do("tap fab_setting", "tap swi2", "tap btnOptions", "set NazorikeshiNumPicker 8", "tap btnPriorityMiddle", "set threadNumPicker 3",
+               "tap btnGourmetModeChance", "tap nurikaeswi1", "tap nurikaeswi3");
+
+            Assert.False(LayerService.DispStates[2]);
+            Assert.Equal(("8", 2, 2000, 2), (LayerService.strMaxNazori, LayerService.intYusen, NazoriAnalyzeAI.BEAM_BAND, NazoriAnalyzeAI.intMode));
+            Assert.Equal(new[] { false, true }, new[] { LayerService.DispStatesNurikae[1], LayerService.DispStatesNurikae[3] });
+            Assert.False(LayerService.overLaySetting.FindViewById<CompoundButton>(Resource.Id.nurikaeswi1).Checked);
+
+            Do("tap btnDesginReset");
+            Assert.True(LayerService.DispStates[2]);
+            Assert.True(LayerService.overLaySetting.FindViewById<CompoundButton>(Resource.Id.swi2).Checked);
+            Assert.Equal("5", LayerService.strMaxNazori);
+        }
+
+        [Fact]
+        public void ChosenPresetRestoresItsSwitchesAndBoardArea()
+        {
+            StartOverlay();
+            Do("tap fab_preset", "tap rdbPreset2", "tap fab_setting", "tap btnSaveManual", "tap btnUp", "tap btnDecide", "tap swi3", "tap btnPresetSave");
+            var saved = new Rect(ResultView.rctPuyoArea);
+            Assert.Equal(1573, saved.Top);
+
+            Do("tap rdbPreset1");
+            Assert.True(LayerService.DispStates[3]);
+            Assert.Equal(1574, ResultView.rctPuyoArea.Top);
+
+            Do("tap rdbPreset2");
+            Assert.False(LayerService.DispStates[3]);
+            Assert.False(LayerService.overLaySetting.FindViewById<CompoundButton>(Resource.Id.swi3).Checked);
+            Assert.Equal((saved.Left, saved.Top, saved.Right, saved.Bottom), (ResultView.rctPuyoArea.Left, ResultView.rctPuyoArea.Top, ResultView.rctPuyoArea.Right, ResultView.rctPuyoArea.Bottom));
+            Assert.Equal(saved.Top + 31, ResultView.NextPuyoPoints[0].Y);
+        }
+
+        [Fact]
+        public void ManualFramesAreDraggedDecidedAndSavedAsTheAreas()
+        {
+            StartOverlay();
+            Do("tap fab_setting", "tap btnSaveManual",
+               "touch overlay_puyo_area/tvPosition 500 1600 500 1500 500 1500",
+               "touch overlay_trace_num_area/tvPosition 350 40 360 100 360 100",
+               "tap btnSizeOne", "tap btnNext", "tap btnLeft", "tap btnDecide", "tap btnManualSave");
+            Until(() => ToastShown("ぷよエリアを保存しました。設定値の保存は【読込】から【プリセット保存】を利用してください。"));
+
+            var pref = Application.Context.GetSharedPreferences("pref", FileCreationMode.Private);
+            Assert.Equal((0, 1474, 1079, 1474 + 1079 * 49 / 64), (pref.GetInt("PuyoAreaLeft", -1), pref.GetInt("PuyoAreaTop", -1), pref.GetInt("PuyoAreaRight", -1), pref.GetInt("PuyoAreaBottom", -1)));
+            Assert.Equal(79, pref.GetInt("TraceNumAreaTop", -1));
+            Assert.False(LayerService.overLayPuyoArea.FindViewById<View>(Resource.Id.framePuyoArea).IsShown);
+            Assert.False(LayerService.overLayManualSave.FindViewById<View>(Resource.Id.overLayManualSaveLayout).IsShown);
+        }
+
+        [Fact]
+        public void LockedCellIsNeverInTheNextRoute()
+        {
+            StartOverlay();
+            ShowBoard();
+            var cell = CalibrateAndAnalyse()[0];
+
+            Do("tap fab_lock", $"touch resizeLinearLayout {92 + 128 * cell.X} {Rows[cell.Y]}");
+            Assert.True(ResultView.NotDelPuyoPoints[cell.X + 8 * cell.Y]);
+
+            Assert.DoesNotContain(cell, Analyse());
+        }
+
+        [Fact]
+        public void ChangedColourIsUsedByTheNextAnalysisAndChipsFollowTheUnlockedModes()
+        {
+            LayerService.blOneChainMode = true;
+            StartOverlay();
+            ShowBoard();
+            CalibrateAndAnalyse();
+
+            // 60 px right of cell 0's centre: inside half the column pitch (64), outside half the row pitch (60).
+            Do("tap fab_change", "tap rb4", "tap rbG", "touch changeLinearLayout 152 1436", "tap rb2", "tap chip1");
+            Assert.Equal(5, ResultView.ChangePuyoColors[0]);
+            Assert.True(NazoriAnalyzeAI.blOneChainMode);
+            Assert.False(LayerService.overLayChangeMenu.FindViewById<Chip>(Resource.Id.chipH).Enabled);
+
+            Analyse();
+            Assert.Equal(5, LayerService.resultView.PuyoColors[0]);
+        }
+
+        [Fact]
+        public void PanelsCollapseDragAndComeBackWhereTheyWereAtTheNextStart()
+        {
+            Launch();
+            Do("nav item3", "set ResumeChkPreferenceKey true");
+            StartOverlay();
+            Do("tap fab_save", "tap fab_save",
+               "touch img_move 100 100 100 200 100 200",
+               "touch btn_move_view 1000 500 1000 600 1000 600",
+               "tap fab_change", "touch changeMenu 500 500 520 560 520 560");
+            Assert.True(LayerService.overLayScaling.FindViewById<View>(Resource.Id.btnLock).IsShown);
+            Assert.Equal(435, Phone.Windows.Single(w => w.Root == LayerService.overLayChangeMenu).Params.Y);
+
+            Do("tap fab_close");
+            StartOverlay();
+            var main = Phone.Windows.Single(w => w.Root.LayoutName == "overlay_main").Params;
+            var scaling = Phone.Windows.Single(w => w.Root.LayoutName == "overlay_scaling").Params;
+            Assert.Equal((250, 580, GravityFlags.End | GravityFlags.Top), (main.Y, scaling.Y, scaling.Gravity));
+        }
+
+        [Fact]
+        public void ExpiredModesTurnOffAfterAnAnalysisAnHourAfterStart()
+        {
+            var rewarded = Application.Context.GetSharedPreferences("Rewarded", FileCreationMode.Private).Edit();
+            rewarded.PutString("HeartDelModeExpDate", "2000/01/01 00:00:00").PutString("NazoriExpDate", "2000/01/01 00:00:00").PutString("OjamaDelModeExpDate", "2999/01/01 00:00:00").Commit();
+            LayerService.blHeartDelMode = LayerService.blNazorikesiAutoNinshikiMode = LayerService.blOjamaPuyoDelMode = true;
+            NazoriAnalyzeAI.blHeartDelMode = NazoriAnalyzeAI.blOjamaPuyoDelMode = true;
+            StartOverlay(hoursAgo: 2);
+            var menu = LayerService.overLayChangeMenu;
+            Assert.True(menu.FindViewById<Chip>(Resource.Id.chipH).Checked && menu.FindViewById<Chip>(Resource.Id.chipAns).Enabled);
+
+            Do("tap fab_setting", "longtap btnSaveManual");
+            Until(() => !menu.FindViewById<Chip>(Resource.Id.chipH).Enabled);
+
+            Assert.False(menu.FindViewById<Chip>(Resource.Id.chipH).Checked || NazoriAnalyzeAI.blHeartDelMode || LayerService.blHeartDelMode);
+            Assert.False(menu.FindViewById<Chip>(Resource.Id.chipAns).Enabled || LayerService.blNazorikesiAutoNinshikiMode);
+            Assert.True(menu.FindViewById<Chip>(Resource.Id.chipO).Checked && menu.FindViewById<Chip>(Resource.Id.chipO).Enabled && NazoriAnalyzeAI.blOjamaPuyoDelMode);
+            Until(() => ToastShown("有効期限が切れて使用できなくなったモードがあります。"));
+        }
+    }
+}
