@@ -40,26 +40,26 @@ namespace PuyottoAnlyzer
             // turns any failure into a toast instead of an exception.
             try
             {
-                MaterialSwitch blRed = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtRed);
-                MaterialSwitch blBlue = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtBlue);
-                MaterialSwitch blGreen = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtGreen);
-                MaterialSwitch blYellow = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtYellow);
-                MaterialSwitch blViolet = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtViolet);
-                MaterialSwitch blHeart = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtHeart);
-                MaterialSwitch blCrystal = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtCrystal);
-                MaterialSwitch blOjama = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtOjama);
-                MaterialSwitch blKata = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swtKata);
-                NumberPicker nspPuyoShurui = overLaySetting.FindViewById<NumberPicker>(Resource.Id.spnPuyoShurui);
-                NumberPicker npcMaxNazori = overLaySetting.FindViewById<NumberPicker>(Resource.Id.npcMaxNazori);
-                NumberPicker npcRensaColor = overLaySetting.FindViewById<NumberPicker>(Resource.Id.npcRensaColor);
-                NumberPicker npcRensaKeisu = overLaySetting.FindViewById<NumberPicker>(Resource.Id.npcRensaKeisu);
-                NumberPicker npcDoujiKeisu = overLaySetting.FindViewById<NumberPicker>(Resource.Id.npcDoujiKeisu);
-                MaterialButton btnColorPriOn = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnColorPriOn);
-                MaterialButton btnColorPriOns = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnColorPriOns);
-                MaterialButton btnColorPriA = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnColorPriA);
-                CheckBox cbxAllDel = overLaySetting.FindViewById<CheckBox>(Resource.Id.cbxAllDel);
-                NumberPicker nspLevel = overLaySetting.FindViewById<NumberPicker>(Resource.Id.nspLevel);
-                NumberPicker nspParallel = overLaySetting.FindViewById<NumberPicker>(Resource.Id.nspParallel);
+                MaterialSwitch blRed = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi1);
+                MaterialSwitch blBlue = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi2);
+                MaterialSwitch blGreen = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi3);
+                MaterialSwitch blYellow = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi4);
+                MaterialSwitch blViolet = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi5);
+                MaterialSwitch blHeart = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi6);
+                MaterialSwitch blCrystal = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi7);
+                MaterialSwitch blOjama = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi8);
+                MaterialSwitch blKata = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.swi9);
+                NumberPicker nspPuyoShurui = overLaySetting.FindViewById<NumberPicker>(Resource.Id.PuyoPicker1);
+                NumberPicker npcMaxNazori = overLaySetting.FindViewById<NumberPicker>(Resource.Id.NazorikeshiNumPicker);
+                NumberPicker npcRensaColor = overLaySetting.FindViewById<NumberPicker>(Resource.Id.RensaColorPicker);
+                NumberPicker npcRensaKeisu = overLaySetting.FindViewById<NumberPicker>(Resource.Id.rensaKeisuPicker);
+                NumberPicker npcDoujiKeisu = overLaySetting.FindViewById<NumberPicker>(Resource.Id.doujiKeisuPicker);
+                MaterialButton btnColorPriOn = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityHiEn);
+                MaterialButton btnColorPriOns = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityLowSonData);
+                MaterialButton btnColorPriA = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityMiddle);
+                CheckBox cbxAllDel = overLaySetting.FindViewById<CheckBox>(Resource.Id.chkAllDel);
+                NumberPicker nspLevel = overLaySetting.FindViewById<NumberPicker>(Resource.Id.threadNumPicker);
+                NumberPicker nspParallel = overLaySetting.FindViewById<NumberPicker>(Resource.Id.numberPickerThreadMax);
 
                 // Only the switch widgets are set here; DispStates is not written directly, so any
                 // change to the flags depends on whatever reacts to the switches.
@@ -272,12 +272,12 @@ namespace PuyottoAnlyzer
                     blOjama.Checked = pref.GetBoolean("sOjama", true);
                     blKata.Checked = pref.GetBoolean("sKata", true);
                     // The piece type is stored as "number:label". A bare "1" is swapped for the
-                    // first entry of the puyoshurui resource array before parsing, so it still
+                    // first entry of the PuyoShuruis resource array before parsing, so it still
                     // gets a label.
                     strPuyoShurui = pref.GetString("spnPuyoShurui", "1:グミ");
                     if (strPuyoShurui == "1")
                     {
-                        strPuyoShurui = this.Resources.GetStringArray(Resource.Array.puyoshurui)[0];
+                        strPuyoShurui = this.Resources.GetStringArray(Resource.Array.PuyoShuruis)[0];
                     }
                     // Only the number before the colon is used, and the picker receives it minus
                     // one. A stored "3:label" therefore sets the picker to 2. A value with no
@@ -598,7 +598,7 @@ namespace PuyottoAnlyzer
                     // The side is saved as a sentinel X, because PositionLoad only compares it
                     // with half the width. The full width means right. 1 means left, and 0 is
                     // avoided because 0 reads back as "never saved".
-                    if (paramScaling.Gravity == (GravityFlags.End | GravityFlags.Top))
+                    if (paramScaling.Gravity != (GravityFlags.Start | GravityFlags.Top))
                     {
                         PositionSave("paramScaling", intHardwareWidth, paramScaling.Y);
                     }
@@ -987,31 +987,31 @@ namespace PuyottoAnlyzer
                 //認識ゆるゆる対応
                 ClearDisplay();
                 
-                // The board-area overlay's visibility decides which way manual adjustment is
-                // toggled. The button, the board-area overlay and the trace-number overlay are
-                // shown or hidden together.
-                if (overLayPuyoArea.FindViewById(Resource.Id.LzyPuyoArea).Visibility == ViewStates.Invisible)
+                // The board frame's visibility decides which way manual adjustment is toggled. The
+                // manual-save panel, the board frame and the trace-number frame are shown or
+                // hidden together.
+                if (overLayPuyoArea.FindViewById(Resource.Id.framePuyoArea).Visibility == ViewStates.Invisible)
                 {
                     
                     //表示時は設定たたむ
                     overLaySetting.FindViewById<LinearLayout>(Resource.Id.lnrSetting).Visibility = ViewStates.Invisible;
-                    //ﾏﾆｭｱﾙ保存ボタン表示
-                    overLayManualSave.FindViewById<Button>(Resource.Id.btnManualSave).Visibility = ViewStates.Visible;
-                    // Both area overlays become visible so the user can adjust them by touch, and
-                    // the settings panel is collapsed first so it does not cover them.
-                    overLayPuyoArea.FindViewById(Resource.Id.LzyPuyoArea).Visibility = ViewStates.Visible;
-                    overLayTraceNumArea.FindViewById(Resource.Id.LzyTraceNumArea).Visibility = ViewStates.Visible;
+                    //ﾏﾆｭｱﾙ保存画面表示
+                    overLayManualSave.FindViewById(Resource.Id.overLayManualSaveLayout).Visibility = ViewStates.Visible;
+                    // Both frames become visible so the user can adjust them by touch, and the
+                    // settings panel is collapsed first so it does not cover them.
+                    overLayPuyoArea.FindViewById(Resource.Id.framePuyoArea).Visibility = ViewStates.Visible;
+                    overLayTraceNumArea.FindViewById(Resource.Id.frameTraceNumArea).Visibility = ViewStates.Visible;
                     ToastAnywhere("タッチして調整します。");
                 }
                 else
                 {
-                    //ﾏﾆｭｱﾙ保存ボタン非表示
-                    overLayManualSave.FindViewById<Button>(Resource.Id.btnManualSave).Visibility = ViewStates.Invisible;
+                    //ﾏﾆｭｱﾙ保存画面非表示
+                    overLayManualSave.FindViewById(Resource.Id.overLayManualSaveLayout).Visibility = ViewStates.Invisible;
 
-                    // Leaving adjustment hides the save button and both area overlays, but the
-                    // settings panel is not reopened.
-                    overLayPuyoArea.FindViewById(Resource.Id.LzyPuyoArea).Visibility = ViewStates.Invisible;
-                    overLayTraceNumArea.FindViewById(Resource.Id.LzyTraceNumArea).Visibility = ViewStates.Invisible;
+                    // Leaving adjustment hides the panel and both frames, but the settings panel is
+                    // not reopened.
+                    overLayPuyoArea.FindViewById(Resource.Id.framePuyoArea).Visibility = ViewStates.Invisible;
+                    overLayTraceNumArea.FindViewById(Resource.Id.frameTraceNumArea).Visibility = ViewStates.Invisible;
                 }
                 // Only the board-area window gets its layout params re-applied after the toggle.
                 windowManager.UpdateViewLayout(overLayPuyoArea, paramPuyoArea);

@@ -2,11 +2,11 @@
  * Sets up three parts of the floating overlay: seven recolour switches kept to at most one on, a
  * preset panel whose six radio buttons are split across two radio groups, and a manual-save panel
  * with four direction buttons and two toggle groups. Each setup method looks up its views once,
- * starts its panel invisible, and attaches lambdas that capture those views. Choosing a preset
- * passes one of the keys pref to pref6 to SettingLoad and then calls ParamSetting(1) and
- * UpdateWindowManager(1). Save passes the checked preset's key to SettingSave. In the manual-save
- * panel the toggle groups only change the labels and visibility of the direction buttons, and each
- * direction button always sends the same word to ManualSavePanelMove.
+ * attaches lambdas that capture those views. Choosing a preset passes one of the keys pref to
+ * pref6 to SettingLoad and AreaLoad and then calls ParamSetting(1) and UpdateWindowManager(1). Save
+ * passes the checked preset's key to SettingSave. In the manual-save panel the toggle groups change
+ * the labels and visibility of the direction buttons, ManualSavePanelMove reads their checked
+ * buttons, and each direction button always sends the same word to it.
  */
 using Android;
 using Android.Annotations;
@@ -46,20 +46,18 @@ namespace PuyottoAnlyzer
         /// <param name="blChecked">変更後のチェック状態</param>
         private void ChangeNurikaeColor(int NurikaeColor, bool blChecked)
         {
-            // The switches are looked up on every call, not cached. If an id is missing from
-            // overLaySetting, FindViewById returns null and the assignments below throw, and
-            // nothing in this method catches that.
-            MaterialSwitch swcRE = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.switch_RE);
-            MaterialSwitch swcCY = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.switch_CY);
-            MaterialSwitch swcBG = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.switch_BG);
-            MaterialSwitch swcGE = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.switch_GE);
-            MaterialSwitch swcMA = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.switch_MA);
-            MaterialSwitch swcWH = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.switch_WH);
-            MaterialSwitch swcYE = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.switch_YE);
+            // The switches are looked up on every call, not cached.
+            MaterialSwitch swcRE = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.nurikaeswi1);
+            MaterialSwitch swcCY = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.nurikaeswi2);
+            MaterialSwitch swcBG = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.nurikaeswi3);
+            MaterialSwitch swcGE = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.nurikaeswi4);
+            MaterialSwitch swcMA = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.nurikaeswi5);
+            MaterialSwitch swcWH = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.nurikaeswi6);
+            MaterialSwitch swcYE = overLaySetting.FindViewById<MaterialSwitch>(Resource.Id.nurikaeswi7);
 
-            // The codes map 1 to RE, 2 to CY, 3 to BG, 4 to GE, 5 to MA, 6 to WH and 7 to YE. Each
-            // case clears the six other switches and never touches the chosen one. For example,
-            // NurikaeColor 4 clears RE, CY, BG, MA, WH and YE and leaves GE as it was.
+            // Code N is nurikaeswiN (1 to 7). Each case clears the six other switches and never
+            // touches the chosen one. For example, NurikaeColor 4 clears switches 1, 2, 3, 5, 6
+            // and 7 and leaves switch 4 as it was.
             switch (NurikaeColor)
             {
                 case 1: //赤
@@ -146,11 +144,9 @@ namespace PuyottoAnlyzer
         {
             try
             {
-                // presetLayout is a field, so the close handler and PresetLayout_Touch can reach
-                // it. The panel starts invisible.
+                // presetLayout is a field, so PresetLayout_Touch can reach it.
                 presetLayout = (LinearLayout)overLayPreset.FindViewById(Resource.Id.linearLayout0);
                 presetLayout.Touch += PresetLayout_Touch;
-                presetLayout.Visibility = ViewStates.Invisible;
                 // A RadioGroup keeps only one checked button among its own children. Because the
                 // six presets are split across two groups, the two handlers below clear the other
                 // row by hand so that only one preset is selected across both rows.
@@ -185,10 +181,11 @@ namespace PuyottoAnlyzer
                     // "pref5".
                     if (e.IsChecked == true)
                     {
-                        // The key goes to SettingLoad before ParamSetting(1) and
-                        // UpdateWindowManager(1) are called. All six handlers make the same three
+                        // The key goes to SettingLoad and AreaLoad before ParamSetting(1) and
+                        // UpdateWindowManager(1) are called. All six handlers make the same four
                         // calls in this order, and only the key differs.
                         SettingLoad("pref");
+                        AreaLoad("pref");
                         ParamSetting(1);
                         UpdateWindowManager(1);
                     }
@@ -199,6 +196,7 @@ namespace PuyottoAnlyzer
                     if (e.IsChecked == true)
                     {
                         SettingLoad("pref2");
+                        AreaLoad("pref2");
                         ParamSetting(1);
                         UpdateWindowManager(1);
                     }
@@ -209,6 +207,7 @@ namespace PuyottoAnlyzer
                     if (e.IsChecked == true)
                     {
                         SettingLoad("pref3");
+                        AreaLoad("pref3");
                         ParamSetting(1);
                         UpdateWindowManager(1);
                     }
@@ -220,6 +219,7 @@ namespace PuyottoAnlyzer
                     if (e.IsChecked == true)
                     {
                         SettingLoad("pref4");
+                        AreaLoad("pref4");
                         ParamSetting(1);
                         UpdateWindowManager(1);
                     }
@@ -230,6 +230,7 @@ namespace PuyottoAnlyzer
                     if (e.IsChecked == true)
                     {
                         SettingLoad("pref5");
+                        AreaLoad("pref5");
                         ParamSetting(1);
                         UpdateWindowManager(1);
                     }
@@ -240,6 +241,7 @@ namespace PuyottoAnlyzer
                     if (e.IsChecked == true)
                     {
                         SettingLoad("pref6");
+                        AreaLoad("pref6");
                         ParamSetting(1);
                         UpdateWindowManager(1);
                     }
@@ -279,7 +281,7 @@ namespace PuyottoAnlyzer
                 {
                     // Close only hides the panel. The handlers stay attached and the radio
                     // selection is kept for the next time the panel is shown.
-                    presetLayout.Visibility = ViewStates.Invisible;
+                    overLayPreset.FindViewById(Resource.Id.overLayPresetLayout).Visibility = ViewStates.Invisible;
                 };
             }
             catch (System.Exception ex)
@@ -301,7 +303,6 @@ namespace PuyottoAnlyzer
                 // looked up inside this layout.
                 manualSaveLayout = overLayManualSave.FindViewById<LinearLayout>(Resource.Id.linearLayout4);
                 manualSaveLayout.Touch += ManualSaveLayout_Touch;
-                manualSaveLayout.Visibility = ViewStates.Invisible;
 
                 // Each direction button sends a fixed word to ManualSavePanelMove whatever its
                 // label shows. For example, this button sends "up" both when it reads ↑ and when
