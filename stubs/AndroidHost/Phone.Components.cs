@@ -263,7 +263,7 @@ namespace StandIn
 {
     public static partial class Phone
     {
-        /// <summary>A new phone for the next run (a test): no activity, service, window, dialog or prompt, a fresh data folder.</summary>
+        /// <summary>A new phone for the next run (a test): no activity, service, window, dialog, prompt or pending post, a fresh data folder.</summary>
         public static void Reset(string dataDir)
         {
             Idle();
@@ -281,6 +281,7 @@ namespace StandIn
                 LastCrash = null;
             });
             Idle();
+            lock (gate) queue.Clear();
             DataDir = dataDir;
             SharedPreferencesFile.Reset();
         }
