@@ -358,20 +358,20 @@ namespace PuyottoAnlyzer
             }
         }
 
-        public static async void ToastAnywhere(string text)
+        public static void ToastAnywhere(string text)
         {
-            await Task.Run(() => MakeMyToast(global::Android.App.Application.Context, text, 2000));
+            h.Post(new Java.Lang.Runnable(() => MakeMyToast(global::Android.App.Application.Context, text, 2000)));
         }
 
-        public static async void ToastAnywhereShort(string text)
+        public static void ToastAnywhereShort(string text)
         {
-            await Task.Run(() => MakeMyToast(global::Android.App.Application.Context, text, 700));
+            h.Post(new Java.Lang.Runnable(() => MakeMyToast(global::Android.App.Application.Context, text, 700)));
         }
 
         /// <summary>
         /// Shows the text in its own toast_anywhere overlay window for dispTime milliseconds, as
-        /// LayerServiceForGacha.MakeMyToast does; the add and the removal are posted to h, so this
-        /// may be called from any thread.
+        /// LayerServiceForGacha.MakeMyToast does. It runs on the looper (the two callers above post
+        /// it to h), so they may be called from any thread.
         /// </summary>
         static void MakeMyToast(Context context, string message, long dispTime)
         {
@@ -390,7 +390,7 @@ namespace PuyottoAnlyzer
                 X = 0,
                 Y = intHardwareHeight * 13 / 32
             };
-            h.Post(new Java.Lang.Runnable(() => windowManager.AddView(toastView, param)));
+            windowManager.AddView(toastView, param);
             h.PostDelayed(new Java.Lang.Runnable(() => windowManager.RemoveView(toastView)), dispTime);
         }
 
