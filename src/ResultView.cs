@@ -192,10 +192,9 @@ namespace PuyottoAnlyzer
             PostInvalidate();
         }
 
-        /// <summary>表示を消す（なぞり順も消すので、消した後になぞることはない）</summary>
+        /// <summary>表示を消す（BestNodeは残すので、なぞり中の指離しはそのまま届く）</summary>
         public void ClearResult()
         {
-            BestNode = null;
             drawItems = new List<Action<Canvas>>();
             PostInvalidate();
         }
