@@ -192,9 +192,10 @@ namespace PuyottoAnlyzer
             PostInvalidate();
         }
 
-        /// <summary>表示を消す（BestNodeは残すので、なぞり中の指離しはそのまま届く）</summary>
+        /// <summary>表示を消す（なぞり順も消すので、消した後になぞることはない）</summary>
         public void ClearResult()
         {
+            BestNode = null;
             drawItems = new List<Action<Canvas>>();
             PostInvalidate();
         }
