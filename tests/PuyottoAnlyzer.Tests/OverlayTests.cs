@@ -35,6 +35,15 @@ namespace PuyottoAnlyzer.Tests
             return b;
         }
 
+        public OverlayTests()
+        {
+            // Statics outlive a service, as in one process: no marks or repaint mode left by an earlier test.
+            ResultView.NotDelPuyoPoints = new bool[48];
+            ResultView.ChangePuyoColors = new int[48];
+            ResultView.ChangeNextPuyoColors = new int[8];
+            NazoriAnalyzeAI.intMode = 0;
+        }
+
         private const string SavedToast = "ぷよエリアを保存しました。設定値の保存は【読込】から【プリセット保存】を利用してください。";
 
         /// <summary>Start on the home page with both prompts allowed, the phone showing the given screen.</summary>
