@@ -35,7 +35,7 @@ namespace PuyottoAnlyzer.Tests
             return b;
         }
 
-        private const string SavedToast = "ぷよエリアを保存しました。設定値の保存は【読込】から【プリセット保存】を利用してください。";
+        internal const string SavedToast = "ぷよエリアを保存しました。設定値の保存は【読込】から【プリセット保存】を利用してください。";
 
         /// <summary>Start on the home page with both prompts allowed, the phone showing the given screen.</summary>
         private void Start(Bitmap screen)
@@ -46,16 +46,16 @@ namespace PuyottoAnlyzer.Tests
         }
 
         /// <summary>The settings panel: the skin the screen is drawn in ("1:グミ"), then 読込 (btnSave).</summary>
-        private static void Calibrate() => Do("tap fab_setting", "set PuyoPicker1 1", "set PuyoPicker1 0", "tap btnSave");
+        internal static void Calibrate() => Do("tap fab_setting", "set PuyoPicker1 1", "set PuyoPicker1 0", "tap btnSave");
 
         /// <summary>Lets the phone run until the condition holds (at most 10 s).</summary>
-        private static bool Until(Func<bool> done)
+        internal static bool Until(Func<bool> done)
         {
             for (int i = 0; i < 500 && !Phone.Run(done); i++) Phone.Wait(20);
             return Phone.Run(done);
         }
 
-        private static bool ToastShown(string text) =>
+        internal static bool ToastShown(string text) =>
             Until(() => Phone.Windows.Any(w => w.Root.FindViewById<TextView>(Resource.Id.AnyText)?.Text == text));
 
         private static List<string> Drawn() => Phone.Run(() => LayerService.resultView.LastDrawing?.Operations ?? new List<string>());
