@@ -488,7 +488,7 @@ namespace PuyottoAnlyzer
             mTessBaseAPI = new TessBaseAPI();
             mTessBaseAPI.Init(dataPath, "eng");
             mTessBaseAPI2 = new TessBaseAPI();
-            mTessBaseAPI.Init(dataPath, "jpn");
+            mTessBaseAPI2.Init(dataPath, "jpn");
         }
 
         /// <summary>Serviceの初期化時の処理</summary>
