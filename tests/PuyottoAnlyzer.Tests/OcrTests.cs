@@ -20,7 +20,7 @@ namespace PuyottoAnlyzer.Tests
         };
 
         /// <summary>The text drawn in blue (the colour pattern1 keeps) at 3 screen pixels a font pixel, centred in the area.</summary>
-        public static Bitmap WithNumber(Bitmap screen, Rect area, string text)
+        private static Bitmap WithNumber(Bitmap screen, Rect area, string text)
         {
             const int scale = 3;
             int left = (area.Left + area.Right - (text.Length * 6 - 1) * scale) / 2, top = (area.Top + area.Bottom - 7 * scale) / 2;
