@@ -38,9 +38,8 @@ namespace PuyottoAnlyzer.Tests
         {
             Application.Context.GetSharedPreferences("Rewarded", Android.Content.FileCreationMode.Private).Edit().PutBoolean("NazoriExpDateChecked", true)
                 .PutString("NazoriExpDate", DateTime.Now.AddDays(1).ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)).Commit();
-            Phone.SetScreen(GameScreen(Board, Next));
-            Launch();
-            Do("tap buttonStart", "answer allow", "answer allow", "accessibility on");
+            Start(GameScreen(Board, Next));
+            Do("accessibility on");
             Calibrate();
             Assert.True(ToastShown(SavedToast));
         }

@@ -20,7 +20,7 @@ namespace PuyottoAnlyzer.Tests
             3,3,4,4,5,5,8,9,
         };
         public static readonly int[] Next = { 7, 8, 9, 6, 1, 2, 3, 4 };
-        private static readonly int[] RowY = { 1436, 1556, 1677, 1798, 1918, 2039 };
+        internal static readonly int[] RowY = { 1436, 1556, 1677, 1798, 1918, 2039 };
 
         /// <summary>A 1080x2400 screen: black, a white frame round the board area Rect(28,1316,1052,2100) on the
         /// game's background, field pieces as discs of radius 52, next pieces of radius 24 in the frame's top band.</summary>
@@ -35,24 +35,7 @@ namespace PuyottoAnlyzer.Tests
             return b;
         }
 
-        public OverlayTests()
-        {
-            // Statics outlive a service, as in one process: no marks or repaint mode left by an earlier test.
-            ResultView.NotDelPuyoPoints = new bool[48];
-            ResultView.ChangePuyoColors = new int[48];
-            ResultView.ChangeNextPuyoColors = new int[8];
-            NazoriAnalyzeAI.intMode = 0;
-        }
-
         internal const string SavedToast = "ぷよエリアを保存しました。設定値の保存は【読込】から【プリセット保存】を利用してください。";
-
-        /// <summary>Start on the home page with both prompts allowed, the phone showing the given screen.</summary>
-        private void Start(Bitmap screen)
-        {
-            Phone.SetScreen(screen);
-            Launch();
-            Do("tap buttonStart", "answer allow", "answer allow");
-        }
 
         /// <summary>The settings panel: the skin the screen is drawn in ("1:グミ"), then 読込 (btnSave).</summary>
         internal static void Calibrate() => Do("tap fab_setting", "set PuyoPicker1 1", "set PuyoPicker1 0", "tap btnSave");

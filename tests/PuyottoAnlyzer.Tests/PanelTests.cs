@@ -7,25 +7,13 @@ using Android.Widget;
 using Google.Android.Material.Chip;
 using StandIn;
 using Xunit;
+using static PuyottoAnlyzer.Tests.OverlayTests;
 
 namespace PuyottoAnlyzer.Tests
 {
     /// <summary>The overlay's panels (issue 6), with LayerService started as the home page starts it.</summary>
     public class PanelTests : PhoneTest
     {
-        // Centres of field cell (x, y) on the synthetic board: x = 92 + 128x, y = Rows[y].
-        private static readonly int[] Rows = { 1436, 1556, 1677, 1798, 1918, 2039 };
-
-        // A full board with many chains (rows top to bottom), and its next row.
-        private static readonly int[] Board =
-        {
-            2,3,4,5,2,3,4,5,
-            1,4,5,2,3,4,5,2,
-            1,5,2,3,4,5,2,3,
-            3,1,3,4,5,2,3,4,
-            1,4,5,2,3,4,5,2,
-            1,5,2,3,4,5,2,3,
-        };
         private static readonly int[] Next = { 2, 3, 4, 5, 2, 3, 4, 5 };
 
         public PanelTests()
@@ -33,12 +21,8 @@ namespace PuyottoAnlyzer.Tests
             // Statics outlive a service, as in one process; the home page sets these before the start.
             LayerService.blHeartDelMode = LayerService.blOjamaPuyoDelMode = LayerService.blNazorikesiAutoNinshikiMode = LayerService.blOneChainMode = false;
             NazoriAnalyzeAI.blHeartDelMode = NazoriAnalyzeAI.blOjamaPuyoDelMode = NazoriAnalyzeAI.blOneChainMode = NazoriAnalyzeAI.blNurikaeSupportMode = false;
-            NazoriAnalyzeAI.intMode = 0;
             NazoriAnalyzeAI.strDeleteMethod = "hitofude";
             ResultView.blNazorikesiAuto = false;
-            ResultView.NotDelPuyoPoints = new bool[48];
-            ResultView.ChangePuyoColors = new int[48];
-            ResultView.ChangeNextPuyoColors = new int[8];
             LayerService.m_strNazoriNinshikiMethod = "pattern1";
             LayerService.m_strScreenShotSave = "false";
         }
@@ -64,44 +48,26 @@ namespace PuyottoAnlyzer.Tests
             Phone.Idle();
         }
 
-        /// <summary>The synthetic board of notes/analysis-core.md §2.7 on the display.</summary>
+        /// <summary>AnalysisTests' full board on the synthetic game screen.</summary>
         private static void ShowBoard()
         {
-            Color[] colours = { Color.Black, Color.Rgb(230, 40, 30), Color.Rgb(30, 150, 230), Color.Rgb(40, 200, 60), Color.Rgb(230, 200, 30), Color.Rgb(150, 40, 220) };
-            var b = Bitmap.CreateBitmap(1080, 2400, Bitmap.Config.Argb8888);
-            void Disc(int cx, int cy, int r, Color c)
-            {
-                for (int y = cy - r; y <= cy + r; y++)
-                    for (int x = cx - r; x <= cx + r; x++)
-                        if ((x - cx) * (x - cx) + (y - cy) * (y - cy) <= r * r) b.SetPixel(x, y, c);
-            }
-            for (int y = 1312; y <= 2104; y++)
-                for (int x = 24; x <= 1056; x++) b.SetPixel(x, y, x < 28 || x > 1052 || y < 1316 || y > 2100 ? Color.White : Color.Rgb(185, 210, 205));
-            for (int i = 0; i < 48; i++) Disc(92 + 128 * (i % 8), Rows[i / 8], 52, colours[Board[i]]);
-            for (int i = 0; i < 8; i++) Disc(92 + 128 * i, 1345, 24, colours[Next[i]]);
+            var b = GameScreen(AnalysisTests.BoardFull, Next);
             Phone.Run(() => Phone.SetScreen(b));
         }
-
-        private static void Until(Func<bool> done)
-        {
-            for (int i = 0; i < 600 && !Phone.Run(done); i++) Phone.Wait(50);
-            Assert.True(Phone.Run(done));
-        }
-
-        private static bool ToastShown(string text) => Phone.Windows.Any(w => w.Root.LayoutName == "toast_anywhere" && w.Root.FindViewById<TextView>(Resource.Id.AnyText).Text == text);
 
         /// <summary>Calibrates on the board with 読込 and runs one analysis with 解析.</summary>
         private static List<System.Drawing.Point> CalibrateAndAnalyse()
         {
             Do("tap fab_setting", "tap btnSave");
-            Until(() => LayerService.intAverageColor != 0 && ToastShown("ぷよエリアを保存しました。設定値の保存は【読込】から【プリセット保存】を利用してください。"));
+            Assert.True(ToastShown(SavedToast));
+            Assert.True(Until(() => LayerService.intAverageColor != 0));
             return Analyse();
         }
 
         private static List<System.Drawing.Point> Analyse()
         {
             Do("tap fab_camera");
-            Until(() => LayerService.resultView.BestNode != null);
+            Assert.True(Until(() => LayerService.resultView.BestNode != null));
             return LayerService.resultView.BestNode.DeletePuyoPointOrder;
         }
 
@@ -151,7 +117,7 @@ namespace PuyottoAnlyzer.Tests
                "touch overlay_puyo_area/tvPosition 500 1600 500 1500 500 1500",
                "touch overlay_trace_num_area/tvPosition 350 40 360 100 360 100",
                "tap btnSizeOne", "tap btnNext", "tap btnLeft", "tap btnDecide", "tap btnManualSave");
-            Until(() => ToastShown("ぷよエリアを保存しました。設定値の保存は【読込】から【プリセット保存】を利用してください。"));
+            Assert.True(ToastShown(SavedToast));
 
             var pref = Application.Context.GetSharedPreferences("pref", FileCreationMode.Private);
             Assert.Equal((0, 1474, 1079, 1474 + 1079 * 49 / 64), (pref.GetInt("PuyoAreaLeft", -1), pref.GetInt("PuyoAreaTop", -1), pref.GetInt("PuyoAreaRight", -1), pref.GetInt("PuyoAreaBottom", -1)));
@@ -167,7 +133,7 @@ namespace PuyottoAnlyzer.Tests
             ShowBoard();
             var cell = CalibrateAndAnalyse()[0];
 
-            Do("tap fab_lock", $"touch resizeLinearLayout {92 + 128 * cell.X} {Rows[cell.Y]}");
+            Do("tap fab_lock", $"touch resizeLinearLayout {92 + 128 * cell.X} {RowY[cell.Y]}");
             Assert.True(ResultView.NotDelPuyoPoints[cell.X + 8 * cell.Y]);
 
             Assert.DoesNotContain(cell, Analyse());
@@ -223,12 +189,12 @@ namespace PuyottoAnlyzer.Tests
             Assert.True(menu.FindViewById<Chip>(Resource.Id.chipH).Checked && menu.FindViewById<Chip>(Resource.Id.chipAns).Enabled);
 
             Do("tap fab_setting", "longtap btnSaveManual");
-            Until(() => !menu.FindViewById<Chip>(Resource.Id.chipH).Enabled);
+            Assert.True(Until(() => !menu.FindViewById<Chip>(Resource.Id.chipH).Enabled));
 
             Assert.False(menu.FindViewById<Chip>(Resource.Id.chipH).Checked || NazoriAnalyzeAI.blHeartDelMode || LayerService.blHeartDelMode);
             Assert.False(menu.FindViewById<Chip>(Resource.Id.chipAns).Enabled || LayerService.blNazorikesiAutoNinshikiMode);
             Assert.True(menu.FindViewById<Chip>(Resource.Id.chipO).Checked && menu.FindViewById<Chip>(Resource.Id.chipO).Enabled && NazoriAnalyzeAI.blOjamaPuyoDelMode);
-            Until(() => ToastShown("有効期限が切れて使用できなくなったモードがあります。"));
+            Assert.True(ToastShown("有効期限が切れて使用できなくなったモードがあります。"));
         }
     }
 }

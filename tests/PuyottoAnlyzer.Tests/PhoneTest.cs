@@ -13,6 +13,11 @@ namespace PuyottoAnlyzer.Tests
         {
             Phone.Install(typeof(MainActivity).Assembly);
             Phone.Reset(DataDir);
+            // Statics outlive a service, as in one process: no marks or repaint mode left by an earlier test.
+            ResultView.NotDelPuyoPoints = new bool[48];
+            ResultView.ChangePuyoColors = new int[48];
+            ResultView.ChangeNextPuyoColors = new int[8];
+            NazoriAnalyzeAI.intMode = 0;
         }
 
         /// <summary>Launches MainActivity as the phone does for the launcher icon.</summary>
@@ -21,6 +26,14 @@ namespace PuyottoAnlyzer.Tests
             var a = (MainActivity)Phone.Launch(typeof(MainActivity));
             Phone.Idle();
             return a;
+        }
+
+        /// <summary>Start on the home page with both prompts allowed, the phone showing the given screen.</summary>
+        protected void Start(Android.Graphics.Bitmap screen)
+        {
+            Phone.SetScreen(screen);
+            Launch();
+            Do("tap buttonStart", "answer allow", "answer allow");
         }
 
         /// <summary>A typed command, as the user gives it.</summary>

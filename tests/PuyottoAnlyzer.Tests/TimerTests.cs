@@ -15,9 +15,8 @@ namespace PuyottoAnlyzer.Tests
         {
             Application.Context.GetSharedPreferences("Rewarded", Android.Content.FileCreationMode.Private).Edit().PutBoolean("AutoAnalyzeModeChecked", true)
                 .PutString("AutoAnalyzeModeExpDate", DateTime.Now.AddDays(1).ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)).Commit();
-            Phone.SetScreen(GameScreen(Board, Next));
-            Launch();
-            Do("tap buttonStart", "answer allow", "answer allow", "accessibility on");
+            Start(GameScreen(Board, Next));
+            Do("accessibility on");
         }
 
         private static string Label() => Phone.Run(() => ((Button)Phone.Find("btnAnalyzeRT")).Text);
