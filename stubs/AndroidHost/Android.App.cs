@@ -19,7 +19,6 @@ namespace Android.App
     public sealed class ServiceAttribute : Attribute
     {
         public string Name { get; set; }
-        public bool Exported { get; set; }
         public string Permission { get; set; }
     }
 
@@ -46,7 +45,6 @@ namespace Android.App
         protected virtual void OnResume() { }
         protected virtual void OnPause() { }
         protected virtual void OnDestroy() { }
-        protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
 
         public virtual void SetTheme(int resId) { ThemeResId = resId; }
         public void SetContentView(int layoutResId) { contentView = LayoutInflater.From(this).Inflate(layoutResId, null); }
@@ -58,13 +56,11 @@ namespace Android.App
         public void Finish() => StandIn.Phone.FinishActivity(this);
         public void FinishAndRemoveTask() => StandIn.Phone.FinishActivity(this);
         public virtual void Recreate() => StandIn.Phone.RecreateActivity(this);
-        public void RunOnUiThread(Action action) => StandIn.Phone.Post(action);
 
         internal void PerformCreate(Bundle state) => OnCreate(state);
         internal void PerformResume() => OnResume();
         internal void PerformPause() => OnPause();
         internal void PerformDestroy() { IsFinishing = true; OnDestroy(); IsDestroyed = true; }
-        internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
     }
 
     public enum StartCommandFlags { Redelivery = 1, Retry = 2 }
@@ -81,7 +77,6 @@ namespace Android.App
         public void StopSelf() => StandIn.Phone.StopService(GetType());
         public void StartForeground(int id, Notification notification) => StandIn.Phone.Record("foreground notification " + id + ": " + notification);
         public void StartForeground(int id, Notification notification, Android.Content.PM.ForegroundService type) => StartForeground(id, notification);
-        public void StopForeground(bool removeNotification) { }
     }
 
     public class Notification : Java.Lang.Object
@@ -98,8 +93,7 @@ namespace Android.App
             public Builder SetAutoCancel(bool autoCancel) => this;
             public Builder SetContentIntent(PendingIntent intent) => this;
             public Builder SetWhen(long when) => this;
-            public Builder SetSmallIcon(int icon) => this;
-            public Notification Build() => n;
+                public Notification Build() => n;
         }
     }
 

@@ -40,9 +40,7 @@ namespace Android.Content
 
     public class ContextWrapper : Context
     {
-        private readonly Context baseContext;
-        public ContextWrapper(Context baseContext) { this.baseContext = baseContext; }
-        public Context BaseContext => baseContext;
+        public ContextWrapper(Context baseContext) { }
     }
 
     public class ComponentName : Java.Lang.Object
@@ -90,7 +88,6 @@ namespace Android.Content
         public string GetStringExtra(string name) => extras.TryGetValue(name, out var v) ? v as string : null;
         public int GetIntExtra(string name, int defaultValue) => extras.TryGetValue(name, out var v) && v is int i ? i : defaultValue;
         public bool GetBooleanExtra(string name, bool defaultValue) => extras.TryGetValue(name, out var v) && v is bool b ? b : defaultValue;
-        public long GetLongExtra(string name, long defaultValue) => extras.TryGetValue(name, out var v) && v is long l ? l : defaultValue;
         public IParcelable GetParcelableExtra(string name) => extras.TryGetValue(name, out var v) ? v as IParcelable : null;
         public Java.Lang.Object GetParcelableExtra(string name, Java.Lang.Class clazz) => GetParcelableExtra(name) as Java.Lang.Object;
     }

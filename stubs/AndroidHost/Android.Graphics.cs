@@ -171,8 +171,6 @@ namespace Android.Graphics
             else writer.WriteJpg(ToRgba(), Width, Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream, quality);
             return true;
         }
-
-        public void Recycle() { pixels = null; }
     }
 
     public class Rect : Java.Lang.Object
@@ -241,8 +239,6 @@ namespace Android.Graphics
         public float TextSize { get; set; } = 12f;
         public bool AntiAlias { get; set; }
         public void SetStyle(Style style) { this.style = style; }
-        public Style GetStyle() => style;
-        public void SetARGB(int a, int r, int g, int b) { Color = Color.Argb(a, r, g, b); }
         internal string Describe() => "color=" + Color.Hex + " style=" + style + " width=" + Canvas.N(StrokeWidth);
     }
 
@@ -263,8 +259,6 @@ namespace Android.Graphics
         public void DrawRect(float left, float top, float right, float bottom, Paint paint) =>
             Operations.Add("rect " + N(left) + "," + N(top) + " - " + N(right) + "," + N(bottom) + " " + paint.Describe());
         public void DrawRect(Rect r, Paint paint) => DrawRect(r.Left, r.Top, r.Right, r.Bottom, paint);
-        public void DrawPath(Path path, Paint paint) => Operations.Add("path " + path + " " + paint.Describe());
-        public void DrawColor(Color color) => Operations.Add("fill color=" + color.Hex);
     }
 }
 

@@ -217,7 +217,6 @@ namespace Android.Media
         internal Image(int width, int height, byte[] rgba, int rowStride) { Width = width; Height = height; planes = new[] { new Plane(rgba, rowStride) }; }
         public int Width { get; }
         public int Height { get; }
-        public long Timestamp { get; } = DateTime.UtcNow.Ticks * 100;
         public Plane[] GetPlanes() => planes;
         public void Close() { }
 

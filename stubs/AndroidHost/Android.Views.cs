@@ -32,8 +32,6 @@ namespace Android.Views
         public float RawY { get; }
         public float X { get; }
         public float Y { get; }
-        public float GetX() => X;
-        public float GetY() => Y;
     }
 
     public interface IMenuItem : Android.Runtime.IJavaObject
@@ -54,14 +52,12 @@ namespace Android.Views
         public int Id { get; set; } = -1;
         /// <summary>The layout this view is the root of (the phone names windows by it).</summary>
         public string LayoutName { get; internal set; }
-        public object Tag { get; set; }
         public ViewGroup Parent { get; internal set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
 
         private ViewStates visibility = ViewStates.Visible;
         public virtual ViewStates Visibility { get => visibility; set => visibility = value; }
         public virtual bool Enabled { get; set; } = true;
-        public bool Clickable { get; set; }
         public float Alpha { get; set; } = 1f;
         public Android.Graphics.Drawables.Drawable Background { get; set; }
         public int BackgroundColor { get; private set; }
@@ -93,9 +89,7 @@ namespace Android.Views
         public bool Post(Java.Lang.IRunnable action) { StandIn.Phone.Post(action.Run); return true; }
 
         /// <summary>Asks for a redraw: the stand-in draws the view's OnDraw into a recording Canvas on the looper.</summary>
-        public void Invalidate() { StandIn.Phone.Post(Draw); }
         public void PostInvalidate() { StandIn.Phone.Post(Draw); }
-        public void RequestLayout() { }
         public bool WillNotDraw { get; private set; }
         public void SetWillNotDraw(bool willNotDraw) { WillNotDraw = willNotDraw; }
         public Canvas LastDrawing { get; private set; }
@@ -141,10 +135,6 @@ namespace Android.Views
             return true;
         }
 
-        public bool HasClickHandler => Click != null;
-        public bool HasLongClickHandler => LongClick != null;
-        public bool HasTouchHandler => Touch != null;
-
         public bool DispatchTouch(MotionEvent e)
         {
             if (Touch == null) return false;
@@ -178,7 +168,6 @@ namespace Android.Views
 
         public static class MeasureSpec
         {
-            public static int GetSize(int measureSpec) => measureSpec & MeasureSpecSizeMask;
             public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => (size & MeasureSpecSizeMask) | (int)mode;
             public static MeasureSpecMode GetMode(int measureSpec) => (MeasureSpecMode)(measureSpec & ~MeasureSpecSizeMask);
         }
@@ -194,8 +183,6 @@ namespace Android.Views
         public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
 
         internal override IEnumerable<View> Children => children;
-        public int ChildCount => children.Count;
-        public View GetChildAt(int index) => children[index];
 
         public virtual void AddView(View child)
         {
@@ -222,7 +209,6 @@ namespace Android.Views
 
         public class LayoutParams : Java.Lang.Object
         {
-            public const int MatchParent = -1;
             public const int WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
             public int Width { get; set; }
@@ -286,7 +272,6 @@ namespace Android.Views
     public class Display : Java.Lang.Object
     {
         public void GetRealMetrics(DisplayMetrics outMetrics) => StandIn.Phone.FillMetrics(outMetrics);
-        public void GetMetrics(DisplayMetrics outMetrics) => StandIn.Phone.FillMetrics(outMetrics);
         public void GetRealSize(Point outSize) { outSize.X = StandIn.Phone.DisplayWidth; outSize.Y = StandIn.Phone.DisplayHeight; }
     }
 
@@ -305,7 +290,6 @@ namespace Android.Views
     public static class ViewConfiguration
     {
         public static int TapTimeout => 100;
-        public static int LongPressTimeout => 400;
     }
 }
 
@@ -325,9 +309,7 @@ namespace Android.Util
     public static class Log
     {
         public static int Debug(string tag, string msg) => 0;
-        public static int Info(string tag, string msg) => 0;
         public static int Error(string tag, string msg) => 0;
-        public static int Warn(string tag, string msg) => 0;
     }
 
     public interface IAttributeSet : Android.Runtime.IJavaObject

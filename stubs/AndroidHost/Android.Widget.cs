@@ -54,7 +54,6 @@ namespace Android.Widget
         public TextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public string Text { get; set; } = "";
         public void SetText(string text, BufferType type) { Text = text; }
-        public void SetTextColor(Android.Graphics.Color color) { }
         public float TextSize { get; set; }
 
         public enum BufferType { Normal = 0, Spannable = 1, Editable = 2 }
@@ -198,7 +197,6 @@ namespace Android.Widget
 
         public string[] DisplayedValues { get; private set; }
         public void SetDisplayedValues(string[] displayedValues) { DisplayedValues = displayedValues; }
-        public bool WrapSelectorWheel { get; set; }
 
         public event EventHandler<ValueChangeEventArgs> ValueChanged;
 

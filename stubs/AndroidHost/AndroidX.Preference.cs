@@ -32,7 +32,6 @@ namespace AndroidX.Preference
 
     public class ListPreference : Preference
     {
-        public string[] GetEntries() => Entries;
         public string[] Entries { get; internal set; } = new string[0];
         public string[] EntryValues { get; internal set; } = new string[0];
         public string Value { get => Store.GetString(Key, null); set => Store.Edit().PutString(Key, value).Commit(); }
@@ -122,8 +121,6 @@ namespace AndroidX.RecyclerView.Widget
     {
         public RecyclerView(Context context, global::Android.Util.IAttributeSet attrs) : base(context, attrs) { }
         public LayoutManager Layout { get; private set; }
-        public Adapter GetAdapter() => adapter;
-        private Adapter adapter;
 
         public void SetLayoutManager(LayoutManager layout) { Layout = layout; }
         public bool HasFixedSize { get; set; }
@@ -131,7 +128,6 @@ namespace AndroidX.RecyclerView.Widget
         /// <summary>Creates and binds a holder for every item (the stand-in screen is tall enough for all).</summary>
         public void SetAdapter(Adapter adapter)
         {
-            this.adapter = adapter;
             RemoveAllViews();
             if (adapter == null) return;
             for (int i = 0; i < adapter.ItemCount; i++)
@@ -147,7 +143,6 @@ namespace AndroidX.RecyclerView.Widget
             public abstract int ItemCount { get; }
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
             public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
-            public void NotifyDataSetChanged() { }
         }
 
         public abstract class ViewHolder : Java.Lang.Object

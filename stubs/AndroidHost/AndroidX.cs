@@ -64,10 +64,7 @@ namespace AndroidX.Lifecycle
 {
     public interface IViewModelStoreOwner { }
 
-    public class ViewModel : Java.Lang.Object
-    {
-        protected virtual void OnCleared() { }
-    }
+    public class ViewModel : Java.Lang.Object { }
 
     /// <summary>Gives one instance of each view-model type per owner.</summary>
     public class ViewModelProvider : Java.Lang.Object
@@ -101,14 +98,9 @@ namespace AndroidX.Fragment.App
         public global::Android.Content.Context Context => Activity;
         public global::Android.Content.Res.Resources Resources => Activity.Resources;
         public global::Android.Views.View View { get; internal set; }
-        public bool IsAdded => Activity != null;
-        public FragmentManager ParentFragmentManager => Activity.SupportFragmentManager;
-        public FragmentManager ChildFragmentManager => Activity.SupportFragmentManager;
 
         public string GetString(int resId) => Activity.GetString(resId);
         public void StartActivity(Intent intent) => Activity.StartActivity(intent);
-        public FragmentActivity RequireActivity() => Activity;
-        public global::Android.Content.Context RequireContext() => Activity;
 
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual global::Android.Views.View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
@@ -191,7 +183,6 @@ namespace AndroidX.Fragment.App
         private readonly List<Action> ops = new List<Action>();
         internal FragmentTransaction(FragmentManager manager) { this.manager = manager; }
         public FragmentTransaction Replace(int containerViewId, Fragment fragment) { ops.Add(() => manager.Replace(containerViewId, fragment)); return this; }
-        public FragmentTransaction AddToBackStack(string name) => this;
         public int Commit() { StandIn.Phone.Post(() => { foreach (var op in ops) op(); }); return 0; }
     }
 }

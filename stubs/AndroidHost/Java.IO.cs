@@ -19,16 +19,8 @@ namespace Java.IO
         public File(string parent, string child) : this(parent == null ? child : parent + "/" + child) { }
 
         public string Path { get; }
-        public string AbsolutePath => System.IO.Path.GetFullPath(Path);
         public string Name => Path.Substring(Path.LastIndexOf('/') + 1);
         public bool Exists() => System.IO.File.Exists(Path) || Directory.Exists(Path);
-
-        public bool Mkdir()
-        {
-            if (Exists() || !Directory.Exists(System.IO.Path.GetDirectoryName(AbsolutePath))) return false;
-            Directory.CreateDirectory(Path);
-            return true;
-        }
 
         public bool Mkdirs()
         {
@@ -63,7 +55,6 @@ namespace Java.Nio
         public int Position() => position;
         public Buffer Position(int newPosition) { position = newPosition; return this; }
         public int Remaining() => Capacity() - position;
-        public Buffer Rewind() { position = 0; return this; }
     }
 
     public class BufferUnderflowException : Java.Lang.RuntimeException { }

@@ -53,7 +53,6 @@ namespace Google.Android.Material.Button
         }
 
         public void Check(int id) { if (FindViewById(id) is MaterialButton b) b.Checked = true; }
-        public void ClearChecked() { foreach (var b in Children.OfType<MaterialButton>()) b.Checked = false; }
 
         internal void ChildChecked(MaterialButton button, bool isChecked)
         {
