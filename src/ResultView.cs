@@ -65,22 +65,7 @@ namespace PuyottoAnlyzer
         List<Action<Canvas>> drawItems = new List<Action<Canvas>>();
         Paint paint;
 
-        public ResultView(Context context) : base(context)
-        {
-            Initialize();
-        }
-
         public ResultView(Context? context, IAttributeSet? attrs) : base(context, attrs)
-        {
-            Initialize();
-        }
-
-        public ResultView(Context? context, IAttributeSet? attrs, int defStyle) : base(context, attrs, defStyle)
-        {
-            Initialize();
-        }
-
-        private void Initialize()
         {
             paint = new Paint();
             paint.AntiAlias = true;

@@ -46,7 +46,6 @@ namespace Android.Views
     {
         public View(Context context) { Context = context; }
         public View(Context context, IAttributeSet attrs) : this(context) { StandIn.ViewAttributes.Apply(this, attrs); }
-        public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
 
         public Context Context { get; }
         public int Id { get; set; } = -1;
@@ -180,7 +179,6 @@ namespace Android.Views
         private readonly List<View> children = new List<View>();
         public ViewGroup(Context context) : base(context) { }
         public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs) { }
 
         internal override IEnumerable<View> Children => children;
 
