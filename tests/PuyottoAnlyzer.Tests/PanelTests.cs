@@ -20,7 +20,7 @@ namespace PuyottoAnlyzer.Tests
         {
             // Statics outlive a service, as in one process; the home page sets these before the start.
             LayerService.blHeartDelMode = LayerService.blOjamaPuyoDelMode = LayerService.blNazorikesiAutoNinshikiMode = LayerService.blOneChainMode = false;
-            NazoriAnalyzeAI.blHeartDelMode = NazoriAnalyzeAI.blOjamaPuyoDelMode = NazoriAnalyzeAI.blOneChainMode = NazoriAnalyzeAI.blNurikaeSupportMode = false;
+            NazoriAnalyzeAI.blHeartDelMode = NazoriAnalyzeAI.blOjamaPuyoDelMode = NazoriAnalyzeAI.blOneChainMode = NazoriAnalyzeAI.blNurikaeSupportMode = NazoriAnalyzeAI.blAutoAnalyzeMode = false;
             NazoriAnalyzeAI.strDeleteMethod = "hitofude";
             ResultView.blNazorikesiAuto = false;
             LayerService.m_strNazoriNinshikiMethod = "pattern1";
