@@ -19,7 +19,6 @@ namespace Android.App
     public sealed class ServiceAttribute : Attribute
     {
         public string Name { get; set; }
-        public string Permission { get; set; }
     }
 
     public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }

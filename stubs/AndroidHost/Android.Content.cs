@@ -43,23 +43,14 @@ namespace Android.Content
         public ContextWrapper(Context baseContext) { }
     }
 
-    public class ComponentName : Java.Lang.Object
-    {
-        public ComponentName(string packageName, string className) { PackageName = packageName; ClassName = className; }
-        public string PackageName { get; }
-        public string ClassName { get; }
-    }
+    public class ComponentName : Java.Lang.Object { }
 
     public sealed class ContentResolver : Java.Lang.Object
     {
         internal static readonly ContentResolver Instance = new ContentResolver();
     }
 
-    public class DialogClickEventArgs : EventArgs
-    {
-        public DialogClickEventArgs(int which) { Which = which; }
-        public int Which { get; }
-    }
+    public class DialogClickEventArgs : EventArgs { }
 
     public interface IDialogInterface : Android.Runtime.IJavaObject
     {

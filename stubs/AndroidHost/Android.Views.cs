@@ -52,14 +52,12 @@ namespace Android.Views
         /// <summary>The layout this view is the root of (the phone names windows by it).</summary>
         public string LayoutName { get; internal set; }
         public ViewGroup Parent { get; internal set; }
-        public ViewGroup.LayoutParams LayoutParameters { get; set; }
 
         private ViewStates visibility = ViewStates.Visible;
         public virtual ViewStates Visibility { get => visibility; set => visibility = value; }
         public virtual bool Enabled { get; set; } = true;
         public float Alpha { get; set; } = 1f;
         public Android.Graphics.Drawables.Drawable Background { get; set; }
-        public int BackgroundColor { get; private set; }
 
         public int Left { get; private set; }
         public int Top { get; private set; }
@@ -79,7 +77,7 @@ namespace Android.Views
         internal virtual View FindViewTraversal(int id) => Id == id ? this : null;
         internal virtual IEnumerable<View> Children => Enumerable.Empty<View>();
 
-        public void SetBackgroundColor(Color color) { BackgroundColor = color.ToArgb(); }
+        public void SetBackgroundColor(Color color) { }
         public void SetBackgroundResource(int resId) { Background = new Android.Graphics.Drawables.Drawable(); }
         public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable d) { Background = d; }
 
@@ -89,8 +87,7 @@ namespace Android.Views
 
         /// <summary>Asks for a redraw: the stand-in draws the view's OnDraw into a recording Canvas on the looper.</summary>
         public void PostInvalidate() { StandIn.Phone.Post(Draw); }
-        public bool WillNotDraw { get; private set; }
-        public void SetWillNotDraw(bool willNotDraw) { WillNotDraw = willNotDraw; }
+        public void SetWillNotDraw(bool willNotDraw) { }
         public Canvas LastDrawing { get; private set; }
         internal void Draw() { var c = new Canvas(); OnDraw(c); LastDrawing = c; }
 
@@ -190,7 +187,7 @@ namespace Android.Views
             if (Width > 0) child.Layout(0, 0, Width, Height);
         }
 
-        public void AddView(View child, LayoutParams lp) { child.LayoutParameters = lp; AddView(child); }
+        public void AddView(View child, LayoutParams lp) { AddView(child); }
         public void RemoveView(View child) { if (children.Remove(child)) child.Parent = null; }
         public void RemoveAllViews() { foreach (var c in children) c.Parent = null; children.Clear(); }
 
@@ -298,10 +295,8 @@ namespace Android.Util
     public class DisplayMetrics : Java.Lang.Object
     {
         public int WidthPixels { get; set; }
-        public int HeightPixels { get; set; }
         public float Density { get; set; }
         public DisplayMetricsDensity DensityDpi { get; set; }
-        public float ScaledDensity { get; set; }
     }
 
     public static class Log

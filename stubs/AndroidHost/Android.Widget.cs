@@ -83,7 +83,7 @@ namespace Android.Widget
             {
                 if (isChecked == value) return;
                 isChecked = value;
-                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(this, value));
+                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
                 OnCheckedChanged(value);
             }
         }
@@ -103,8 +103,7 @@ namespace Android.Widget
 
         public class CheckedChangeEventArgs : EventArgs
         {
-            public CheckedChangeEventArgs(CompoundButton buttonView, bool isChecked) { ButtonView = buttonView; IsChecked = isChecked; }
-            public CompoundButton ButtonView { get; }
+            public CheckedChangeEventArgs(bool isChecked) { IsChecked = isChecked; }
             public bool IsChecked { get; }
         }
     }
@@ -205,15 +204,9 @@ namespace Android.Widget
         {
             int old = value;
             Value = newValue;
-            if (old != value) ValueChanged?.Invoke(this, new ValueChangeEventArgs(this, old, value));
+            if (old != value) ValueChanged?.Invoke(this, new ValueChangeEventArgs());
         }
 
-        public class ValueChangeEventArgs : EventArgs
-        {
-            public ValueChangeEventArgs(NumberPicker picker, int oldVal, int newVal) { Picker = picker; OldVal = oldVal; NewVal = newVal; }
-            public NumberPicker Picker { get; }
-            public int OldVal { get; }
-            public int NewVal { get; }
-        }
+        public class ValueChangeEventArgs : EventArgs { }
     }
 }

@@ -41,7 +41,7 @@ namespace AndroidX.AppCompat.App
         {
             if (!buttons.TryGetValue(which, out var b)) throw new InvalidOperationException("the dialog has no such button");
             Dismiss();
-            b.Handler?.Invoke(this, new DialogClickEventArgs(which));
+            b.Handler?.Invoke(this, new DialogClickEventArgs());
         }
 
         public class Builder : Java.Lang.Object
@@ -104,10 +104,8 @@ namespace AndroidX.Fragment.App
 
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual global::Android.Views.View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
-        public virtual void OnViewCreated(global::Android.Views.View view, Bundle savedInstanceState) { }
         public virtual void OnResume() { }
         public virtual void OnPause() { }
-        public virtual void OnDestroyView() { }
         public virtual void OnDestroy() { }
 
         private readonly List<(AndroidX.Activity.Result.IActivityResultCallback, AndroidX.Activity.Result.ActivityResultLauncher)> launchers = new();
@@ -156,7 +154,7 @@ namespace AndroidX.Fragment.App
             var view = fragment.OnCreateView(LayoutInflater.From(Activity), container, null);
             fragment.View = view;
             container.RemoveAllViews();
-            if (view != null) { container.AddView(view); fragment.OnViewCreated(view, null); }
+            if (view != null) container.AddView(view);
             fragment.OnResume();
         }
 
@@ -167,7 +165,6 @@ namespace AndroidX.Fragment.App
                 if (inner.Key != containerId && fragment.View?.FindViewById(inner.Key) != null) Remove(inner.Key, inner.Value);
             }
             fragment.OnPause();
-            fragment.OnDestroyView();
             fragment.OnDestroy();
             added.Remove(containerId);
         }

@@ -117,7 +117,7 @@ namespace StandIn
                 }
                 service.OnStartCommand(intent, 0, 1);
             });
-            return new ComponentName(PackageName, type.FullName);
+            return new ComponentName();
         }
 
         public static bool StopService(Intent intent) => StopService(intent.Component);

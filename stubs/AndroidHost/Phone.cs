@@ -65,9 +65,7 @@ namespace StandIn
         public static void FillMetrics(DisplayMetrics m)
         {
             m.WidthPixels = DisplayWidth;
-            m.HeightPixels = DisplayHeight;
             m.Density = Density;
-            m.ScaledDensity = Density;
             m.DensityDpi = (DisplayMetricsDensity)(int)(Density * 160);
         }
     }
