@@ -281,7 +281,7 @@ namespace StandIn
                 LastCrash = null;
             });
             Idle();
-            lock (gate) queue.Clear();
+            NewGeneration();
             DataDir = dataDir;
             SharedPreferencesFile.Reset();
         }

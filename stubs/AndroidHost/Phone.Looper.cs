@@ -19,7 +19,8 @@ namespace StandIn
 
         private sealed class LooperContext : SynchronizationContext
         {
-            public override void Post(SendOrPostCallback d, object state) => Phone.Post(() => d(state));
+            // An await's continuation brings its own execution context, so it is queued as it is.
+            public override void Post(SendOrPostCallback d, object state) => Enqueue(() => d(state), 0);
             public override void Send(SendOrPostCallback d, object state) => Run(() => d(state));
         }
 
@@ -66,6 +67,9 @@ namespace StandIn
         /// <summary>An exception that escapes a looper call ends the app on Android; here it is printed and kept.</summary>
         public static Exception LastCrash { get; set; }
 
+        /// <summary>Starts a new phone's work: what the earlier one left running is dropped from now on.</summary>
+        private static void NewGeneration() { lock (gate) { queue.Clear(); owner.Value = ++generation; } }
+
         private static void Crash(Exception e)
         {
             LastCrash = e;
@@ -74,7 +78,19 @@ namespace StandIn
 
         public static void Post(Action action) => PostDelayed(action, 0);
 
+        /// <summary>Which phone (since the last Reset) a piece of work belongs to; it flows into tasks, timers and posts.</summary>
+        private static readonly AsyncLocal<int> owner = new AsyncLocal<int>();
+        private static int generation;
+
+        /// <summary>Work of an earlier phone (a post from a thread or timer it left running) is dropped, not run on this one.</summary>
         public static void PostDelayed(Action action, long delayMillis)
+        {
+            int from = owner.Value;
+            var context = ExecutionContext.Capture();
+            Enqueue(() => { if (from == generation) ExecutionContext.Run(context, _ => action(), null); }, delayMillis);
+        }
+
+        private static void Enqueue(Action action, long delayMillis)
         {
             EnsureLooper();
             lock (gate)
@@ -84,10 +100,12 @@ namespace StandIn
             }
         }
 
-        /// <summary>Runs the action on the looper and waits for it (inline when already on the looper).</summary>
+        /// <summary>Runs the action on the looper and waits for it (inline when already on the looper); the caller acts
+        /// on the current phone.</summary>
         public static void Run(Action action)
         {
             if (IsLooperThread) { action(); return; }
+            owner.Value = generation;
             Exception error = null;
             using var done = new ManualResetEventSlim();
             Post(() => { try { action(); } catch (Exception e) { error = e; } finally { done.Set(); } });
