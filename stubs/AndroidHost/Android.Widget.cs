@@ -33,21 +33,6 @@ namespace Android.Widget
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
-    public class RelativeLayout : ViewGroup
-    {
-        public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public class ScrollView : FrameLayout
-    {
-        public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public class ImageView : View
-    {
-        public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
     public class TextView : View
     {
         public TextView(Context context) : base(context) { }
@@ -57,11 +42,6 @@ namespace Android.Widget
         public float TextSize { get; set; }
 
         public enum BufferType { Normal = 0, Spannable = 1, Editable = 2 }
-    }
-
-    public class EditText : TextView
-    {
-        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class Button : TextView
@@ -111,11 +91,6 @@ namespace Android.Widget
     public class CheckBox : CompoundButton
     {
         public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public class Switch : CompoundButton
-    {
-        public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class RadioButton : CompoundButton

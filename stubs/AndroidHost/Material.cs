@@ -85,11 +85,6 @@ namespace Google.Android.Material.Chip
     {
         public Chip(Context context, global::Android.Util.IAttributeSet attrs) : base(context, attrs) { }
     }
-
-    public class ChipGroup : global::Android.Widget.LinearLayout
-    {
-        public ChipGroup(Context context, global::Android.Util.IAttributeSet attrs) : base(context, attrs) { }
-    }
 }
 
 namespace Google.Android.Material.MaterialSwitch
