@@ -306,35 +306,49 @@ namespace PuyottoAnlyzer
                     blExpFlag = true;
                 }
 
-                // A single ViewExpDate governs all three no-trace modes. If any of them is on and
-                // the date has passed, all three flags and all three chips are turned off
-                // together.
-                viewExpDate = pref.GetString("ViewExpDate", mSimpleDateFormat.Format(mCalendar.Time));
-                if (!blSubs && (blHeartNotNazoriMode == true || blPrizmNotNazoriMode == true || blChancePuyoNotNazoriMode == true))
+                // Each no-trace mode is checked against its own key, then ViewExpDate, as
+                // ViewModelHome.GetModeExpDate reads them.
+                viewExpDate = pref.GetString("HeartNotTraceModeExpDate", pref.GetString("ViewExpDate", mSimpleDateFormat.Format(mCalendar.Time)));
+                if (!blSubs && blHeartNotNazoriMode == true && now.CompareTo(mSimpleDateFormat.Parse(viewExpDate)) > 0)
                 {
-                    if (now.CompareTo(mSimpleDateFormat.Parse(viewExpDate)) > 0)
+                    // UIThread に処理を投げるハンドラ
+                    Java.Lang.Runnable runnable = new Java.Lang.Runnable(() =>
                     {
-                        // UIThread に処理を投げるハンドラ
-                        Java.Lang.Runnable runnable = new Java.Lang.Runnable(() =>
-                        {
-                            Chip chip_noeffect_nonazori = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chipNN);
-                            chip_noeffect_nonazori.Checked = false;
-                            chip_noeffect_nonazori.Enabled = false;
-
-                            Chip chip_prizm_nonazori = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chipNPN);
-                            chip_prizm_nonazori.Checked = false;
-                            chip_prizm_nonazori.Enabled = false;
-
-                            Chip chip_chancepuyo_nonazori = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chipNCN);
-                            chip_chancepuyo_nonazori.Checked = false;
-                            chip_chancepuyo_nonazori.Enabled = false;
-                        });
-                        h.Post(runnable);
-                        blHeartNotNazoriMode = false;
-                        blPrizmNotNazoriMode = false;
-                        blChancePuyoNotNazoriMode = false;
-                        blExpFlag = true;
-                    }
+                        Chip chip_noeffect_nonazori = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chipNN);
+                        chip_noeffect_nonazori.Checked = false;
+                        chip_noeffect_nonazori.Enabled = false;
+                    });
+                    h.Post(runnable);
+                    blHeartNotNazoriMode = false;
+                    blExpFlag = true;
+                }
+                viewExpDate = pref.GetString("PrizmNotTraceModeExpDate", pref.GetString("ViewExpDate", mSimpleDateFormat.Format(mCalendar.Time)));
+                if (!blSubs && blPrizmNotNazoriMode == true && now.CompareTo(mSimpleDateFormat.Parse(viewExpDate)) > 0)
+                {
+                    // UIThread に処理を投げるハンドラ
+                    Java.Lang.Runnable runnable = new Java.Lang.Runnable(() =>
+                    {
+                        Chip chip_prizm_nonazori = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chipNPN);
+                        chip_prizm_nonazori.Checked = false;
+                        chip_prizm_nonazori.Enabled = false;
+                    });
+                    h.Post(runnable);
+                    blPrizmNotNazoriMode = false;
+                    blExpFlag = true;
+                }
+                viewExpDate = pref.GetString("ChancePuyoNotTraceModeExpDate", pref.GetString("ViewExpDate", mSimpleDateFormat.Format(mCalendar.Time)));
+                if (!blSubs && blChancePuyoNotNazoriMode == true && now.CompareTo(mSimpleDateFormat.Parse(viewExpDate)) > 0)
+                {
+                    // UIThread に処理を投げるハンドラ
+                    Java.Lang.Runnable runnable = new Java.Lang.Runnable(() =>
+                    {
+                        Chip chip_chancepuyo_nonazori = overLayChangeMenu.FindViewById<Chip>(Resource.Id.chipNCN);
+                        chip_chancepuyo_nonazori.Checked = false;
+                        chip_chancepuyo_nonazori.Enabled = false;
+                    });
+                    h.Post(runnable);
+                    blChancePuyoNotNazoriMode = false;
+                    blExpFlag = true;
                 }
                 // The obstacle-clear mode reads its own key, with no ViewExpDate fallback.
                 viewExpDate = pref.GetString("OjamaDelModeExpDate", mSimpleDateFormat.Format(mCalendar.Time));
@@ -352,7 +366,7 @@ namespace PuyottoAnlyzer
                     blExpFlag = true;
                 }
                 viewExpDate = pref.GetString("NazoriExpDate", mSimpleDateFormat.Format(mCalendar.Time));
-                if (!blSubs && blNazorikesiAutoNinshikiMode == true && now.CompareTo(mSimpleDateFormat.Parse(viewExpDate)) > 0)
+                if (!blSubs && ResultView.blNazorikesiAuto == true && now.CompareTo(mSimpleDateFormat.Parse(viewExpDate)) > 0)
                 {
                     // UIThread に処理を投げるハンドラ
                     Java.Lang.Runnable runnable = new Java.Lang.Runnable(() =>

@@ -254,21 +254,25 @@ namespace PuyottoAnlyzer
                         ResultView.blNazorikesiAuto = false;
                     }
                 };
-                // chipRT does not set a flag. It swaps the one-shot analyse button for the
-                // real-time button. When it is unchecked while a timer exists, it also stops the
-                // loop in place: it sets the label to OFF, clears blAction, and stops, disposes
-                // and drops the timer.
+                // chipRT does not set a flag. It swaps the one-shot analyse button (fab_camera) and
+                // its caption for the real-time button (fab_camera_auto) and its caption. When it
+                // is unchecked while a timer exists, it also stops the loop in place: it sets the
+                // label to OFF, clears blAction, and stops, disposes and drops the timer.
                 chipRT.CheckedChange += (sender, e) =>
                 {
                     if (e.IsChecked)
                     {
                         overLayView.FindViewById(Resource.Id.btnAnalyze).Visibility = ViewStates.Gone;
                         overLayView.FindViewById(Resource.Id.btnAnalyzeRT).Visibility = ViewStates.Visible;
+                        overLayView.FindViewById(Resource.Id.fab_camera).Visibility = ViewStates.Gone;
+                        overLayView.FindViewById(Resource.Id.fab_camera_auto).Visibility = ViewStates.Visible;
                     }
                     else
                     {
                         overLayView.FindViewById(Resource.Id.btnAnalyze).Visibility = ViewStates.Visible;
                         overLayView.FindViewById(Resource.Id.btnAnalyzeRT).Visibility = ViewStates.Gone;
+                        overLayView.FindViewById(Resource.Id.fab_camera).Visibility = ViewStates.Visible;
+                        overLayView.FindViewById(Resource.Id.fab_camera_auto).Visibility = ViewStates.Gone;
                         if (timer != null)
                         {
                             overLayView.FindViewById<Button>(Resource.Id.btnAnalyzeRT).Text = "解析\nOFF";

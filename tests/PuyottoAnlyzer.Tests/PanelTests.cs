@@ -20,6 +20,7 @@ namespace PuyottoAnlyzer.Tests
         {
             // Statics outlive a service, as in one process; the home page sets these before the start.
             LayerService.blHeartDelMode = LayerService.blOjamaPuyoDelMode = LayerService.blNazorikesiAutoNinshikiMode = LayerService.blOneChainMode = false;
+            LayerService.blHeartNotNazoriMode = LayerService.blPrizmNotNazoriMode = LayerService.blAutoAnalyzeMode = false;
             NazoriAnalyzeAI.blHeartDelMode = NazoriAnalyzeAI.blOjamaPuyoDelMode = NazoriAnalyzeAI.blOneChainMode = NazoriAnalyzeAI.blNurikaeSupportMode = NazoriAnalyzeAI.blAutoAnalyzeMode = false;
             NazoriAnalyzeAI.strDeleteMethod = "hitofude";
             ResultView.blNazorikesiAuto = false;
@@ -180,10 +181,13 @@ namespace PuyottoAnlyzer.Tests
         [Fact]
         public void ExpiredModesTurnOffAfterAnAnalysisAnHourAfterStart()
         {
+            const string past = "2000/01/01 00:00:00", ahead = "2999/01/01 00:00:00";
             var rewarded = Application.Context.GetSharedPreferences("Rewarded", FileCreationMode.Private).Edit();
-            rewarded.PutString("HeartDelModeExpDate", "2000/01/01 00:00:00").PutString("NazoriExpDate", "2000/01/01 00:00:00").PutString("OjamaDelModeExpDate", "2999/01/01 00:00:00").Commit();
+            rewarded.PutString("HeartDelModeExpDate", past).PutString("NazoriExpDate", past).PutString("OjamaDelModeExpDate", ahead)
+                .PutString("HeartNotTraceModeExpDate", ahead).PutString("PrizmNotTraceModeExpDate", past).PutString("AutoAnalyzeModeExpDate", past).Commit();
             LayerService.blHeartDelMode = LayerService.blNazorikesiAutoNinshikiMode = LayerService.blOjamaPuyoDelMode = true;
-            NazoriAnalyzeAI.blHeartDelMode = NazoriAnalyzeAI.blOjamaPuyoDelMode = true;
+            LayerService.blHeartNotNazoriMode = LayerService.blPrizmNotNazoriMode = LayerService.blAutoAnalyzeMode = true;
+            NazoriAnalyzeAI.blHeartDelMode = NazoriAnalyzeAI.blOjamaPuyoDelMode = NazoriAnalyzeAI.blAutoAnalyzeMode = true;
             StartOverlay(hoursAgo: 2);
             var menu = LayerService.overLayChangeMenu;
             Assert.True(menu.FindViewById<Chip>(Resource.Id.chipH).Checked && menu.FindViewById<Chip>(Resource.Id.chipAns).Enabled);
@@ -192,8 +196,15 @@ namespace PuyottoAnlyzer.Tests
             Assert.True(Until(() => !menu.FindViewById<Chip>(Resource.Id.chipH).Enabled));
 
             Assert.False(menu.FindViewById<Chip>(Resource.Id.chipH).Checked || NazoriAnalyzeAI.blHeartDelMode || LayerService.blHeartDelMode);
-            Assert.False(menu.FindViewById<Chip>(Resource.Id.chipAns).Enabled || LayerService.blNazorikesiAutoNinshikiMode);
             Assert.True(menu.FindViewById<Chip>(Resource.Id.chipO).Checked && menu.FindViewById<Chip>(Resource.Id.chipO).Enabled && NazoriAnalyzeAI.blOjamaPuyoDelMode);
+            // Each no-trace mode by its own expiry.
+            Assert.True(menu.FindViewById<Chip>(Resource.Id.chipNN).Enabled && LayerService.blHeartNotNazoriMode);
+            Assert.False(menu.FindViewById<Chip>(Resource.Id.chipNPN).Enabled || LayerService.blPrizmNotNazoriMode);
+            // The trace-count mode is checked while it is in use; unlocked but off (chipAns unchecked), it stays.
+            Assert.True(menu.FindViewById<Chip>(Resource.Id.chipAns).Enabled && LayerService.blNazorikesiAutoNinshikiMode);
+            // The expired real-time mode leaves only the one-shot analyse control.
+            Assert.False(menu.FindViewById<Chip>(Resource.Id.chipRT).Enabled || LayerService.overLayView.FindViewById<View>(Resource.Id.fab_camera_auto).IsShown);
+            Assert.True(LayerService.overLayView.FindViewById<View>(Resource.Id.fab_camera).IsShown);
             Assert.True(ToastShown("有効期限が切れて使用できなくなったモードがあります。"));
         }
     }
