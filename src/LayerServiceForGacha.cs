@@ -109,6 +109,11 @@ namespace PuyottoAnlyzer
         /// </summary>
         bool blGachaNow;
         /// <summary>
+        /// True while a GachaStart pass is tapping; shared by the calls, so a second start during
+        /// a pass does nothing and the running loop goes on.
+        /// </summary>
+        bool blAction;
+        /// <summary>
         /// Start time from the launching intent, parsed in CheckExpDate with the pattern
         /// "yyyy/MM/dd HH:mm:ss".
         /// </summary>
@@ -868,7 +873,6 @@ namespace PuyottoAnlyzer
             try
             {
                 int intPointer = 0;
-                bool blAction = false;
 
                 h.Post(async () =>
                 {

@@ -57,7 +57,7 @@ namespace PuyottoAnlyzer.Tests
         }
 
         [Fact]
-        public void TouchOnTapsPointZeroThenPointOneThroughTheAccessibilityService()
+        public void TouchOnTapsThePointsInTurnAndOffOnDuringAPassStartsNoSecondLoop()
         {
             SavePoints("100,200", "300,400", "500,600", "700,800");
             StartGacha();
@@ -66,9 +66,11 @@ namespace PuyottoAnlyzer.Tests
 
             Assert.Equal(new[] { Tap(100, 200), Tap(300, 400) }, Taps());
 
-            // The pass under way ends with points 2 and 3; the next test must not get its taps.
-            Do("tap buttonGachaStart");
+            // OFF and ON during the pass: a second loop would tap point 0 within 0.5 s. Then OFF, so the
+            // pass under way ends with points 2 and 3 and the next test gets none of its taps.
+            Do("tap buttonGachaStart", "tap buttonGachaStart", "wait 1000", "tap buttonGachaStart");
             WaitFor(() => Phone.Gestures.Count >= 4, 8000);
+            Assert.Equal(new[] { Tap(100, 200), Tap(300, 400), Tap(500, 600), Tap(700, 800) }, Taps());
         }
 
         [Fact]
