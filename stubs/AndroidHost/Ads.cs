@@ -1,6 +1,6 @@
 // Stand-in for Google Mobile Ads (.NET for Android's binding, Android.Gms.Ads): the banner is inert; every rewarded-ad
 // load succeeds on the main looper; a shown rewarded ad reports, on the main looper, that it is shown, then a reward
-// whose amount is the phone's setting StandIn.Phone.RewardAmount (default 1), then its dismissal.
+// of amount 1, then its dismissal.
 using System.Collections.Generic;
 using Android.App;
 using Android.Content;
@@ -107,20 +107,19 @@ namespace Android.Gms.Ads.Rewarded
         /// <summary>The ad shows; the reward comes when it has played, and the dismissal when the user closes it.</summary>
         public void Show(Activity activity, IOnUserEarnedRewardListener listener) => StandIn.Phone.Post(() =>
         {
-            StandIn.Phone.Record("ad: rewarded ad shown, reward " + StandIn.Phone.RewardAmount);
+            StandIn.Phone.Record("ad: rewarded ad shown, reward 1");
             FullScreenContentCallback?.OnAdShowedFullScreenContent();
             FullScreenContentCallback?.OnAdImpression();
             StandIn.Phone.Post(() =>
             {
-                listener.OnUserEarnedReward(new RewardItem(StandIn.Phone.RewardAmount));
+                listener.OnUserEarnedReward(new RewardItem());
                 StandIn.Phone.Post(() => FullScreenContentCallback?.OnAdDismissedFullScreenContent());
             });
         });
 
         private sealed class RewardItem : Java.Lang.Object, IRewardItem
         {
-            public RewardItem(int amount) { Amount = amount; }
-            public int Amount { get; }
+            public int Amount => 1;
             public string Type => "reward";
         }
     }
@@ -135,13 +134,4 @@ namespace Android.Gms.Ads.Hack
 namespace Android.Gms.Ads.RewardedAds
 {
     public static class RewardedAdsPlaceholder { }
-}
-
-namespace StandIn
-{
-    public static partial class Phone
-    {
-        /// <summary>The amount that a shown rewarded ad reports (days of use, for the app); a setting, default 1.</summary>
-        public static int RewardAmount { get; set; } = 1;
-    }
 }

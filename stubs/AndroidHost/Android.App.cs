@@ -21,8 +21,6 @@ namespace Android.App
         public string Name { get; set; }
     }
 
-    public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
-
     public class Application : ContextWrapper
     {
         public Application() : base(null) { }
@@ -47,7 +45,6 @@ namespace Android.App
 
         public virtual void SetTheme(int resId) { ThemeResId = resId; }
         public void SetContentView(int layoutResId) { contentView = LayoutInflater.From(this).Inflate(layoutResId, null); }
-        public void SetContentView(View view) { contentView = view; }
         public View FindViewById(int id) => contentView?.FindViewById(id);
         public T FindViewById<T>(int id) where T : View => contentView?.FindViewById<T>(id);
         public View ContentView => contentView;
@@ -121,7 +118,6 @@ namespace Android.App
     public class Dialog : Java.Lang.Object, IDialogInterface
     {
         private readonly Context context;
-        public Dialog() { }
         public Dialog(Context context) { this.context = context; }
         public View ContentView { get; private set; }
         public bool IsShowing { get; private set; }

@@ -43,11 +43,5 @@ namespace Android.Content.Res
         internal static readonly AssetManager Instance = new AssetManager();
 
         public Stream Open(string fileName) => File.OpenRead(Path.Combine(StandIn.Phone.AppDir, "Assets", fileName));
-
-        public string[] List(string path)
-        {
-            var dir = Path.Combine(StandIn.Phone.AppDir, "Assets", path);
-            return Directory.Exists(dir) ? System.Array.ConvertAll(Directory.GetFileSystemEntries(dir), Path.GetFileName) : new string[0];
-        }
     }
 }

@@ -18,12 +18,10 @@ namespace Android.Graphics
         private readonly int argb;
         public Color(int argb) { this.argb = argb; }
 
-        public byte A => (byte)(argb >> 24);
         public byte R => (byte)(argb >> 16);
         public byte G => (byte)(argb >> 8);
         public byte B => (byte)argb;
         public int ToArgb() => argb;
-        public static implicit operator int(Color c) => c.argb;
 
         public static Color Argb(int alpha, int red, int green, int blue) => new Color(alpha << 24 | red << 16 | green << 8 | blue);
         public static Color Rgb(int red, int green, int blue) => Argb(255, red, green, blue);
@@ -78,7 +76,7 @@ namespace Android.Graphics
     {
         public enum Config { Argb8888 }
 
-        public enum CompressFormat { Jpeg, Png }
+        public enum CompressFormat { Png }
 
         private int[] pixels;
         public int Width { get; }
@@ -166,9 +164,7 @@ namespace Android.Graphics
 
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
-            var writer = new StbImageWriteSharp.ImageWriter();
-            if (format == CompressFormat.Png) writer.WritePng(ToRgba(), Width, Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream);
-            else writer.WriteJpg(ToRgba(), Width, Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream, quality);
+            new StbImageWriteSharp.ImageWriter().WritePng(ToRgba(), Width, Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream);
             return true;
         }
     }
@@ -231,7 +227,7 @@ namespace Android.Graphics
 
     public class Paint : Java.Lang.Object
     {
-        public enum Style { Fill, Stroke, FillAndStroke }
+        public enum Style { Fill, Stroke }
 
         private Style style = Style.Fill;
         public Color Color { get; set; } = Color.Black;
@@ -258,7 +254,6 @@ namespace Android.Graphics
             Operations.Add("text '" + text + "' at " + N(x) + "," + N(y) + " size=" + N(paint.TextSize) + " " + paint.Describe());
         public void DrawRect(float left, float top, float right, float bottom, Paint paint) =>
             Operations.Add("rect " + N(left) + "," + N(top) + " - " + N(right) + "," + N(bottom) + " " + paint.Describe());
-        public void DrawRect(Rect r, Paint paint) => DrawRect(r.Left, r.Top, r.Right, r.Bottom, paint);
     }
 }
 

@@ -10,7 +10,7 @@ namespace Android.OS
 
     public interface IParcelable : Android.Runtime.IJavaObject { }
 
-    public enum BuildVersionCodes { P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33 }
+    public enum BuildVersionCodes { }
 
     public static class Build
     {
@@ -31,7 +31,6 @@ namespace Android.OS
         public Handler(Looper looper) { }
         public bool Post(Action action) { StandIn.Phone.Post(action); return true; }
         public bool Post(Java.Lang.IRunnable r) { StandIn.Phone.Post(r.Run); return true; }
-        public bool PostDelayed(Action action, long delayMillis) { StandIn.Phone.PostDelayed(action, delayMillis); return true; }
         public bool PostDelayed(Java.Lang.IRunnable r, long delayMillis) { StandIn.Phone.PostDelayed(r.Run, delayMillis); return true; }
     }
 }

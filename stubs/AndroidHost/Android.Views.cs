@@ -40,8 +40,6 @@ namespace Android.Views
         string TitleFormatted { get; }
     }
 
-    public interface IMenu : Android.Runtime.IJavaObject { }
-
     public class View : Java.Lang.Object
     {
         public View(Context context) { Context = context; }
@@ -94,17 +92,12 @@ namespace Android.Views
         protected virtual void OnDraw(Canvas canvas) { }
         protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) { SetMeasuredDimension(widthMeasureSpec & MeasureSpecSizeMask, heightMeasureSpec & MeasureSpecSizeMask); }
         protected void SetMeasuredDimension(int measuredWidth, int measuredHeight) { MeasuredWidth = measuredWidth; MeasuredHeight = measuredHeight; }
-        protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
-        protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
         internal const int MeasureSpecSizeMask = 0x3fffffff;
 
         /// <summary>Measures and lays the view out at the given size (the root of a window or activity).</summary>
         public void Layout(int l, int t, int r, int b)
         {
-            int ow = Width, oh = Height;
             Left = l; Top = t; Right = r; Bottom = b;
-            if (ow != Width || oh != Height) OnSizeChanged(Width, Height, ow, oh);
-            OnLayout(true, l, t, r, b);
             foreach (var child in Children) child.Layout(0, 0, Width, Height);
         }
 
@@ -157,11 +150,6 @@ namespace Android.Views
             bool OnTouch(View v, MotionEvent e);
         }
 
-        public interface IOnClickListener : Android.Runtime.IJavaObject
-        {
-            void OnClick(View v);
-        }
-
         public static class MeasureSpec
         {
             public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => (size & MeasureSpecSizeMask) | (int)mode;
@@ -208,11 +196,6 @@ namespace Android.Views
             public LayoutParams(int width, int height) { Width = width; Height = height; }
             public int Width { get; set; }
             public int Height { get; set; }
-        }
-
-        public class MarginLayoutParams : LayoutParams
-        {
-            public MarginLayoutParams(int width, int height) : base(width, height) { }
         }
     }
 
@@ -302,7 +285,6 @@ namespace Android.Util
     public static class Log
     {
         public static int Debug(string tag, string msg) => 0;
-        public static int Error(string tag, string msg) => 0;
     }
 
     public interface IAttributeSet : Android.Runtime.IJavaObject

@@ -52,7 +52,6 @@ namespace Android.Widget
 
     public class CompoundButton : Button
     {
-        public CompoundButton(Context context) : base(context) { }
         public CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         private bool isChecked;

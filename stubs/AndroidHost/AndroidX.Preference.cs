@@ -27,7 +27,6 @@ namespace AndroidX.Preference
         internal ISharedPreferences Store => SharedPreferencesFile.Get(Phone.PackageName + "_preferences");
         internal virtual void Persist(string value) { }
         internal virtual void PersistDefault() { }
-        internal virtual string Shown => Summary;
     }
 
     public class ListPreference : Preference
@@ -111,7 +110,6 @@ namespace AndroidX.Preference
             reference != null && ResourceTable.Arrays.TryGetValue(reference.Substring(reference.IndexOf('/') + 1), out var items) ? items : new string[0];
 
         public Preference FindPreference(string key) => preferences.FirstOrDefault(p => p.Key == key);
-        public T FindPreference<T>(string key) where T : Preference => FindPreference(key) as T;
     }
 }
 

@@ -9,7 +9,7 @@ using Android.Views;
 
 namespace AndroidX.Core.App { public static class NotificationCompat { } }
 namespace AndroidX.Core.Content { public static class ContextCompat { } }
-namespace AndroidX.AppCompat.Widget { public class Toolbar : global::Android.Views.ViewGroup { public Toolbar(Context c, global::Android.Util.IAttributeSet a) : base(c, a) { } } }
+namespace AndroidX.AppCompat.Widget { public class Toolbar { } }
 
 namespace AndroidX.AppCompat.View
 {
@@ -108,10 +108,8 @@ namespace AndroidX.Fragment.App
         public virtual void OnPause() { }
         public virtual void OnDestroy() { }
 
-        private readonly List<(AndroidX.Activity.Result.IActivityResultCallback, AndroidX.Activity.Result.ActivityResultLauncher)> launchers = new();
-
         public AndroidX.Activity.Result.ActivityResultLauncher RegisterForActivityResult(AndroidX.Activity.Result.Contract.ActivityResultContract contract, AndroidX.Activity.Result.IActivityResultCallback callback) =>
-            new AndroidX.Activity.Result.ActivityResultLauncher(this, callback);
+            new AndroidX.Activity.Result.ActivityResultLauncher(callback);
     }
 
     public class DialogFragment : Fragment
@@ -201,9 +199,8 @@ namespace AndroidX.Activity.Result
     /// <summary>Launches an intent for a result: the phone answers it (a system prompt waits for the user).</summary>
     public class ActivityResultLauncher : Java.Lang.Object
     {
-        private readonly AndroidX.Fragment.App.Fragment owner;
         private readonly IActivityResultCallback callback;
-        internal ActivityResultLauncher(AndroidX.Fragment.App.Fragment owner, IActivityResultCallback callback) { this.owner = owner; this.callback = callback; }
+        internal ActivityResultLauncher(IActivityResultCallback callback) { this.callback = callback; }
         public void Launch(Java.Lang.Object input) =>
             StandIn.Phone.LaunchForResult((Intent)input, (code, data) => callback.OnActivityResult(new ActivityResult(code, data)));
     }

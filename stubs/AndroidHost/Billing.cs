@@ -290,15 +290,15 @@ namespace StandIn
     /// </summary>
     public static class Store
     {
-        public static string CatalogFile { get; set; } = Path.Combine(Path.GetDirectoryName(typeof(Store).Assembly.Location), "billing-catalog.json");
+        private static readonly string CatalogFile = Path.Combine(Path.GetDirectoryName(typeof(Store).Assembly.Location), "billing-catalog.json");
 
         private static readonly List<(string type, Purchase purchase)> owned = new List<(string, Purchase)>();
         private static (BillingResponseCode code, PurchaseState state, int quantity)? next;
 
         /// <summary>Test only: the account owns this product (type "inapp" or "subs").</summary>
-        public static void SeedOwned(string productId, string productType, int quantity = 1, PurchaseState state = PurchaseState.Purchased)
+        public static void SeedOwned(string productId, string productType)
         {
-            lock (owned) owned.Add((productType, new Purchase(productId, state, quantity)));
+            lock (owned) owned.Add((productType, new Purchase(productId, PurchaseState.Purchased, 1)));
         }
 
         /// <summary>Test only: the next purchase flow ends with this error code (no purchase).</summary>

@@ -15,9 +15,6 @@ namespace Java.IO
             Path = p.Length > 1 ? p.TrimEnd('/') : p;
         }
 
-        public File(File parent, string child) : this(parent == null ? child : parent.Path + "/" + child) { }
-        public File(string parent, string child) : this(parent == null ? child : parent + "/" + child) { }
-
         public string Path { get; }
         public string Name => Path.Substring(Path.LastIndexOf('/') + 1);
         public bool Exists() => System.IO.File.Exists(Path) || Directory.Exists(Path);
@@ -30,18 +27,6 @@ namespace Java.IO
             catch (UnauthorizedAccessException) { return false; }
         }
 
-        public bool Delete()
-        {
-            try
-            {
-                if (System.IO.File.Exists(Path)) System.IO.File.Delete(Path);
-                else if (Directory.Exists(Path)) Directory.Delete(Path);
-                else return false;
-                return true;
-            }
-            catch (IOException) { return false; }
-        }
-
         public override string ToString() => Path;
     }
 }
@@ -52,12 +37,8 @@ namespace Java.Nio
     {
         internal int position;
         public abstract int Capacity();
-        public int Position() => position;
-        public Buffer Position(int newPosition) { position = newPosition; return this; }
         public int Remaining() => Capacity() - position;
     }
-
-    public class BufferUnderflowException : Java.Lang.RuntimeException { }
 
     public class ByteBuffer : Buffer
     {
@@ -65,14 +46,6 @@ namespace Java.Nio
         private ByteBuffer(byte[] array) { this.array = array; }
         public static ByteBuffer Wrap(byte[] array) => new ByteBuffer(array);
         public override int Capacity() => array.Length;
-
-        public ByteBuffer Get(byte[] dst)
-        {
-            if (Remaining() < dst.Length) throw new BufferUnderflowException();
-            Array.Copy(array, position, dst, 0, dst.Length);
-            position += dst.Length;
-            return this;
-        }
     }
 }
 

@@ -11,14 +11,12 @@ namespace Java.Util
         public long Time { get; set; }
         public int CompareTo(Date anotherDate) => Time.CompareTo(anotherDate.Time);
         public bool Before(Date when) => Time < when.Time;
-        public bool After(Date when) => Time > when.Time;
     }
 
     public enum CalendarField { Date = 5, DayOfMonth = 5, Hour = 10, Minute = 12 }
 
     public class Locale : Java.Lang.Object
     {
-        public Locale(string language, string country) { }
         public Locale(string language, string country, string variant) { }
     }
 
@@ -26,7 +24,6 @@ namespace Java.Util
     public class Calendar : Java.Lang.Object
     {
         private long millis = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-        public static Calendar GetInstance() => new Calendar();
         public static Calendar GetInstance(Locale locale) => new Calendar();
         public Date Time { get => new Date(millis); set => millis = value.Time; }
 

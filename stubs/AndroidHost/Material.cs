@@ -95,14 +95,6 @@ namespace Google.Android.Material.MaterialSwitch
     }
 }
 
-namespace Google.Android.Material.SwitchMaterial
-{
-    public class SwitchMaterial : global::Android.Widget.CompoundButton
-    {
-        public SwitchMaterial(Context context, global::Android.Util.IAttributeSet attrs) : base(context, attrs) { }
-    }
-}
-
 namespace Google.Android.Material.TextView
 {
     public class MaterialTextView : global::Android.Widget.TextView
@@ -111,9 +103,10 @@ namespace Google.Android.Material.TextView
     }
 }
 
-namespace Google.Android.Material.TextField { public class TextInputLayout : global::Android.Widget.LinearLayout { public TextInputLayout(Context c, global::Android.Util.IAttributeSet a) : base(c, a) { } } }
-namespace Google.Android.Material.AppBar { public class AppBarLayout : global::Android.Widget.LinearLayout { public AppBarLayout(Context c, global::Android.Util.IAttributeSet a) : base(c, a) { } } }
-namespace Google.Android.Material.BottomSheet { public class BottomSheetDialog : global::Android.App.Dialog { public BottomSheetDialog(Context c) : base(c) { } } }
+namespace Google.Android.Material.SwitchMaterial { public class SwitchMaterial { } }
+namespace Google.Android.Material.TextField { public class TextInputLayout { } }
+namespace Google.Android.Material.AppBar { public class AppBarLayout { } }
+namespace Google.Android.Material.BottomSheet { public class BottomSheetDialog { } }
 namespace Google.Android.Material.CircularReveal { public static class CircularRevealHelper { } }
 
 namespace Google.Android.Material.Dialog

@@ -12,8 +12,8 @@ namespace StandIn
 {
     public static class Tesseract
     {
-        /// <summary>Debian's tessdata folder, which the ML Kit recognisers read with; a setting.</summary>
-        public static string SystemTessdata { get; set; } = "/usr/share/tesseract-ocr/5/tessdata";
+        /// <summary>Debian's tessdata folder, which the ML Kit recognisers read with.</summary>
+        internal const string SystemTessdata = "/usr/share/tesseract-ocr/5/tessdata";
 
         /// <summary>Runs `tesseract` on the bitmap and returns its text, trimmed.</summary>
         internal static string Read(Bitmap bitmap, string tessdata, string language, int pageSegMode)

@@ -21,7 +21,6 @@ namespace StandIn
         {
             // An await's continuation brings its own execution context, so it is queued as it is.
             public override void Post(SendOrPostCallback d, object state) => Enqueue(() => d(state), 0);
-            public override void Send(SendOrPostCallback d, object state) => Run(() => d(state));
         }
 
         private static void EnsureLooper()

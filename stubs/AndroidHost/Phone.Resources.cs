@@ -212,18 +212,15 @@ namespace StandIn
         public string GetString(string key, string defValue) => Read(key, defValue);
         public int GetInt(string key, int defValue) => Read(key, defValue);
         public bool GetBoolean(string key, bool defValue) => Read(key, defValue);
-        public long GetLong(string key, long defValue) => Read(key, defValue);
         public bool Contains(string key) { lock (values) return values.ContainsKey(key); }
-        public IDictionary<string, object> All { get { lock (values) return new Dictionary<string, object>(values); } }
         public ISharedPreferencesEditor Edit() => new Editor(this);
         public void RegisterOnSharedPreferenceChangeListener(ISharedPreferencesOnSharedPreferenceChangeListener listener) { lock (listeners) listeners.Add(listener); }
         public void UnregisterOnSharedPreferenceChangeListener(ISharedPreferencesOnSharedPreferenceChangeListener listener) { lock (listeners) listeners.Remove(listener); }
 
-        private void Commit(Dictionary<string, object> changes, bool clear)
+        private void Commit(Dictionary<string, object> changes)
         {
             lock (values)
             {
-                if (clear) values.Clear();
                 foreach (var c in changes) { if (c.Value == null) values.Remove(c.Key); else values[c.Key] = c.Value; }
                 Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
                 var root = new XElement("map", values.Select(kv => kv.Value switch
@@ -247,16 +244,11 @@ namespace StandIn
         {
             private readonly SharedPreferencesFile file;
             private readonly Dictionary<string, object> changes = new Dictionary<string, object>();
-            private bool clear;
             public Editor(SharedPreferencesFile file) { this.file = file; }
             public ISharedPreferencesEditor PutString(string key, string value) { changes[key] = value; return this; }
             public ISharedPreferencesEditor PutInt(string key, int value) { changes[key] = value; return this; }
             public ISharedPreferencesEditor PutBoolean(string key, bool value) { changes[key] = value; return this; }
-            public ISharedPreferencesEditor PutLong(string key, long value) { changes[key] = value; return this; }
-            public ISharedPreferencesEditor Remove(string key) { changes[key] = null; return this; }
-            public ISharedPreferencesEditor Clear() { clear = true; return this; }
-            public bool Commit() { file.Commit(changes, clear); return true; }
-            public void Apply() => Commit();
+            public bool Commit() { file.Commit(changes); return true; }
         }
     }
 }

@@ -161,6 +161,10 @@ namespace PuyottoAnlyzer.Tests
             Assert.Contains(Phone.Toasts, t => t.StartsWith("対象のアプリが見つかりませんでした。"));
             Assert.Equal(500, NazoriAnalyzeAI.BEAM_BAND);
             Assert.Empty(Phone.Activities);
+            Assert.Equal(new[] { "overlay_puyo_area", "overlay_trace_num_area", "overlay_change", "overlay_lock", "overlay_result", "overlay_setting",
+                "overlay_preset", "overlay_main", "overlay_scaling", "overlay_manual_save", "overlay_change_menu" },
+                Phone.Windows.Select(w => w.Root.LayoutName).Where(n => n != "toast_anywhere"));
+            Assert.Contains("foreground notification 1", Screen());
         }
 
         [Fact]

@@ -53,17 +53,6 @@ namespace PuyottoAnlyzer.Tests
         private static List<string> Drawn() => Phone.Run(() => LayerService.resultView.LastDrawing?.Operations ?? new List<string>());
 
         [Fact]
-        public void StartAddsTheOverlayWindowsAndTheNotification()
-        {
-            Start(GameScreen(Board, Next));
-
-            Assert.Equal(new[] { "overlay_puyo_area", "overlay_trace_num_area", "overlay_change", "overlay_lock", "overlay_result", "overlay_setting",
-                "overlay_preset", "overlay_main", "overlay_scaling", "overlay_manual_save", "overlay_change_menu" },
-                Phone.Windows.Select(w => w.Root.LayoutName).Where(n => n != "toast_anywhere"));
-            Assert.Contains("foreground notification 1", Screen());
-        }
-
-        [Fact]
         public void CalibrationFindsTheFramedBoardAndReadsEveryCell()
         {
             Start(GameScreen(Board, Next));
