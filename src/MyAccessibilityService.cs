@@ -467,7 +467,7 @@ namespace PuyottoAnlyzer
             var stokeD5 = TapDrag(stokeD4, Fourpoint);
             DownDrag.Add(stokeD5);
 
-            var stokeD6 = TapUp(stokeD);
+            var stokeD6 = TapUp(stokeD5);
             DownDrag.Add(stokeD6);
             
             return stokeD;
@@ -483,13 +483,17 @@ namespace PuyottoAnlyzer
             return new GestureDescription.StrokeDescription(tabP, 0, ViewConfiguration.TapTimeout, true);
         }
         /// <summary>
-        /// Continues lastStroke from where its time ends, on the same path for one TapTimeout with
-        /// willContinue false, which lifts the touch. ContinueStroke requires lastStroke to have
-        /// been built with willContinue true.
+        /// Continues lastStroke from where its time ends, held for one TapTimeout at the point where
+        /// its path ends, with willContinue false, which lifts the touch. ContinueStroke requires
+        /// lastStroke to have been built with willContinue true.
         /// </summary>
         public static GestureDescription.StrokeDescription TapUp(GestureDescription.StrokeDescription lastStroke)
         {
-            return lastStroke.ContinueStroke(lastStroke.Path,
+            // The last triple of Approximate is the end of the path.
+            float[] lastLocation = lastStroke.Path.Approximate(0.3f);
+            Android.Graphics.Path tabP = new Android.Graphics.Path();
+            tabP.MoveTo(lastLocation[lastLocation.Length - 2], lastLocation[lastLocation.Length - 1]);
+            return lastStroke.ContinueStroke(tabP,
                 lastStroke.StartTime + lastStroke.Duration,
                 ViewConfiguration.TapTimeout,
                 false);

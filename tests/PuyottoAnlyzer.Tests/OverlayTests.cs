@@ -82,6 +82,7 @@ namespace PuyottoAnlyzer.Tests
             Assert.True(held.WillContinue);
             Assert.Equal(centres, held.Path.Points.Skip(1).SkipLast(1));
             Assert.False(Phone.Gestures[1].GetStroke(0).WillContinue);
+            Assert.Equal(new[] { held.Path.Points.Last() }, Phone.Gestures[1].GetStroke(0).Path.Points);
             Assert.Contains(Drawn(), o => o.StartsWith("line"));
         }
 
