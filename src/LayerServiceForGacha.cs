@@ -105,14 +105,18 @@ namespace PuyottoAnlyzer
         int LastTargetY;
         /// <summary>
         /// Set by the start button and cleared by it and by OnDestroy; the GachaStart loop keeps
-        /// running only while this is true.
+        /// running only while this is true. Volatile, because the loop reads it on a pool thread.
         /// </summary>
-        bool blGachaNow;
+        volatile bool blGachaNow;
         /// <summary>
         /// True while a GachaStart pass is tapping; shared by the calls, so a second start during
         /// a pass does nothing and the running loop goes on.
         /// </summary>
-        bool blAction;
+        volatile bool blAction;
+        /// <summary>
+        /// Set by OnDestroy, so a pass under way sends no more taps once the service is gone.
+        /// </summary>
+        volatile bool blDestroyed;
         /// <summary>
         /// Start time from the launching intent, parsed in CheckExpDate with the pattern
         /// "yyyy/MM/dd HH:mm:ss".
@@ -201,9 +205,9 @@ namespace PuyottoAnlyzer
                 //通知チャンネル作成
                 string NOTIFICATION_CHANNEL_ID = "default";
                 string NOTIFICATION_CHANNEL_NAME = context.GetString(Resource.String.NotificationChennelName);
-                // Reuses the incoming intent as the notification's tap action; the Immutable flag
-                // is required from API 31.
-                PendingIntent pendingIntent = PendingIntent.GetActivity(context, 0, intent, PendingIntentFlags.Immutable);
+                // Tapping the notification opens MainActivity; the Immutable flag is required from
+                // API 31.
+                PendingIntent pendingIntent = PendingIntent.GetActivity(context, 0, new Intent(context, typeof(MainActivity)), PendingIntentFlags.Immutable);
 
                 NotificationManager notificationManager = (NotificationManager)context.GetSystemService(NotificationService);
                 // Importance None, plus no sound and no vibration, keeps the required foreground
@@ -242,10 +246,12 @@ namespace PuyottoAnlyzer
         /// </summary>
         public override void OnDestroy()
         {
-            // Ends the tap loop after its current pass and removes the overlay windows added in
-            // UpdateWindowManager, otherwise they would stay on screen after the service ends.
+            // Ends the tap loop after its current pass, which sends no more taps, and removes the
+            // overlay windows added in UpdateWindowManager, otherwise they would stay on screen
+            // after the service ends.
             base.OnDestroy();
             blGachaNow = false;
+            blDestroyed = true;
 
             // The null checks cover the case where OverlayView failed before inflating a view.
             if (ViewGachaMain != null)
@@ -521,7 +527,7 @@ namespace PuyottoAnlyzer
         }
         /// <summary>
         /// Shows or hides the panel and marker together, and always restarts recording at point 0
-        /// with the marker placed on it.
+        /// with the marker placed on it and its prompt shown.
         /// </summary>
         private void ViewGachaMain_Click_Setting(object sender, EventArgs e)
         {
@@ -540,6 +546,7 @@ namespace PuyottoAnlyzer
 
                 GetGachaPoint(0);
                 m_SettingMode = 0;
+                ViewGachaSetting.FindViewById<TextView>(Resource.Id.textViewMode).Text = ApplicationContext.GetString(Resource.String.GachaRemind0);
             }
             catch (Exception er)
             {
@@ -866,7 +873,8 @@ namespace PuyottoAnlyzer
         /// Posts to the main handler an async lambda that runs the loop on a thread-pool thread, so
         /// the sleeps do not block the UI. The first pass waits 0.5 s and taps point 0. Every later
         /// pass taps points 1, 2 and 3 after 5 s, 5 s and 2 s, a 12 s cycle. The flag is checked
-        /// only between passes, so switching off lets the current pass finish.
+        /// only between passes, so switching off lets the current pass finish; after OnDestroy the
+        /// pass sends no more taps.
         /// </summary>
         public void GachaStart()
         {
@@ -1007,7 +1015,9 @@ namespace PuyottoAnlyzer
         /// </summary>
         private void SendMyAccessibilityEvent(Point point)
         {
-            // Without accessibility enabled, nothing is sent and a toast is shown instead.
+            // Once the service is destroyed nothing is sent. Without accessibility enabled, nothing
+            // is sent and a toast is shown instead.
+            if (blDestroyed) { return; }
             if (mAccessibilityManager.IsEnabled)
             {
                 // The point and mode reach MyAccessibilityService through its static fields before

@@ -83,9 +83,9 @@ namespace PuyottoAnlyzer.Tests
             Assert.DoesNotContain(Phone.Windows, w => w.Root.LayoutName.StartsWith("overlay_gacha"));
             Assert.IsType<MainActivity>(Phone.TopActivity);
 
-            // The first pass, under way, may still tap point 0; the loop then ends instead of tapping point 1 at 5.5 s.
+            // The first pass, under way, sends no tap at point 0 (0.5 s); the loop then ends instead of tapping point 1 at 5.5 s.
             Phone.Wait(6000);
-            Assert.DoesNotContain(Tap(300, 400), Taps());
+            Assert.Empty(Taps());
         }
     }
 }
