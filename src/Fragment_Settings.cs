@@ -15,9 +15,9 @@ namespace PuyottoAnlyzer
         public override View? OnCreateView(LayoutInflater inflater, ViewGroup? container, Bundle? savedInstanceState)
         {
             mSettingsView = inflater.Inflate(Resource.Layout.fragment_settings, container, false);
-            // The transaction uses the activity's fragment manager, and Commit only schedules it,
-            // so prefFrame is looked up after the returned view is attached.
-            var transaction = Activity.SupportFragmentManager.BeginTransaction();
+            // This page's child fragment manager ties the settings list to it, and Commit only
+            // schedules the transaction, so prefFrame is looked up in the returned view.
+            var transaction = ChildFragmentManager.BeginTransaction();
             transaction.Replace(Resource.Id.prefFrame, new PuyottoSettingFragment());
             transaction.Commit();
 

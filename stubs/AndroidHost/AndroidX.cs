@@ -98,6 +98,9 @@ namespace AndroidX.Fragment.App
         public global::Android.Content.Context Context => Activity;
         public global::Android.Content.Res.Resources Resources => Activity.Resources;
         public global::Android.Views.View View { get; internal set; }
+        internal FragmentManager childFragmentManager;
+        /// <summary>Places fragments in containers of this fragment's view; they pause, resume and go with it.</summary>
+        public FragmentManager ChildFragmentManager => childFragmentManager ??= new FragmentManager(Activity, this);
 
         public string GetString(int resId) => Activity.GetString(resId);
         public void StartActivity(Intent intent) => Activity.StartActivity(intent);
@@ -136,15 +139,16 @@ namespace AndroidX.Fragment.App
     public class FragmentManager : Java.Lang.Object
     {
         internal readonly FragmentActivity Activity;
+        private readonly Fragment parent;
         private readonly Dictionary<int, Fragment> added = new Dictionary<int, Fragment>();
-        internal FragmentManager(FragmentActivity activity) { Activity = activity; }
+        internal FragmentManager(FragmentActivity activity, Fragment parent = null) { Activity = activity; this.parent = parent; }
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
         public IEnumerable<Fragment> Fragments => added.Values;
 
         internal void Replace(int containerId, Fragment fragment)
         {
             if (Activity.IsDestroyed) return;
-            var container = Activity.FindViewById<ViewGroup>(containerId) ?? throw new Java.Lang.IllegalArgumentException("No view found for id 0x" + containerId.ToString("x") + " for fragment " + fragment.GetType().Name);
+            var container = (parent == null ? Activity.FindViewById<ViewGroup>(containerId) : parent.View?.FindViewById<ViewGroup>(containerId)) ?? throw new Java.Lang.IllegalArgumentException("No view found for id 0x" + containerId.ToString("x") + " for fragment " + fragment.GetType().Name);
             if (added.TryGetValue(containerId, out var old)) Remove(containerId, old);
             added[containerId] = fragment;
             fragment.Activity = Activity;
@@ -158,18 +162,16 @@ namespace AndroidX.Fragment.App
 
         private void Remove(int containerId, Fragment fragment)
         {
-            foreach (var inner in new List<KeyValuePair<int, Fragment>>(added))
-            {
-                if (inner.Key != containerId && fragment.View?.FindViewById(inner.Key) != null) Remove(inner.Key, inner.Value);
-            }
+            var children = fragment.childFragmentManager;
+            if (children != null) foreach (var inner in new List<KeyValuePair<int, Fragment>>(children.added)) children.Remove(inner.Key, inner.Value);
             fragment.OnPause();
             fragment.OnDestroy();
             added.Remove(containerId);
         }
 
         /// <summary>The activity is paused, resumed or ends: its fragments follow.</summary>
-        internal void DispatchPause() { foreach (var f in new List<Fragment>(added.Values)) f.OnPause(); }
-        internal void DispatchResume() { foreach (var f in new List<Fragment>(added.Values)) f.OnResume(); }
+        internal void DispatchPause() { foreach (var f in new List<Fragment>(added.Values)) { f.childFragmentManager?.DispatchPause(); f.OnPause(); } }
+        internal void DispatchResume() { foreach (var f in new List<Fragment>(added.Values)) { f.OnResume(); f.childFragmentManager?.DispatchResume(); } }
     }
 
     public class FragmentTransaction : Java.Lang.Object

@@ -42,6 +42,8 @@ namespace PuyottoAnlyzer.Tests
                 var shown = Phone.Run(() => activity.SupportFragmentManager.Fragments.Where(f => f.View?.Parent?.Id == Resource.Id.main_fragment_container).ToList());
                 Assert.IsType(page, Assert.Single(shown));
             }
+            // The settings page's list went with that page.
+            Assert.Single(Phone.Run(() => activity.SupportFragmentManager.Fragments.ToList()));
         }
 
         [Fact]
