@@ -1,8 +1,8 @@
 /*
  * Hosts the app's main screen. It restores the theme chosen by ViewModelMain, loads the layout,
- * shows the home page, sets up the banner and starts the first rewarded-ad load. It then swaps
- * pages in one container as the bottom navigation changes. Resume and pause are passed on to the
- * view model, which holds the screen's state.
+ * shows the home page on a fresh start, sets up the banner and starts the first rewarded-ad load.
+ * It then swaps pages in one container as the bottom navigation changes. Resume and pause are
+ * passed on to the view model, which holds the screen's state.
  */
 using Android.App;
 using Android.OS;
@@ -41,7 +41,7 @@ namespace PuyottoAnlyzer
             SetContentView(Resource.Layout.activity_main);
 
             //初期値の設定
-            ViewInit();
+            ViewInit(savedInstanceState);
 
             //フッターメニューの設定
             BottomNavigationView bottomNavigationView = FindViewById<BottomNavigationView>(Resource.Id.bottomNavigationView);
@@ -117,11 +117,15 @@ namespace PuyottoAnlyzer
         /// <summary>
         /// 広告等の非表示の設定
         /// </summary>
-        private void ViewInit()
+        private void ViewInit(Bundle savedInstanceState)
         {
-            // The home page is shown whenever the activity is created.
-            Fragment Fmain = new Fragment_Home();
-            Show(Fmain);
+            // The home page is shown on a fresh start; a recreated activity keeps the page that
+            // its fragment manager restores, the one the bottom navigation still selects.
+            if (savedInstanceState == null)
+            {
+                Fragment Fmain = new Fragment_Home();
+                Show(Fmain);
+            }
 
             //バナー類の設定
             InitBanner();

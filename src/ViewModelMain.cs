@@ -383,17 +383,14 @@ namespace PuyottoAnlyzer
                 }
                 else
                 {
-                    if (!OperatingSystem.IsAndroidVersionAtLeast(30))
-                    {
-                        // getRealMetricsDPIおよびPointを用いて画面サイズを取得(ステータスバーおよびナビゲーションバーを含む物理サイズ)
-                        DisplayMetrics realMetrics = new DisplayMetrics();
-                        activity.WindowManager.DefaultDisplay.GetRealMetrics(realMetrics);
+                    // getRealMetricsDPIおよびPointを用いて画面サイズを取得(ステータスバーおよびナビゲーションバーを含む物理サイズ)
+                    DisplayMetrics realMetrics = new DisplayMetrics();
+                    activity.WindowManager.DefaultDisplay.GetRealMetrics(realMetrics);
 
-                        Point screenSize = new Point();
-                        activity.WindowManager.DefaultDisplay.GetRealSize(screenSize);
-                        intHardwareWidth = screenSize.X;
-                        intHardwareHeight = screenSize.Y;
-                    }
+                    Point screenSize = new Point();
+                    activity.WindowManager.DefaultDisplay.GetRealSize(screenSize);
+                    intHardwareWidth = screenSize.X;
+                    intHardwareHeight = screenSize.Y;
                 }
             }
             else
@@ -621,14 +618,15 @@ namespace PuyottoAnlyzer
                     ms.Write(byt, 0, inInt);
                 }
 
-                // FileMode.Create replaces any file already at the path, including one left by an
-                // earlier failed copy.
-                fileStream = new System.IO.FileStream(strDataPath, System.IO.FileMode.Create);
+                // The copy is written beside the target and moved into place only once complete, so
+                // a failed write leaves no partial dictionary that the existence checks would accept.
+                fileStream = new System.IO.FileStream(strDataPath + ".tmp", System.IO.FileMode.Create);
                 bw = new System.IO.BinaryWriter(fileStream);
                 bw.Write(ms.ToArray());
 
                 bw.Flush();
                 bw.Close();
+                System.IO.File.Move(strDataPath + ".tmp", strDataPath, true);
                 ms.Close();
                 openstream.Close();
             }
