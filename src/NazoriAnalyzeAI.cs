@@ -227,11 +227,12 @@ namespace PuyottoAnlyzer
                 {
 
                     // Each worker gets 8 / THREAD_NUM_TMP columns; with 4 threads the width is 2,
-                    // giving [0,2), [2,4), [4,6) and [6,8). start and end are declared inside the
-                    // loop, so each lambda captures its own pair rather than a shared loop
-                    // variable.
+                    // giving [0,2), [2,4), [4,6) and [6,8). The last worker also takes the columns
+                    // left over, so 3 threads give [0,2), [2,4) and [4,8). start and end are
+                    // declared inside the loop, so each lambda captures its own pair rather than a
+                    // shared loop variable.
                     var start = tidx * (8 / THREAD_NUM_TMP);
-                    var end = (tidx + 1) * (8 / THREAD_NUM_TMP);
+                    var end = tidx == THREAD_NUM_TMP - 1 ? 8 : (tidx + 1) * (8 / THREAD_NUM_TMP);
 
                     tasks.Add(Task.Run(() =>
                            {

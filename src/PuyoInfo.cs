@@ -531,8 +531,10 @@ namespace PuyottoAnlyzer
                             PuyoColors[j + (PuyoInfo.PUYO_X * i)] = GetPuyoType_Cube(usePix, pixCommon, ref PuyoHue);
                             break;
 
+                        // As for the field, an unknown skin key classifies the two common points
+                        // alone, by GetPuyoType.
                         default:
-                            PuyoColors[j + (PuyoInfo.PUYO_X * i)] = GetPuyoType(usePix, ref PuyoHue);
+                            PuyoColors[j + (PuyoInfo.PUYO_X * i)] = GetPuyoType(pixCommon, ref PuyoHue);
                             break;
                     }
 
@@ -1009,7 +1011,7 @@ namespace PuyottoAnlyzer
                 SaturationList.Add(Saturation);
             }
 
-            if (pixels.Length == 5 && (165 < HueList[1] && HueList[1] < 215) && (15 < HueList[2] && HueList[2] < 65) && (330 < HueList[3] && HueList[3] < 360) && (235 < HueList[4] && HueList[4] < 315))
+            if (pixels.Length >= 5 && (165 < HueList[1] && HueList[1] < 215) && (15 < HueList[2] && HueList[2] < 65) && (330 < HueList[3] && HueList[3] < 360) && (235 < HueList[4] && HueList[4] < 315))
             {
                 //クリスタル
                 intPuyoType = (int)PuyoType.CLYSTAL;

@@ -680,8 +680,8 @@ namespace PuyottoAnlyzer
         public int GetPuyoDelteNum(int px, int py, int DeleteNum, int[] PuyoColors, int MotoPosition)
         {
             // Counts the cells connected to (px, py) by recursive flood fill. Each visited cell is
-            // set to 0 while the search runs and restored afterwards, so the board comes back
-            // unchanged.
+            // negated while the search runs, and the first call (at MotoPosition) restores them all
+            // once the group is counted, so the board comes back unchanged.
             const int PuyoMaxNum = 48;
             int px_Num = 8;
             int py_Num = 6;
@@ -698,7 +698,7 @@ namespace PuyottoAnlyzer
             }
 
             // Temporary mark so this cell is not counted again through a neighbour.
-            PuyoColors[tmpIndex] = 0;
+            PuyoColors[tmpIndex] = -tmpPuyoColor;
             DeleteNum++;
             if (DeleteNum > PuyoMaxNum)
             {
@@ -731,8 +731,12 @@ namespace PuyottoAnlyzer
                     DeleteNum = GetPuyoDelteNum(tempX, tempY, DeleteNum, PuyoColors, MotoPosition);
                 }
             }
-            // Restores the visited cell, leaving the board as it was before the call.
-            PuyoColors[tmpIndex] = tmpPuyoColor;
+            // Only the first call restores the marked cells, leaving the board as it was before the
+            // call; a cell restored earlier would be counted again through another branch.
+            if (tmpIndex == MotoPosition)
+            {
+                for (int i = 0; i < PuyoMaxNum; i++) PuyoColors[i] = Math.Abs(PuyoColors[i]);
+            }
 
             return DeleteNum;
         }

@@ -86,6 +86,19 @@ namespace PuyottoAnlyzer.Tests
         }
 
         [Fact]
+        public void AnOlderStoredSkinStillReadsTheNextRow()
+        {
+            // A bare number other than "1" is no skin key, so both rows go to the default classifier.
+            Android.App.Application.Context.GetSharedPreferences("pref", Android.Content.FileCreationMode.Private).Edit().PutString("spnPuyoShurui", "2").Commit();
+            var next = new[] { 1, 2, 3, 4, 5, 6, 1, 2 };
+            Start(GameScreen(Board, next));
+            Do("tap fab_setting", "tap btnSave");
+
+            Assert.True(ToastShown(SavedToast));
+            Assert.Equal(next, LayerService.resultView.NextPuyoColors);
+        }
+
+        [Fact]
         public void AnalysisBeforeCalibrationAsksForTheSave()
         {
             Start(GameScreen(Board, Next));
