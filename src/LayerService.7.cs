@@ -257,7 +257,8 @@ namespace PuyottoAnlyzer
                 // chipRT does not set a flag. It swaps the one-shot analyse button (fab_camera) and
                 // its caption for the real-time button (fab_camera_auto) and its caption. When it
                 // is unchecked while a timer exists, it also stops the loop in place: it sets the
-                // label to OFF, clears blAction, and stops, disposes and drops the timer.
+                // label to OFF, clears blAction, stops, disposes and drops the timer, and resets the
+                // timing state and blTimerNazoriOK as TimerAnalyzeStop does.
                 chipRT.CheckedChange += (sender, e) =>
                 {
                     if (e.IsChecked)
@@ -280,6 +281,9 @@ namespace PuyottoAnlyzer
                             timer.Stop();
                             timer.Dispose();
                             timer = null;
+                            intTiming = 0;
+                            intBeforeTiming = 0;
+                            blTimerNazoriOK = false;
                         }
                         else
                         {
@@ -780,69 +784,75 @@ namespace PuyottoAnlyzer
                         if(blTimerAnalyzeNow == false)
                         {
                             blTimerAnalyzeNow = true;
-                            // The result code decides everything that follows. In support mode
-                            // TimerAnalyzeNG maps codes 3 and 4 to "continue" and every other code
-                            // to "stop". Otherwise TimerAnalyzeStopTogu makes that choice.
-                            int intResult = await pActivity.TimerMode(intMode);
-                            bool blNazoriTimerAnalyzeOk;
-                            bool blNoPuyo;
-                            // Both branches give blNoPuyo the same value, and true means the loop
-                            // keeps running.
-                            if (NazoriAnalyzeAI.blNazoriSupportMode)
+                            try
                             {
-                                blNazoriTimerAnalyzeOk = TimerAnalyzeNG(intResult);
-                                blNoPuyo = blNazoriTimerAnalyzeOk;
-                            }
-                            else
-                            {
-                                blNazoriTimerAnalyzeOk = TimerAnalyzeStopTogu(intResult);
-                                blNoPuyo = blNazoriTimerAnalyzeOk;
-                            }                                      
-                            if (blNoPuyo)
-                            {                                                                                                  
-                                // Support mode uses alternate ticks. A tick with blTimerNazoriOK
-                                // false flips intTiming between 0 and 1, clears the next-piece
-                                // flags and sets blTimerNazoriOK. The next tick that continues
-                                // then runs TimerAnalyzeOK_Nazori and clears it. Example: tick A
-                                // turns intTiming from 0 to 1 and arms; tick B runs the screen
-                                // check; tick C turns intTiming back to 0.
+                                // The result code decides everything that follows. In support mode
+                                // TimerAnalyzeNG maps codes 3 and 4 to "continue" and every other code
+                                // to "stop". Otherwise TimerAnalyzeStopTogu makes that choice.
+                                int intResult = await pActivity.TimerMode(intMode);
+                                bool blNazoriTimerAnalyzeOk;
+                                bool blNoPuyo;
+                                // Both branches give blNoPuyo the same value, and true means the loop
+                                // keeps running.
                                 if (NazoriAnalyzeAI.blNazoriSupportMode)
-                                {                                    
-                                    if (blTimerNazoriOK)
-                                    {
-                                        TimerAnalyzeOK_Nazori();
-                                        blTimerNazoriOK = false;
-                                    }
-                                    else
-                                    {
-                                        if (intTiming == 0)
+                                {
+                                    blNazoriTimerAnalyzeOk = TimerAnalyzeNG(intResult);
+                                    blNoPuyo = blNazoriTimerAnalyzeOk;
+                                }
+                                else
+                                {
+                                    blNazoriTimerAnalyzeOk = TimerAnalyzeStopTogu(intResult);
+                                    blNoPuyo = blNazoriTimerAnalyzeOk;
+                                }                                      
+                                if (blNoPuyo)
+                                {                                                                                                  
+                                    // Support mode uses alternate ticks. A tick with blTimerNazoriOK
+                                    // false flips intTiming between 0 and 1, clears the next-piece
+                                    // flags and sets blTimerNazoriOK. The next tick that continues
+                                    // then runs TimerAnalyzeOK_Nazori and clears it. Example: tick A
+                                    // turns intTiming from 0 to 1 and arms; tick B runs the screen
+                                    // check; tick C turns intTiming back to 0.
+                                    if (NazoriAnalyzeAI.blNazoriSupportMode)
+                                    {                                    
+                                        if (blTimerNazoriOK)
                                         {
-                                            intTiming = 1;
+                                            TimerAnalyzeOK_Nazori();
+                                            blTimerNazoriOK = false;
                                         }
                                         else
                                         {
-                                            intTiming = 0;
+                                            if (intTiming == 0)
+                                            {
+                                                intTiming = 1;
+                                            }
+                                            else
+                                            {
+                                                intTiming = 0;
+                                            }
+                                            blBeforeNextSame = false;
+                                            blNextSame = false;
+                                            blTimerNazoriOK = true;
                                         }
-                                        blBeforeNextSame = false;
-                                        blNextSame = false;
-                                        blTimerNazoriOK = true;
+                                    }
+                                    else
+                                    {
+                                        TimerAnalyzeOK();
                                     }
                                 }
                                 else
                                 {
-                                    TimerAnalyzeOK();
+                                    // A false result ends the loop from inside the tick. The timer is
+                                    // disposed while this handler is still running, and the guard is
+                                    // released just after.
+                                    TimerAnalyzeStop(); //定期解析を終了                                
                                 }
                             }
-                            else
+                            catch (System.Exception ex)
                             {
-                                // A false result ends the loop from inside the tick. The timer is
-                                // disposed while this handler is still running, and the guard is
-                                // released just after.
-                                TimerAnalyzeStop(); //定期解析を終了                                
+                                // An exception must not escape this async handler, where it would
+                                // end the process; it is shown and the guard below is released.
+                                ToastAnywhere("リアル解析に失敗しました。" + ex.Message);
                             }
-                            // The guard is released only on this normal path. The catch in
-                            // TimerAnalyze covers only creating or stopping the timer, not code
-                            // that runs later inside this handler.
                             blTimerAnalyzeNow = false;
                         }                        
                     };
@@ -1013,7 +1023,8 @@ namespace PuyottoAnlyzer
         {
             if (timer != null)
             {
-                overLayView.FindViewById<Button>(Resource.Id.btnAnalyzeRT).Text = "解析\nOFF";
+                // A timer tick calls this from a pool thread, so the label is set on the main looper.
+                h.Post(new Java.Lang.Runnable(() => overLayView.FindViewById<Button>(Resource.Id.btnAnalyzeRT).Text = "解析\nOFF"));
                 MyAccessibilityService.blAction = false;
                 timer.Stop();
                 timer.Dispose();

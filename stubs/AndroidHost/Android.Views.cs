@@ -1,5 +1,5 @@
-// Stand-in for Android.Views: views as a tree built from the layout XML, with Android's visibility, click and touch
-// rules; the layout inflater; the window manager of the stand-in phone; motion events; display metrics.
+// Stand-in for Android.Views: views as a tree built from the layout XML, with Android's visibility, click, touch and
+// main-thread rules; the layout inflater; the window manager of the stand-in phone; motion events; display metrics.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -105,6 +105,15 @@ namespace Android.Views
         {
             OnMeasure(width | 0x40000000, height | 0x40000000);
             Layout(0, 0, MeasuredWidth, MeasuredHeight);
+        }
+
+        /// <summary>Android's rule for a view in a window or an activity: only the main thread may change it.</summary>
+        internal void CheckThread()
+        {
+            var root = this;
+            while (root.Parent != null) root = root.Parent;
+            if (!StandIn.Phone.IsLooperThread && (StandIn.Phone.Windows.FindIndex(w => w.Root == root) >= 0 || StandIn.Phone.Activities.FindIndex(a => a.ContentView == root) >= 0))
+                throw new Java.Lang.RuntimeException("Only the original thread that created a view hierarchy can touch its views.");
         }
 
         /// <summary>True when this view and every ancestor are visible (an invisible or gone view takes no touch).</summary>

@@ -37,7 +37,8 @@ namespace Android.Widget
     {
         public TextView(Context context) : base(context) { }
         public TextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public string Text { get; set; } = "";
+        private string text = "";
+        public string Text { get => text; set { CheckThread(); text = value; } }
         public void SetText(string text, BufferType type) { Text = text; }
         public float TextSize { get; set; }
 
