@@ -42,8 +42,8 @@ namespace PuyottoAnlyzer
                 ResultView.rctNazorikesiArea = new Rect(overLayTraceNumArea.Left + paramTraceNumArea.X, overLayTraceNumArea.Top + paramTraceNumArea.Y, overLayTraceNumArea.Right + paramTraceNumArea.X, overLayTraceNumArea.Bottom + paramTraceNumArea.Y);
 
                 // Clearing both point arrays drops the cell centres found for the previous
-                // rectangle. The touch handlers index PuyoPoints and NextPuyoPoints directly, so
-                // those arrays must be filled again before the lock or change layers are tapped.
+                // rectangle. The lock and change layers ignore taps until the next analysis fills
+                // them again.
                 ResultView.NextPuyoPoints = null;
                 ResultView.PuyoPoints = null;
 
@@ -422,10 +422,12 @@ namespace PuyottoAnlyzer
 
         /// <summary>
         /// Toggles the keep flag in ResultView.NotDelPuyoPoints for the board cell under a tap.
-        /// Requires PuyoPoints to be filled with at least 48 screen-space cell centres.
+        /// Uses PuyoPoints' 48 screen-space cell centres; while they are cleared, a tap does nothing.
         /// </summary>
         private void LockLayout_Touch(object? sender, View.TouchEventArgs e)
         {
+            if (ResultView.PuyoPoints == null)
+                return;
             // Half the spacing between neighbouring centres. Index 8 is the first cell of the next
             // group of eight, and index 1 is the next cell in the same group. Example: centres
             // (100,500), (180,500) and (100,580) give 40 for both values.
@@ -511,11 +513,13 @@ namespace PuyottoAnlyzer
         /// <summary>
         /// Edits the cell under a tap according to intChangeMode: 1 writes intChangeColor into
         /// ChangePuyoColors, 2 flips DelPuyoPoints, 3 flips NotDelPuyoPoints and 0 does nothing.
-        /// Next-piece cells react only to mode 1, which writes ChangeNextPuyoColors. Both
-        /// PuyoPoints and NextPuyoPoints must be filled.
+        /// Next-piece cells react only to mode 1, which writes ChangeNextPuyoColors. While
+        /// PuyoPoints or NextPuyoPoints is cleared, a tap does nothing.
         /// </summary>
         private void ChangeLayout_Touch(object? sender, View.TouchEventArgs e)
         {
+            if (ResultView.PuyoPoints == null || ResultView.NextPuyoPoints == null)
+                return;
             int tmpHeight = (ResultView.PuyoPoints[8].Y - ResultView.PuyoPoints[0].Y) / 2;
             int tmpWidth = (ResultView.PuyoPoints[1].X - ResultView.PuyoPoints[0].X) / 2;
             // Hit-box half-size for next-piece cells: the vertical distance from the first board

@@ -379,6 +379,9 @@ namespace PuyottoAnlyzer
                 //アスペクト比固定のボタン
                 tglGrpAspect.ButtonChecked += (object sender, MaterialButtonToggleGroup.ButtonCheckedEventArgs e) =>
                 {
+                    // The size labels belong to the size mode; in the move mode the arrows stay.
+                    if (tglGrpAdjust.CheckedButtonId != Resource.Id.btnSizeOne)
+                        return;
                     switch (tglGrpAspect.CheckedButtonId)
                     {
                         // These two branches set the same labels and visibility as the two

@@ -117,11 +117,15 @@ namespace PuyottoAnlyzer.Tests
             Do("tap fab_setting", "tap btnSaveManual",
                "touch overlay_puyo_area/tvPosition 500 1600 500 1500 500 1500",
                "touch overlay_trace_num_area/tvPosition 350 40 360 100 360 100",
-               "tap btnSizeOne", "tap btnNext", "tap btnLeft", "tap btnDecide", "tap btnManualSave");
+               "tap btnNext", "tap btnUp", "tap btnKaijo", // in the move mode the aspect group keeps the arrows
+               "tap btnSizeOne", "tap btnNext", "tap btnLeft", "tap btnDecide",
+               // Decide cleared the cell points: the lock and change layers ignore a tap.
+               "tap fab_lock", "touch resizeLinearLayout 500 2000", "tap fab_lock", "tap fab_change", "touch changeLinearLayout 500 2000", "tap fab_change",
+               "tap btnManualSave");
             Assert.True(ToastShown(SavedToast));
 
             var pref = Application.Context.GetSharedPreferences("pref", FileCreationMode.Private);
-            Assert.Equal((0, 1474, 1079, 1474 + 1079 * 49 / 64), (pref.GetInt("PuyoAreaLeft", -1), pref.GetInt("PuyoAreaTop", -1), pref.GetInt("PuyoAreaRight", -1), pref.GetInt("PuyoAreaBottom", -1)));
+            Assert.Equal((0, 1473, 1079, 1473 + 1079 * 49 / 64), (pref.GetInt("PuyoAreaLeft", -1), pref.GetInt("PuyoAreaTop", -1), pref.GetInt("PuyoAreaRight", -1), pref.GetInt("PuyoAreaBottom", -1)));
             Assert.Equal(79, pref.GetInt("TraceNumAreaTop", -1));
             Assert.False(LayerService.overLayPuyoArea.FindViewById<View>(Resource.Id.framePuyoArea).IsShown);
             Assert.False(LayerService.overLayManualSave.FindViewById<View>(Resource.Id.overLayManualSaveLayout).IsShown);
