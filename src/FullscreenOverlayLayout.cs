@@ -4,6 +4,7 @@
  */
 using Android.Content;
 using Android.Util;
+using Android.Views;
 using Android.Widget;
 using static Android.Views.View;
 
@@ -39,12 +40,12 @@ namespace PuyottoAnlyzer
             // サイズセット
             int intWidth = LayerService.intHardwareWidth;
             int intHeight = LayerService.intHardwareHeight;
-            // The hardware size is set first, then the base measure runs again with the parent's
-            // modes but the hardware sizes, so children are laid out against the full screen.
+            // The hardware size is set first, then the base measure runs again with exact hardware
+            // sizes, whatever the parent's modes, so the layout and its children take the full screen.
             SetMeasuredDimension(intWidth, intHeight);
 
             // 再計測
-            base.OnMeasure(MeasureSpec.MakeMeasureSpec(intWidth, MeasureSpec.GetMode(widthMeasureSpec)), MeasureSpec.MakeMeasureSpec(intHeight, MeasureSpec.GetMode(heightMeasureSpec)));
+            base.OnMeasure(MeasureSpec.MakeMeasureSpec(intWidth, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(intHeight, MeasureSpecMode.Exactly));
         }
     }
 }

@@ -730,7 +730,7 @@ namespace PuyottoAnlyzer
                     }
                     intCnt++;
                     // A half-second pause separates attempts before the next capture and analysis.
-                    System.Threading.Thread.Sleep(500);
+                    await Task.Delay(500);
                 }
             }
             catch (Exception ex)
@@ -834,7 +834,7 @@ namespace PuyottoAnlyzer
                         break;
                     }
                     intCnt++;
-                    System.Threading.Thread.Sleep(500);
+                    await Task.Delay(500);
                 }
             }
             catch (Exception ex)

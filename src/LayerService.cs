@@ -579,15 +579,16 @@ namespace PuyottoAnlyzer
                 }
                 else
                 {
-                    if (!OperatingSystem.IsAndroidVersionAtLeast(30))
-                    {
-                        DisplayMetrics realMetrics = new DisplayMetrics();
-                        windowManager.DefaultDisplay.GetRealMetrics(realMetrics);
-                        Point realSize = new Point();
-                        windowManager.DefaultDisplay.GetRealSize(realSize);
-                        intHardwareWidth = realSize.X;
-                        intHardwareHeight = realSize.Y;
-                    }
+                    // The user chose the legacy display calls, deprecated from API 30 but still
+                    // working there, so the analyzer warning is suppressed for them.
+#pragma warning disable CA1422
+                    DisplayMetrics realMetrics = new DisplayMetrics();
+                    windowManager.DefaultDisplay.GetRealMetrics(realMetrics);
+                    Point realSize = new Point();
+                    windowManager.DefaultDisplay.GetRealSize(realSize);
+#pragma warning restore CA1422
+                    intHardwareWidth = realSize.X;
+                    intHardwareHeight = realSize.Y;
                 }
             }
             else
@@ -673,9 +674,9 @@ namespace PuyottoAnlyzer
                 // or the notification cannot be posted.
                 string CHANNEL_ID = "default";
                 string name = context.GetString(Resource.String.app_name);
-                // The PendingIntent wraps the intent that started the service. Immutable is
-                // required for PendingIntents from API 31.
-                PendingIntent pendingIntent = PendingIntent.GetActivity(context, 0, intent, PendingIntentFlags.Immutable);
+                // A tap on the notification opens the main activity. Immutable is required for
+                // PendingIntents from API 31.
+                PendingIntent pendingIntent = PendingIntent.GetActivity(context, 0, new Intent(context, typeof(MainActivity)), PendingIntentFlags.Immutable);
                 var notificationManager = (NotificationManager)context.GetSystemService(NotificationService);
                 // Importance None together with the silenced sound and vibration keeps the
                 // required notification from interrupting play.
