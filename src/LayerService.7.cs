@@ -787,8 +787,8 @@ namespace PuyottoAnlyzer
                             try
                             {
                                 // The result code decides everything that follows. In support mode
-                                // TimerAnalyzeNG maps codes 3 and 4 to "continue" and every other code
-                                // to "stop". Otherwise TimerAnalyzeStopTogu makes that choice.
+                                // TimerAnalyzeNG maps codes 0, 3 and 4 to "continue" and every other
+                                // code to "stop". Otherwise TimerAnalyzeStopTogu makes that choice.
                                 int intResult = await pActivity.TimerMode(intMode);
                                 bool blNazoriTimerAnalyzeOk;
                                 bool blNoPuyo;
@@ -983,7 +983,9 @@ namespace PuyottoAnlyzer
                 case 2:
                     ToastAnywhere("「設定」ボタンから保存を行ってください。解析結果を終了します。");
                     return false;
-                // Code 3 continues silently.
+                // Code 0 (analysed or skipped) and code 3 continue silently; support mode's next
+                // tick checks the screen against the analysed board before it traces.
+                case 0:
                 case 3: // なぞり
                     return true; 
                 // Code 4 continues either way, but the toast depends on DispStates[1] to [5]. The

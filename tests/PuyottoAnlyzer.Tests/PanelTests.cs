@@ -20,8 +20,8 @@ namespace PuyottoAnlyzer.Tests
         {
             // Statics outlive a service, as in one process; the home page sets these before the start.
             LayerService.blHeartDelMode = LayerService.blOjamaPuyoDelMode = LayerService.blNazorikesiAutoNinshikiMode = LayerService.blOneChainMode = false;
-            LayerService.blHeartNotNazoriMode = LayerService.blPrizmNotNazoriMode = LayerService.blAutoAnalyzeMode = false;
-            NazoriAnalyzeAI.blHeartDelMode = NazoriAnalyzeAI.blOjamaPuyoDelMode = NazoriAnalyzeAI.blOneChainMode = NazoriAnalyzeAI.blNurikaeSupportMode = NazoriAnalyzeAI.blAutoAnalyzeMode = false;
+            LayerService.blHeartNotNazoriMode = LayerService.blPrizmNotNazoriMode = LayerService.blAutoAnalyzeMode = LayerService.blNazoriSupportMode = false;
+            NazoriAnalyzeAI.blHeartDelMode = NazoriAnalyzeAI.blOjamaPuyoDelMode = NazoriAnalyzeAI.blOneChainMode = NazoriAnalyzeAI.blNurikaeSupportMode = NazoriAnalyzeAI.blAutoAnalyzeMode = NazoriAnalyzeAI.blNazoriSupportMode = false;
             NazoriAnalyzeAI.strDeleteMethod = "hitofude";
             ResultView.blNazorikesiAuto = false;
             LayerService.m_strNazoriNinshikiMethod = "pattern1";

@@ -44,6 +44,20 @@ namespace PuyottoAnlyzer.Tests
         }
 
         [Fact]
+        public void SupportModeLoopKeepsRunningAfterAnAnalysisAndTracesTheStillScreen()
+        {
+            Application.Context.GetSharedPreferences("Rewarded", Android.Content.FileCreationMode.Private).Edit().PutBoolean("NazoriSupportModeChecked", true)
+                .PutString("NazoriSupportModeExpDate", DateTime.Now.AddDays(1).ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture)).Commit();
+            Start();
+            Calibrate();
+            Assert.True(ToastShown(SavedToast));
+
+            Do("tap fab_camera_auto");
+            Assert.True(Until(() => Phone.Gestures.Count == 1));
+            Assert.Equal("解析\nON", Label());
+        }
+
+        [Fact]
         public void UncalibratedLoopStopsWithTheSaveToast()
         {
             Start();
