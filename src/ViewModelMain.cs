@@ -384,11 +384,15 @@ namespace PuyottoAnlyzer
                 else
                 {
                     // getRealMetricsDPIおよびPointを用いて画面サイズを取得(ステータスバーおよびナビゲーションバーを含む物理サイズ)
+                    // The legacy display calls are deprecated from API 30 but still work, so the
+                    // analyzer warning is suppressed for them.
+#pragma warning disable CA1422
                     DisplayMetrics realMetrics = new DisplayMetrics();
                     activity.WindowManager.DefaultDisplay.GetRealMetrics(realMetrics);
 
                     Point screenSize = new Point();
                     activity.WindowManager.DefaultDisplay.GetRealSize(screenSize);
+#pragma warning restore CA1422
                     intHardwareWidth = screenSize.X;
                     intHardwareHeight = screenSize.Y;
                 }
