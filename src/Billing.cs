@@ -186,15 +186,15 @@ namespace PuyottoAnlyzer
         public void QueryProductDetails()
         {
             mProductDetails.Clear();
-            LoadPurchases("puyotto_30days", "inapp");
-            LoadPurchases("puyotto_subs", "subs");
-            LoadPurchases("puyotto_gift150", "inapp");
+            LoadProductDetails("puyotto_30days", "inapp");
+            LoadProductDetails("puyotto_subs", "subs");
+            LoadProductDetails("puyotto_gift150", "inapp");
         }
 
         /**
          * アイテムの詳細情報
          */
-        public void LoadPurchases(string strProductId, string strProductType)
+        public void LoadProductDetails(string strProductId, string strProductType)
         {
             var queryproductDetailsProductList = new List<QueryProductDetailsParams.Product>();
 
