@@ -87,8 +87,7 @@ namespace PuyottoAnlyzer
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            var itemLocation = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.product_row, parent, false);
-            return new ProductViewHolder(itemLocation);
+            return new ProductViewHolder(LayoutInflater.From(parent.Context).Inflate(Resource.Layout.product_row, parent, false));
         }
 
 
