@@ -41,7 +41,7 @@ namespace PuyottoAnlyzer
     public class LayerServiceForGacha : Service
     {
         //共有定数
-        static readonly Handler h = new Handler(Looper.MainLooper);
+        static readonly Handler mainHandler = new Handler(Looper.MainLooper);
 
         //宣言
         static IWindowManager windowManager;
@@ -882,7 +882,7 @@ namespace PuyottoAnlyzer
             {
                 int intPointer = 0;
 
-                h.Post(async () =>
+                mainHandler.Post(async () =>
                 {
                     await Task.Run(() =>
                     {
@@ -1006,8 +1006,8 @@ namespace PuyottoAnlyzer
                 return;
             });
 
-            h.Post(addTimer);
-            h.PostDelayed(delTimer, dispTime);
+            mainHandler.Post(addTimer);
+            mainHandler.PostDelayed(delTimer, dispTime);
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ namespace PuyottoAnlyzer
         /// Results of every dispatched gesture are delivered on the main looper through this
         /// handler.
         /// </summary>
-        private static readonly Handler h = new Handler(Looper.MainLooper);
+        private static readonly Handler mainHandler = new Handler(Looper.MainLooper);
 
         /// <summary>
         /// Filled by DebugTest with the whole chain of strokes it builds, in order, first stroke
@@ -193,7 +193,7 @@ namespace PuyottoAnlyzer
                                     {
                                         var gdb = new GestureDescription.Builder();
                                         gdb.AddStroke(PuyoDragUp);
-                                        base.DispatchGesture(gdb.Build(), new MyGestureResultCallback(), h);
+                                        base.DispatchGesture(gdb.Build(), new MyGestureResultCallback(), mainHandler);
                                         PuyoDragUp = null;
                                         return;
                                     }
@@ -226,7 +226,7 @@ namespace PuyottoAnlyzer
                                         GestureDescription.Builder b = new GestureDescription.Builder();
                                         b.AddStroke(sd);
                                         blAction = true;
-                                        base.DispatchGesture(b.Build(), new MyGestureResultCallback(), h);
+                                        base.DispatchGesture(b.Build(), new MyGestureResultCallback(), mainHandler);
                                         LayerService.ToastAnywhere("なぞり消し中です");
                                     }
                                 }
@@ -272,7 +272,7 @@ namespace PuyottoAnlyzer
                 GestureDescription.Builder b = new GestureDescription.Builder();
                 b.AddStroke(sd);
                 blAction = true;
-                base.DispatchGesture(b.Build(), new GachaGestureResultCallback(), h);
+                base.DispatchGesture(b.Build(), new GachaGestureResultCallback(), mainHandler);
 
             }
             catch (System.Exception ex)
