@@ -223,10 +223,10 @@ namespace PuyottoAnlyzer
 
                                         path.Approximate(0.3f);
 
-                                        GestureDescription.Builder b = new GestureDescription.Builder();
-                                        b.AddStroke(sd);
+                                        GestureDescription.Builder builder = new GestureDescription.Builder();
+                                        builder.AddStroke(sd);
                                         blAction = true;
-                                        base.DispatchGesture(b.Build(), new MyGestureResultCallback(), mainHandler);
+                                        base.DispatchGesture(builder.Build(), new MyGestureResultCallback(), mainHandler);
                                         LayerService.ToastAnywhere("なぞり消し中です");
                                     }
                                 }
@@ -269,10 +269,10 @@ namespace PuyottoAnlyzer
                 }
 
 
-                GestureDescription.Builder b = new GestureDescription.Builder();
-                b.AddStroke(sd);
+                GestureDescription.Builder builder = new GestureDescription.Builder();
+                builder.AddStroke(sd);
                 blAction = true;
-                base.DispatchGesture(b.Build(), new GachaGestureResultCallback(), mainHandler);
+                base.DispatchGesture(builder.Build(), new GachaGestureResultCallback(), mainHandler);
 
             }
             catch (System.Exception ex)
