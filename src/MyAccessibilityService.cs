@@ -96,9 +96,8 @@ namespace PuyottoAnlyzer
                         || e.PackageName == this.ApplicationContext.PackageName
                         || e.PackageName == this.PackageName)
                     {
-                        EventTypes eventType = e.EventType;
                         string typeText = "";
-                        switch (eventType)
+                        switch (e.EventType)
                         {
                             case EventTypes.NotificationStateChanged:
                                 typeText = "TYPE_NOTIFICATION_STATE_CHANGED";
