@@ -292,44 +292,44 @@ namespace PuyottoAnlyzer
 
             int nazoriNum = 0;
             // 右
-            if (px + 1 < 8)
+            if (px + 1 < PuyoInfo.PUYO_X)
             {
-                if (delPoint[(px + 1) + 8 * py] == 1) { ++nazoriNum; }
+                if (delPoint[(px + 1) + PuyoInfo.PUYO_X * py] == 1) { ++nazoriNum; }
             }
             // 下
-            if (py + 1 < 6)
+            if (py + 1 < PuyoInfo.PUYO_Y)
             {
-                if (delPoint[px + 8 * (py + 1)] == 1) { ++nazoriNum; }
+                if (delPoint[px + PuyoInfo.PUYO_X * (py + 1)] == 1) { ++nazoriNum; }
             }
             // 左
             if (px - 1 >= 0)
             {
-                if (delPoint[(px - 1) + 8 * py] == 1) { ++nazoriNum; }
+                if (delPoint[(px - 1) + PuyoInfo.PUYO_X * py] == 1) { ++nazoriNum; }
             }
             // 上
             if (py - 1 >= 0)
             {
-                if (delPoint[px + 8 * (py - 1)] == 1) { ++nazoriNum; }
+                if (delPoint[px + PuyoInfo.PUYO_X * (py - 1)] == 1) { ++nazoriNum; }
             }
             // 右下
-            if (px + 1 < 8 && py + 1 < 6)
+            if (px + 1 < PuyoInfo.PUYO_X && py + 1 < PuyoInfo.PUYO_Y)
             {
-                if (delPoint[(px + 1) + 8 * (py + 1)] == 1) { ++nazoriNum; }
+                if (delPoint[(px + 1) + PuyoInfo.PUYO_X * (py + 1)] == 1) { ++nazoriNum; }
             }
             // 右上
-            if (px + 1 < 8 && py - 1 >= 0)
+            if (px + 1 < PuyoInfo.PUYO_X && py - 1 >= 0)
             {
-                if (delPoint[(px + 1) + 8 * (py - 1)] == 1) { ++nazoriNum; }
+                if (delPoint[(px + 1) + PuyoInfo.PUYO_X * (py - 1)] == 1) { ++nazoriNum; }
             }
             // 左下
-            if (px - 1 >= 0 && py + 1 < 6)
+            if (px - 1 >= 0 && py + 1 < PuyoInfo.PUYO_Y)
             {
-                if (delPoint[(px - 1) + 8 * (py + 1)] == 1) { ++nazoriNum; }
+                if (delPoint[(px - 1) + PuyoInfo.PUYO_X * (py + 1)] == 1) { ++nazoriNum; }
             }
             // 左上
             if (px - 1 >= 0 && py - 1 >= 0)
             {
-                if (delPoint[(px - 1) + 8 * (py - 1)] == 1) { ++nazoriNum; }
+                if (delPoint[(px - 1) + PuyoInfo.PUYO_X * (py - 1)] == 1) { ++nazoriNum; }
             }
             return nazoriNum;
         }
@@ -342,24 +342,24 @@ namespace PuyottoAnlyzer
         {
             int nazoriNum = 0;
             // 右
-            if (px + 1 < 8)
+            if (px + 1 < PuyoInfo.PUYO_X)
             {
-                if (delPoint[(px + 1) + 8 * py] == 1) { ++nazoriNum; }
+                if (delPoint[(px + 1) + PuyoInfo.PUYO_X * py] == 1) { ++nazoriNum; }
             }
             // 下
-            if (py + 1 < 6)
+            if (py + 1 < PuyoInfo.PUYO_Y)
             {
-                if (delPoint[px + 8 * (py + 1)] == 1) { ++nazoriNum; }
+                if (delPoint[px + PuyoInfo.PUYO_X * (py + 1)] == 1) { ++nazoriNum; }
             }
             // 左
             if (px - 1 >= 0)
             {
-                if (delPoint[(px - 1) + 8 * py] == 1) { ++nazoriNum; }
+                if (delPoint[(px - 1) + PuyoInfo.PUYO_X * py] == 1) { ++nazoriNum; }
             }
             // 上
             if (py - 1 >= 0)
             {
-                if (delPoint[px + 8 * (py - 1)] == 1) { ++nazoriNum; }
+                if (delPoint[px + PuyoInfo.PUYO_X * (py - 1)] == 1) { ++nazoriNum; }
             }
             return nazoriNum;
         }
@@ -406,8 +406,8 @@ namespace PuyottoAnlyzer
             DeletePuyoPointOrder.RemoveAt(0);
             tabi = dp.X;
             tabj = dp.Y;
-            px = ResultView.PuyoPoints[tabi + 8 * tabj].X;
-            py = ResultView.PuyoPoints[tabi + 8 * tabj].Y;
+            px = ResultView.PuyoPoints[tabi + PuyoInfo.PUYO_X * tabj].X;
+            py = ResultView.PuyoPoints[tabi + PuyoInfo.PUYO_X * tabj].Y;
 
             int nextpx = px;
             int nextpy = py;
@@ -424,8 +424,8 @@ namespace PuyottoAnlyzer
                 DeletePuyoPointOrder.RemoveAt(0);
                 tabi = dp.X;
                 tabj = dp.Y;
-                nextpx = ResultView.PuyoPoints[tabi + 8 * tabj].X;
-                nextpy = ResultView.PuyoPoints[tabi + 8 * tabj].Y;
+                nextpx = ResultView.PuyoPoints[tabi + PuyoInfo.PUYO_X * tabj].X;
+                nextpy = ResultView.PuyoPoints[tabi + PuyoInfo.PUYO_X * tabj].Y;
                 MovePath.LineTo(nextpx, nextpy);
                 time += intervalTime;
             }
