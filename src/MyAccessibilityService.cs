@@ -43,7 +43,7 @@ namespace PuyottoAnlyzer
         /// Results of every dispatched gesture are delivered on the main looper through this
         /// handler.
         /// </summary>
-        private static readonly Handler h = new Handler(Looper.MainLooper);
+        private static readonly Handler mainHandler = new Handler(Looper.MainLooper);
 
         /// <summary>
         /// Filled by DebugTest with the whole chain of strokes it builds, in order, first stroke
@@ -96,9 +96,8 @@ namespace PuyottoAnlyzer
                         || e.PackageName == this.ApplicationContext.PackageName
                         || e.PackageName == this.PackageName)
                     {
-                        EventTypes eventType = e.EventType;
                         string typeText = "";
-                        switch (eventType)
+                        switch (e.EventType)
                         {
                             case EventTypes.NotificationStateChanged:
                                 typeText = "TYPE_NOTIFICATION_STATE_CHANGED";
@@ -193,7 +192,7 @@ namespace PuyottoAnlyzer
                                     {
                                         var gdb = new GestureDescription.Builder();
                                         gdb.AddStroke(PuyoDragUp);
-                                        base.DispatchGesture(gdb.Build(), new MyGestureResultCallback(), h);
+                                        base.DispatchGesture(gdb.Build(), new MyGestureResultCallback(), mainHandler);
                                         PuyoDragUp = null;
                                         return;
                                     }
@@ -223,10 +222,10 @@ namespace PuyottoAnlyzer
 
                                         path.Approximate(0.3f);
 
-                                        GestureDescription.Builder b = new GestureDescription.Builder();
-                                        b.AddStroke(sd);
+                                        GestureDescription.Builder builder = new GestureDescription.Builder();
+                                        builder.AddStroke(sd);
                                         blAction = true;
-                                        base.DispatchGesture(b.Build(), new MyGestureResultCallback(), h);
+                                        base.DispatchGesture(builder.Build(), new MyGestureResultCallback(), mainHandler);
                                         LayerService.ToastAnywhere("なぞり消し中です");
                                     }
                                 }
@@ -269,10 +268,10 @@ namespace PuyottoAnlyzer
                 }
 
 
-                GestureDescription.Builder b = new GestureDescription.Builder();
-                b.AddStroke(sd);
+                GestureDescription.Builder builder = new GestureDescription.Builder();
+                builder.AddStroke(sd);
                 blAction = true;
-                base.DispatchGesture(b.Build(), new GachaGestureResultCallback(), h);
+                base.DispatchGesture(builder.Build(), new GachaGestureResultCallback(), mainHandler);
 
             }
             catch (System.Exception ex)
@@ -293,44 +292,44 @@ namespace PuyottoAnlyzer
 
             int nazoriNum = 0;
             // 右
-            if (px + 1 < 8)
+            if (px + 1 < PuyoInfo.PUYO_X)
             {
-                if (delPoint[(px + 1) + 8 * py] == 1) { ++nazoriNum; }
+                if (delPoint[(px + 1) + PuyoInfo.PUYO_X * py] == 1) { ++nazoriNum; }
             }
             // 下
-            if (py + 1 < 6)
+            if (py + 1 < PuyoInfo.PUYO_Y)
             {
-                if (delPoint[px + 8 * (py + 1)] == 1) { ++nazoriNum; }
+                if (delPoint[px + PuyoInfo.PUYO_X * (py + 1)] == 1) { ++nazoriNum; }
             }
             // 左
             if (px - 1 >= 0)
             {
-                if (delPoint[(px - 1) + 8 * py] == 1) { ++nazoriNum; }
+                if (delPoint[(px - 1) + PuyoInfo.PUYO_X * py] == 1) { ++nazoriNum; }
             }
             // 上
             if (py - 1 >= 0)
             {
-                if (delPoint[px + 8 * (py - 1)] == 1) { ++nazoriNum; }
+                if (delPoint[px + PuyoInfo.PUYO_X * (py - 1)] == 1) { ++nazoriNum; }
             }
             // 右下
-            if (px + 1 < 8 && py + 1 < 6)
+            if (px + 1 < PuyoInfo.PUYO_X && py + 1 < PuyoInfo.PUYO_Y)
             {
-                if (delPoint[(px + 1) + 8 * (py + 1)] == 1) { ++nazoriNum; }
+                if (delPoint[(px + 1) + PuyoInfo.PUYO_X * (py + 1)] == 1) { ++nazoriNum; }
             }
             // 右上
-            if (px + 1 < 8 && py - 1 >= 0)
+            if (px + 1 < PuyoInfo.PUYO_X && py - 1 >= 0)
             {
-                if (delPoint[(px + 1) + 8 * (py - 1)] == 1) { ++nazoriNum; }
+                if (delPoint[(px + 1) + PuyoInfo.PUYO_X * (py - 1)] == 1) { ++nazoriNum; }
             }
             // 左下
-            if (px - 1 >= 0 && py + 1 < 6)
+            if (px - 1 >= 0 && py + 1 < PuyoInfo.PUYO_Y)
             {
-                if (delPoint[(px - 1) + 8 * (py + 1)] == 1) { ++nazoriNum; }
+                if (delPoint[(px - 1) + PuyoInfo.PUYO_X * (py + 1)] == 1) { ++nazoriNum; }
             }
             // 左上
             if (px - 1 >= 0 && py - 1 >= 0)
             {
-                if (delPoint[(px - 1) + 8 * (py - 1)] == 1) { ++nazoriNum; }
+                if (delPoint[(px - 1) + PuyoInfo.PUYO_X * (py - 1)] == 1) { ++nazoriNum; }
             }
             return nazoriNum;
         }
@@ -343,24 +342,24 @@ namespace PuyottoAnlyzer
         {
             int nazoriNum = 0;
             // 右
-            if (px + 1 < 8)
+            if (px + 1 < PuyoInfo.PUYO_X)
             {
-                if (delPoint[(px + 1) + 8 * py] == 1) { ++nazoriNum; }
+                if (delPoint[(px + 1) + PuyoInfo.PUYO_X * py] == 1) { ++nazoriNum; }
             }
             // 下
-            if (py + 1 < 6)
+            if (py + 1 < PuyoInfo.PUYO_Y)
             {
-                if (delPoint[px + 8 * (py + 1)] == 1) { ++nazoriNum; }
+                if (delPoint[px + PuyoInfo.PUYO_X * (py + 1)] == 1) { ++nazoriNum; }
             }
             // 左
             if (px - 1 >= 0)
             {
-                if (delPoint[(px - 1) + 8 * py] == 1) { ++nazoriNum; }
+                if (delPoint[(px - 1) + PuyoInfo.PUYO_X * py] == 1) { ++nazoriNum; }
             }
             // 上
             if (py - 1 >= 0)
             {
-                if (delPoint[px + 8 * (py - 1)] == 1) { ++nazoriNum; }
+                if (delPoint[px + PuyoInfo.PUYO_X * (py - 1)] == 1) { ++nazoriNum; }
             }
             return nazoriNum;
         }
@@ -407,8 +406,8 @@ namespace PuyottoAnlyzer
             DeletePuyoPointOrder.RemoveAt(0);
             tabi = dp.X;
             tabj = dp.Y;
-            px = ResultView.PuyoPoints[tabi + 8 * tabj].X;
-            py = ResultView.PuyoPoints[tabi + 8 * tabj].Y;
+            px = ResultView.PuyoPoints[tabi + PuyoInfo.PUYO_X * tabj].X;
+            py = ResultView.PuyoPoints[tabi + PuyoInfo.PUYO_X * tabj].Y;
 
             int nextpx = px;
             int nextpy = py;
@@ -425,8 +424,8 @@ namespace PuyottoAnlyzer
                 DeletePuyoPointOrder.RemoveAt(0);
                 tabi = dp.X;
                 tabj = dp.Y;
-                nextpx = ResultView.PuyoPoints[tabi + 8 * tabj].X;
-                nextpy = ResultView.PuyoPoints[tabi + 8 * tabj].Y;
+                nextpx = ResultView.PuyoPoints[tabi + PuyoInfo.PUYO_X * tabj].X;
+                nextpy = ResultView.PuyoPoints[tabi + PuyoInfo.PUYO_X * tabj].Y;
                 MovePath.LineTo(nextpx, nextpy);
                 time += intervalTime;
             }
