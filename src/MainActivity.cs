@@ -77,23 +77,19 @@ namespace PuyottoAnlyzer
             switch(p0.ItemId)
             {
                 case (Resource.Id.item1):
-                    Fragment Fmain = new Fragment_Home();
-                    Show(Fmain);
+                    Show(new Fragment_Home());
                     break;
 
                 case (Resource.Id.item4):
-                    Fragment Fsetting = new Fragment_Shopping();
-                    Show(Fsetting);
+                    Show(new Fragment_Shopping());
                     break;
 
                 case (Resource.Id.item3):
-                    Fragment Fsetting2 = new Fragment_Settings();
-                    Show(Fsetting2);
+                    Show(new Fragment_Settings());
                     break;
 
                 case (Resource.Id.item2):
-                    Fragment Finfo = new Fragment_Info();
-                    Show(Finfo);
+                    Show(new Fragment_Info());
                     break;
             }
 
@@ -123,8 +119,7 @@ namespace PuyottoAnlyzer
             // its fragment manager restores, the one the bottom navigation still selects.
             if (savedInstanceState == null)
             {
-                Fragment Fmain = new Fragment_Home();
-                Show(Fmain);
+                Show(new Fragment_Home());
             }
 
             //バナー類の設定
