@@ -28,35 +28,35 @@ namespace PuyottoAnlyzer
             SetPreferencesFromResource(Resource.Xml.root_preferences, rootKey);
 
             //設定値をサマリーに反映
-            ListPreference pref1 = (ListPreference)FindPreference(GetString(Resource.String.GameForm));
+            ListPreference prefGameForm = (ListPreference)FindPreference(GetString(Resource.String.GameForm));
             // The summary is the quoted entry label, a newline, then the option's help string.
             // Entry is the visible label of the chosen value, not the stored value.
-            pref1.Summary = "設定値は「" + pref1.Entry + "」です。\n" + GetString(Resource.String.GameFormSummary);
+            prefGameForm.Summary = "設定値は「" + prefGameForm.Entry + "」です。\n" + GetString(Resource.String.GameFormSummary);
 
-            ListPreference pref1_2 = (ListPreference)FindPreference(GetString(Resource.String.DarkMode));
-            pref1_2.Summary = "設定値は「" + pref1_2.Entry + "」です。\n" + GetString(Resource.String.DarkModeSummary);
+            ListPreference prefDarkMode = (ListPreference)FindPreference(GetString(Resource.String.DarkMode));
+            prefDarkMode.Summary = "設定値は「" + prefDarkMode.Entry + "」です。\n" + GetString(Resource.String.DarkModeSummary);
 
-            ListPreference pref2 = (ListPreference)FindPreference(GetString(Resource.String.MTStore));
-            pref2.Summary = "設定値は「" + pref2.Entry + "」です。\n" + GetString(Resource.String.MTStoreSummary);
+            ListPreference prefMTStore = (ListPreference)FindPreference(GetString(Resource.String.MTStore));
+            prefMTStore.Summary = "設定値は「" + prefMTStore.Entry + "」です。\n" + GetString(Resource.String.MTStoreSummary);
 
-            ListPreference pref3 = (ListPreference)FindPreference(GetString(Resource.String.MatchRate));
-            pref3.Summary = "設定値は「" + pref3.Entry + "」です。\n" + GetString(Resource.String.MatchRateSummary);
+            ListPreference prefMatchRate = (ListPreference)FindPreference(GetString(Resource.String.MatchRate));
+            prefMatchRate.Summary = "設定値は「" + prefMatchRate.Entry + "」です。\n" + GetString(Resource.String.MatchRateSummary);
 
-            ListPreference pref4 = (ListPreference)FindPreference(GetString(Resource.String.BallBookNextBasis));
-            pref4.Summary = "設定値は「" + pref4.Entry + "」です。\n" + GetString(Resource.String.BallBookNextBasisSummary);
+            ListPreference prefBallBookNextBasis = (ListPreference)FindPreference(GetString(Resource.String.BallBookNextBasis));
+            prefBallBookNextBasis.Summary = "設定値は「" + prefBallBookNextBasis.Entry + "」です。\n" + GetString(Resource.String.BallBookNextBasisSummary);
 
-            ListPreference pref5 = (ListPreference)FindPreference(GetString(Resource.String.LogScale));
+            ListPreference prefLogScale = (ListPreference)FindPreference(GetString(Resource.String.LogScale));
             // The key is LogScale while the help text comes from LogAxisSummary. The change
             // handler pairs them the same way, so both places must be edited together.
-            pref5.Summary = "設定値は「" + pref5.Entry + "」です。\n" + GetString(Resource.String.LogAxisSummary);
+            prefLogScale.Summary = "設定値は「" + prefLogScale.Entry + "」です。\n" + GetString(Resource.String.LogAxisSummary);
 
-            ListPreference pref6 = (ListPreference)FindPreference(GetString(Resource.String.AccessSegment));
-            pref6.Summary = "設定値は「" + pref6.Entry + "」です。\n" + GetString(Resource.String.AccessSegmentSummary);
+            ListPreference prefAccessSegment = (ListPreference)FindPreference(GetString(Resource.String.AccessSegment));
+            prefAccessSegment.Summary = "設定値は「" + prefAccessSegment.Entry + "」です。\n" + GetString(Resource.String.AccessSegmentSummary);
 
-            SeekBarPreference pref10 = (SeekBarPreference)FindPreference(GetString(Resource.String.CellSize));
+            SeekBarPreference prefCellSize = (SeekBarPreference)FindPreference(GetString(Resource.String.CellSize));
             // A seek bar has no entry label, so its integer Value is shown instead; a value of 5
             // gives 「5」.
-            pref10.Summary = "設定値は「" + pref10.Value.ToString() + "」です。\n" + GetString(Resource.String.CellSizeSummary);
+            prefCellSize.Summary = "設定値は「" + prefCellSize.Value.ToString() + "」です。\n" + GetString(Resource.String.CellSizeSummary);
 
         }
 
@@ -93,28 +93,28 @@ namespace PuyottoAnlyzer
                 Activity.Finish();
                 StartActivity(new Intent(Activity, typeof(MainActivity)));
 
-                int opp_Int = 0;
+                int intTheme = 0;
                 // Value is the stored string of the chosen entry; for example, "2" selects
                 // Theme_ING. Any value other than "0" to "3" falls to Theme_ReG.
                 switch (pref.Value)
                 {
                     case "0":
-                        opp_Int = Resource.Style.Theme_OPPDeep;
+                        intTheme = Resource.Style.Theme_OPPDeep;
                         break;
                     case "1":
-                        opp_Int = Resource.Style.Theme_OPPPale;
+                        intTheme = Resource.Style.Theme_OPPPale;
                         break;
                     case "2":
-                        opp_Int = Resource.Style.Theme_ING;
+                        intTheme = Resource.Style.Theme_ING;
                         break;
                     case "3":
-                        opp_Int = Resource.Style.Theme_BIG;
+                        intTheme = Resource.Style.Theme_BIG;
                         break;
                     default:
-                        opp_Int = Resource.Style.Theme_ReG;
+                        intTheme = Resource.Style.Theme_ReG;
                         break;
                 }
-                Activity.SetTheme(opp_Int);
+                Activity.SetTheme(intTheme);
                 // This runs on every game-form change. It ends the billing connection shared
                 // through ViewModelMain and then clears the field, so the next code that reads it
                 // sees null.
