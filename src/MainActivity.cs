@@ -69,12 +69,12 @@ namespace PuyottoAnlyzer
         /// <summary>
         /// フッターメニューの変化
         /// </summary>
-        /// <param name="p0"></param>
-        public bool OnNavigationItemSelected(IMenuItem p0)
+        /// <param name="item"></param>
+        public bool OnNavigationItemSelected(IMenuItem item)
         {
             // Each selection creates a new fragment for the container; item4 is shop, item3
             // settings and item2 info. Returning true marks the item as selected.
-            switch(p0.ItemId)
+            switch(item.ItemId)
             {
                 case (Resource.Id.item1):
                     Show(new Fragment_Home());
@@ -138,7 +138,7 @@ namespace PuyottoAnlyzer
             mViewModelMain.InitBanner(this.ApplicationContext, frameBanner, strBannerID, Resources.DisplayMetrics);
         }
 
-        public void OnInitializationComplete(IInitializationStatus p0)
+        public void OnInitializationComplete(IInitializationStatus initializationStatus)
         {
         }
     }

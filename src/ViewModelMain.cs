@@ -216,22 +216,22 @@ namespace PuyottoAnlyzer
             /// but no ad was available, gets its own message; every other code gets the generic
             /// one.
             /// </summary>
-            public override void OnAdFailedToLoad(LoadAdError p0)
+            public override void OnAdFailedToLoad(LoadAdError loadAdError)
             {
                 // 終了処理
-                base.OnAdFailedToLoad(p0);
+                base.OnAdFailedToLoad(loadAdError);
 
                 if (mViewModelMain.CheckExpDate(Application.Context) == false)
                 {//課金ユーザーがでなければ(動画をすでに見ていれば実施しない)
                     // エラーログ
-                    if (p0.Code == AdRequest.ErrorCodeNoFill)
+                    if (loadAdError.Code == AdRequest.ErrorCodeNoFill)
                     {
-                        Toast.MakeText(Application.Context, "広告のリクエストに成功しましたが、表示できる広告の在庫がありません。しばらくたってからお試しください。 errorCode=" + p0.Code, ToastLength.Long)?.Show();
+                        Toast.MakeText(Application.Context, "広告のリクエストに成功しましたが、表示できる広告の在庫がありません。しばらくたってからお試しください。 errorCode=" + loadAdError.Code, ToastLength.Long)?.Show();
                     }
                     else
                     {
                         // エラーログ
-                        Toast.MakeText(Application.Context, "広告のリクエストに失敗しました。 errorCode=" + p0.Code, ToastLength.Long)?.Show();
+                        Toast.MakeText(Application.Context, "広告のリクエストに失敗しました。 errorCode=" + loadAdError.Code, ToastLength.Long)?.Show();
                     }
 
                 }
@@ -304,10 +304,10 @@ namespace PuyottoAnlyzer
             /// A failed show only clears the reference; no reload starts here, so the next
             /// RewardedAdViewStart call starts one.
             /// </summary>
-            public override void OnAdFailedToShowFullScreenContent(AdError p0)
+            public override void OnAdFailedToShowFullScreenContent(AdError adError)
             {
                 // 終了処理
-                base.OnAdFailedToShowFullScreenContent(p0);
+                base.OnAdFailedToShowFullScreenContent(adError);
                 // インスタンス初期化
                 ViewModelMain.mRewardedAd = null;
             }
