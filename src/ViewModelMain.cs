@@ -98,10 +98,9 @@ namespace PuyottoAnlyzer
                 AdaptiveBannerView.AddView(mAdView);
 
                 // AdSizeを指定
-                AdSize adSize = GetAdSize(context, outMetrics);
                 // The size is taken from GetAdSize using the outMetrics passed in, not from the
                 // container's measured width, and is set before LoadAd.
-                mAdView.AdSize = adSize;
+                mAdView.AdSize = GetAdSize(context, outMetrics);
 
                 // リクエスト作成
                 AdRequest.Builder builder = new AdRequest.Builder();
@@ -549,8 +548,7 @@ namespace PuyottoAnlyzer
 
             if (strLanguage == "eng")
             {
-                string dataPath = (directory.Path + "/" + "eng.traineddata");
-                this.CopyTraineddataFiles(context, dataPath);
+                this.CopyTraineddataFiles(context, directory.Path + "/" + "eng.traineddata");
 
                 dataPathDir += "eng.traineddata";
                 // The directory variable is reused for the copied file so that Exists tests the
@@ -568,8 +566,7 @@ namespace PuyottoAnlyzer
             }
             else
             {
-                string dataPath = (directory.Path + "/" + "jpn.traineddata");
-                this.CopyTraineddataFiles(context, dataPath);
+                this.CopyTraineddataFiles(context, directory.Path + "/" + "jpn.traineddata");
 
                 dataPathDir += "jpn.traineddata";
                 directory = new File(dataPathDir);
@@ -664,8 +661,7 @@ namespace PuyottoAnlyzer
         {
             // Calls IsAccessibilitySettingsOn on a newly constructed MyAccessibilityService
             // object, not on a running service instance.
-            MyAccessibilityService myAccessibilityService = new MyAccessibilityService();
-            return myAccessibilityService.IsAccessibilitySettingsOn(context);
+            return new MyAccessibilityService().IsAccessibilitySettingsOn(context);
         }
 
         /// <summary>
