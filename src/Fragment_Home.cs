@@ -1483,10 +1483,9 @@ namespace PuyottoAnlyzer
 
             public void OnActivityResult(Java.Lang.Object? result)
             {
-                // -1 is the Android RESULT_OK code, and ResultCode is cast to int for the
-                // comparison. On success StartService runs again; it now passes the overlay check
-                // and requests screen capture.
-                if ((int)((ActivityResult)result!).ResultCode == -1)
+                // -1 is the Android RESULT_OK code. On success StartService runs again; it now
+                // passes the overlay check and requests screen capture.
+                if (((ActivityResult)result!).ResultCode == -1)
                 {
                     mFagmentHome.StartService();
                 }
