@@ -69,31 +69,27 @@ namespace PuyottoAnlyzer
         /// <summary>
         /// フッターメニューの変化
         /// </summary>
-        /// <param name="p0"></param>
-        public bool OnNavigationItemSelected(IMenuItem p0)
+        /// <param name="item"></param>
+        public bool OnNavigationItemSelected(IMenuItem item)
         {
             // Each selection creates a new fragment for the container; item4 is shop, item3
             // settings and item2 info. Returning true marks the item as selected.
-            switch(p0.ItemId)
+            switch(item.ItemId)
             {
                 case (Resource.Id.item1):
-                    Fragment Fmain = new Fragment_Home();
-                    Show(Fmain);
+                    Show(new Fragment_Home());
                     break;
 
                 case (Resource.Id.item4):
-                    Fragment Fsetting = new Fragment_Shopping();
-                    Show(Fsetting);
+                    Show(new Fragment_Shopping());
                     break;
 
                 case (Resource.Id.item3):
-                    Fragment Fsetting2 = new Fragment_Settings();
-                    Show(Fsetting2);
+                    Show(new Fragment_Settings());
                     break;
 
                 case (Resource.Id.item2):
-                    Fragment Finfo = new Fragment_Info();
-                    Show(Finfo);
+                    Show(new Fragment_Info());
                     break;
             }
 
@@ -123,8 +119,7 @@ namespace PuyottoAnlyzer
             // its fragment manager restores, the one the bottom navigation still selects.
             if (savedInstanceState == null)
             {
-                Fragment Fmain = new Fragment_Home();
-                Show(Fmain);
+                Show(new Fragment_Home());
             }
 
             //バナー類の設定
@@ -143,7 +138,7 @@ namespace PuyottoAnlyzer
             mViewModelMain.InitBanner(this.ApplicationContext, frameBanner, strBannerID, Resources.DisplayMetrics);
         }
 
-        public void OnInitializationComplete(IInitializationStatus p0)
+        public void OnInitializationComplete(IInitializationStatus initializationStatus)
         {
         }
     }

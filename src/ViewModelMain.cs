@@ -98,10 +98,9 @@ namespace PuyottoAnlyzer
                 AdaptiveBannerView.AddView(mAdView);
 
                 // AdSizeを指定
-                AdSize adSize = GetAdSize(context, outMetrics);
                 // The size is taken from GetAdSize using the outMetrics passed in, not from the
                 // container's measured width, and is set before LoadAd.
-                mAdView.AdSize = adSize;
+                mAdView.AdSize = GetAdSize(context, outMetrics);
 
                 // リクエスト作成
                 AdRequest.Builder builder = new AdRequest.Builder();
@@ -216,22 +215,22 @@ namespace PuyottoAnlyzer
             /// but no ad was available, gets its own message; every other code gets the generic
             /// one.
             /// </summary>
-            public override void OnAdFailedToLoad(LoadAdError p0)
+            public override void OnAdFailedToLoad(LoadAdError loadAdError)
             {
                 // 終了処理
-                base.OnAdFailedToLoad(p0);
+                base.OnAdFailedToLoad(loadAdError);
 
                 if (mViewModelMain.CheckExpDate(Application.Context) == false)
                 {//課金ユーザーがでなければ(動画をすでに見ていれば実施しない)
                     // エラーログ
-                    if (p0.Code == AdRequest.ErrorCodeNoFill)
+                    if (loadAdError.Code == AdRequest.ErrorCodeNoFill)
                     {
-                        Toast.MakeText(Application.Context, "広告のリクエストに成功しましたが、表示できる広告の在庫がありません。しばらくたってからお試しください。 errorCode=" + p0.Code, ToastLength.Long)?.Show();
+                        Toast.MakeText(Application.Context, "広告のリクエストに成功しましたが、表示できる広告の在庫がありません。しばらくたってからお試しください。 errorCode=" + loadAdError.Code, ToastLength.Long)?.Show();
                     }
                     else
                     {
                         // エラーログ
-                        Toast.MakeText(Application.Context, "広告のリクエストに失敗しました。 errorCode=" + p0.Code, ToastLength.Long)?.Show();
+                        Toast.MakeText(Application.Context, "広告のリクエストに失敗しました。 errorCode=" + loadAdError.Code, ToastLength.Long)?.Show();
                     }
 
                 }
@@ -304,10 +303,10 @@ namespace PuyottoAnlyzer
             /// A failed show only clears the reference; no reload starts here, so the next
             /// RewardedAdViewStart call starts one.
             /// </summary>
-            public override void OnAdFailedToShowFullScreenContent(AdError p0)
+            public override void OnAdFailedToShowFullScreenContent(AdError adError)
             {
                 // 終了処理
-                base.OnAdFailedToShowFullScreenContent(p0);
+                base.OnAdFailedToShowFullScreenContent(adError);
                 // インスタンス初期化
                 ViewModelMain.mRewardedAd = null;
             }
@@ -549,8 +548,7 @@ namespace PuyottoAnlyzer
 
             if (strLanguage == "eng")
             {
-                string dataPath = (directory.Path + "/" + "eng.traineddata");
-                this.CopyTraineddataFiles(context, dataPath);
+                this.CopyTraineddataFiles(context, directory.Path + "/" + "eng.traineddata");
 
                 dataPathDir += "eng.traineddata";
                 // The directory variable is reused for the copied file so that Exists tests the
@@ -568,8 +566,7 @@ namespace PuyottoAnlyzer
             }
             else
             {
-                string dataPath = (directory.Path + "/" + "jpn.traineddata");
-                this.CopyTraineddataFiles(context, dataPath);
+                this.CopyTraineddataFiles(context, directory.Path + "/" + "jpn.traineddata");
 
                 dataPathDir += "jpn.traineddata";
                 directory = new File(dataPathDir);
@@ -664,8 +661,7 @@ namespace PuyottoAnlyzer
         {
             // Calls IsAccessibilitySettingsOn on a newly constructed MyAccessibilityService
             // object, not on a running service instance.
-            MyAccessibilityService myAccessibilityService = new MyAccessibilityService();
-            return myAccessibilityService.IsAccessibilitySettingsOn(context);
+            return new MyAccessibilityService().IsAccessibilitySettingsOn(context);
         }
 
         /// <summary>
