@@ -921,7 +921,7 @@ namespace PuyottoAnlyzer
             double maxDamage = 0;
             int maxRensa = 0;
             int Damage = 0;
-            int tempRensa = 0;
+            int bonusNum = 0;
             int ShiziDamage = 0;
             int penaltyNum = 0;
             int prism_num = 0;
@@ -930,12 +930,12 @@ namespace PuyottoAnlyzer
             // Indexed by type; for colours 1 to 5, only displayed colours add damage.
             bool[] DispStates = LayerService.DispStates;
 
-            int kage_kari = 0;
+            int delPuyoNum = 0;
             int zero_puyonum = 0;
             int heart_num = 0;
             int ojama_puyo_num = 0;
-            int ojama_heart_num = 0;
-            int bloodonly_num = 0;
+            int deletedHeartNum = 0;
+            int chance_num = 0;
 
             // These settings are parsed on every call, and Parse throws if the stored string is
             // not a number in the current culture.
@@ -951,16 +951,16 @@ namespace PuyottoAnlyzer
                 {
                     if (delPuyo[px_index + 8 * py_index] >= 1)
                     {
-                        kage_kari++;
+                        delPuyoNum++;
                         int tmpIndx = px_index + 8 * py_index;
                         int tempPuyo = PuyoColor[tmpIndx];
                         if (tempPuyo == 6)
                         {
-                            ojama_heart_num++;
+                            deletedHeartNum++;
                         }
                         if (ResultView.ChancePuyoColors[tmpIndx] != 0)
                         {
-                            bloodonly_num++;
+                            chance_num++;
                         }
                     }
                 }
@@ -1060,7 +1060,7 @@ namespace PuyottoAnlyzer
                 // = 2, worth 200000.
                 if (NazoriAnalyzeAI.blDoujiDelMode && num >= 8)
                 {
-                    tempRensa += 1 + rensa + num - 8;
+                    bonusNum += 1 + rensa + num - 8;
                 }
             }
 
@@ -1083,21 +1083,21 @@ namespace PuyottoAnlyzer
             // set.
             if (NazoriAnalyzeAI.blHeartDelMode)
             {
-                tempRensa += heart_num;
-                penaltyNum += ojama_heart_num;
+                bonusNum += heart_num;
+                penaltyNum += deletedHeartNum;
             }
             if (NazoriAnalyzeAI.blHeartNotDelMode)
             {
-                tempRensa -= heart_num;
-                penaltyNum -= ojama_heart_num;
+                bonusNum -= heart_num;
+                penaltyNum -= deletedHeartNum;
             }
             if (NazoriAnalyzeAI.blPrizmDelMode)
             {
-                tempRensa += prism_num;
+                bonusNum += prism_num;
             }
             if (NazoriAnalyzeAI.blOjamaPuyoDelMode)
             {
-                tempRensa += ojama_puyo_num;
+                bonusNum += ojama_puyo_num;
             }
             // Removing at least one marked piece earns one bonus unit. Each extra marked piece and
             // each traced cell with a nonzero ChancePuyoColors entry costs 50.
@@ -1105,18 +1105,18 @@ namespace PuyottoAnlyzer
             {
                 if (intChancePuyoVanishNum > 0)
                 {
-                    tempRensa++;
-                    penaltyNum += intChancePuyoVanishNum - 1 + bloodonly_num;
+                    bonusNum++;
+                    penaltyNum += intChancePuyoVanishNum - 1 + chance_num;
                 }
                 else
                 {
-                    penaltyNum += bloodonly_num;
+                    penaltyNum += chance_num;
                 }
             }
 
             // The double is truncated to int before the traced-cell count is added.
-            int tmp_damage = (int)(maxDamage * 1000 + tempRensa * 100000 
-                + ShiziDamage * 10 - penaltyNum * 50) + kage_kari;
+            int tmp_damage = (int)(maxDamage * 1000 + bonusNum * 100000 
+                + ShiziDamage * 10 - penaltyNum * 50) + delPuyoNum;
             Damage += tmp_damage;
 
             return Damage;
@@ -1136,16 +1136,16 @@ namespace PuyottoAnlyzer
             const int py_num = 6;
 
             double All_Damege = 0;
-            int num = 0;
+            int delPuyoNum = 0;
             int zero_num = 0;
-            int ojama_num = 0;
-            int maxHeartGerege = 0;
             int heart_num = 0;
+            int penaltyNum = 0;
+            int bonusNum = 0;
             int Prism_num = 0;
-            int ojama_PuyoNum = 0;
+            int deletedHeartNum = 0;
             int ojamaPermanentPuyoNum = 0;
-            int kage_kari = 0;
-            int temp_bloodOnlyNum = 0;
+            int dispDeleteNum = 0;
+            int chance_num = 0;
             bool[] dispStates = LayerService.DispStates;
 
             // From the original board it counts traced cells, traced cells holding 6, and traced
@@ -1157,14 +1157,14 @@ namespace PuyottoAnlyzer
                     int tmpIndx = deletedPuyo_posX + px_num * deletedPuyo_posY;
                     if (delPuyo[deletedPuyo_posX + px_num * deletedPuyo_posY] >= 1)
                     {
-                        num++;
+                        delPuyoNum++;
                         if (PuyoColor[tmpIndx] == 6)
                         {
-                            ojama_PuyoNum++;
+                            deletedHeartNum++;
                         }
                         if (ResultView.ChancePuyoColors[tmpIndx] != 0)
                         {
-                            temp_bloodOnlyNum++;
+                            chance_num++;
                         }
                     }
                 }
@@ -1187,11 +1187,11 @@ namespace PuyottoAnlyzer
                     // whichever step removed it.
                     if (dispStates[puyo_type])
                     {
-                        kage_kari += Result[temp];
+                        dispDeleteNum += Result[temp];
                     }
                     if (puyo_type == 6)
                     {
-                        ojama_num += Result[temp];
+                        heart_num += Result[temp];
                     }
                     if (puyo_type == 7)
                     {
@@ -1214,31 +1214,30 @@ namespace PuyottoAnlyzer
                 //---------------
                 if (NazoriAnalyzeAI.blDoujiDelMode && RensaPuyoNum >= 8)
                 {
-                    // heart_num is the bonus-unit counter here; 9 pieces removed at step 1 add 1 +
-                    // 1 + 1 = 3.
-                    heart_num += 1 + rensa + RensaPuyoNum - 8;
+                    // 9 pieces removed at step 1 add 1 + 1 + 1 = 3 bonus units.
+                    bonusNum += 1 + rensa + RensaPuyoNum - 8;
                 }
             }
             // Example: 12 displayed pieces removed and 3 cells traced, with no bonuses, give 12 *
             // 1000 + 3 = 12003.
-            All_Damege += kage_kari;
+            All_Damege += dispDeleteNum;
             if (NazoriAnalyzeAI.blHeartDelMode)
             {
-                heart_num += ojama_num;
-                maxHeartGerege += ojama_PuyoNum;
+                bonusNum += heart_num;
+                penaltyNum += deletedHeartNum;
             }
             if (NazoriAnalyzeAI.blHeartNotDelMode)
             {
-                heart_num -= ojama_num;
-                maxHeartGerege -= ojama_PuyoNum;
+                bonusNum -= heart_num;
+                penaltyNum -= deletedHeartNum;
             }
             if (NazoriAnalyzeAI.blPrizmDelMode)
             {
-                heart_num += Prism_num;
+                bonusNum += Prism_num;
             }
             if (NazoriAnalyzeAI.blOjamaPuyoDelMode)
             {
-                heart_num += ojamaPermanentPuyoNum;
+                bonusNum += ojamaPermanentPuyoNum;
             }
             // Same marked-piece rule as CalcDamage: one bonus unit, then a 50 penalty for each
             // extra marked piece and each flagged traced cell.
@@ -1246,17 +1245,17 @@ namespace PuyottoAnlyzer
             {
                 if (intChancePuyoVanishNum > 0)
                 {
-                    heart_num++;
-                    maxHeartGerege += intChancePuyoVanishNum - 1 + temp_bloodOnlyNum;
+                    bonusNum++;
+                    penaltyNum += intChancePuyoVanishNum - 1 + chance_num;
                 }
                 else
                 {
-                    maxHeartGerege += temp_bloodOnlyNum;
+                    penaltyNum += chance_num;
                 }
             }
 
             // The weighted terms are truncated to int before the traced-cell count is added.
-            int tmp_damage = (int)(All_Damege * 1000 + heart_num * 100000 - maxHeartGerege * 50) + num;
+            int tmp_damage = (int)(All_Damege * 1000 + bonusNum * 100000 - penaltyNum * 50) + delPuyoNum;
             Damage += tmp_damage;
             return Damage;
         }
@@ -1277,15 +1276,15 @@ namespace PuyottoAnlyzer
             double All_Damege = 0;
             int zero_PuyoNum = 0;
             int ojama_num = 0;
-            int bloodPuyoNum = 0;
-            int maxHeartGerege = 0;
+            int delPuyoNum = 0;
+            int bonusNum = 0;
             int heart_num = 0;
             int Prism_num = 0;
-            int ojama_PuyoNum = 0;
+            int weightedDeleteNum = 0;
             int deletedHeartNum = 0;
             int chance_num = 0;
             int tmpTotalRensaNum = 0;
-            int kage_kari = 0;
+            int penaltyNum = 0;
             bool[] dispStates = LayerService.DispStates;
 
             // From the original board it counts traced cells, traced cells holding 6, and traced
@@ -1297,7 +1296,7 @@ namespace PuyottoAnlyzer
                     int tmpIndx = pxIndx + px_num * pyIndx;
                     if (delPuyo[tmpIndx] >= 1)
                     {
-                        bloodPuyoNum++;
+                        delPuyoNum++;
                         if (PuyoColor[tmpIndx] == 6)
                         {
                             deletedHeartNum++;
@@ -1356,31 +1355,30 @@ namespace PuyottoAnlyzer
                 // Simultaneous-removal bonus units, counted the same way as in the other scorers.
                 if (NazoriAnalyzeAI.blDoujiDelMode && RensaPuyoNum >= 8)
                 {
-                    maxHeartGerege += 1 + rensa + RensaPuyoNum - 8;
+                    bonusNum += 1 + rensa + RensaPuyoNum - 8;
                 }
             }
             // Chain length is the main 1000-weighted term.
             All_Damege += tempRensa;
-            // The step-weighted removals are carried in ojama_PuyoNum, which is weighted by 10
-            // below.
-            ojama_PuyoNum += tmpTotalRensaNum;
+            // The step-weighted removals are weighted by 10 below.
+            weightedDeleteNum += tmpTotalRensaNum;
             if (NazoriAnalyzeAI.blHeartDelMode)
             {
-                maxHeartGerege += heart_num;
-                kage_kari += deletedHeartNum;
+                bonusNum += heart_num;
+                penaltyNum += deletedHeartNum;
             }
             if (NazoriAnalyzeAI.blHeartNotDelMode)
             {
-                maxHeartGerege -= heart_num;
-                kage_kari -= deletedHeartNum;
+                bonusNum -= heart_num;
+                penaltyNum -= deletedHeartNum;
             }
             if (NazoriAnalyzeAI.blPrizmDelMode)
             {
-                maxHeartGerege += Prism_num;
+                bonusNum += Prism_num;
             }
             if (NazoriAnalyzeAI.blOjamaPuyoDelMode)
             {
-                maxHeartGerege += ojama_num;
+                bonusNum += ojama_num;
             }
             // Marked-piece rule: one bonus unit if any marked piece was removed, and a 50 penalty
             // for each extra marked piece and each flagged traced cell.
@@ -1388,18 +1386,18 @@ namespace PuyottoAnlyzer
             {
                 if (intChancePuyoVanishNum > 0)
                 {
-                    maxHeartGerege++;
-                    kage_kari += intChancePuyoVanishNum - 1 + chance_num;
+                    bonusNum++;
+                    penaltyNum += intChancePuyoVanishNum - 1 + chance_num;
                 }
                 else
                 {
-                    kage_kari += chance_num;
+                    penaltyNum += chance_num;
                 }
             }
 
             // Example: a 3-step chain (tempRensa 2) with weighted removals of 12, 2 traced cells
             // and nothing else gives 2000 + 120 + 2 = 2122.
-            int tmp_damage = (int)(All_Damege * 1000 + maxHeartGerege * 100000 + ojama_PuyoNum * 10 - kage_kari * 50) + bloodPuyoNum;
+            int tmp_damage = (int)(All_Damege * 1000 + bonusNum * 100000 + weightedDeleteNum * 10 - penaltyNum * 50) + delPuyoNum;
 
             Damage += tmp_damage;
             return Damage;
