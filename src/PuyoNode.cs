@@ -81,8 +81,9 @@ namespace PuyottoAnlyzer
         public long lngPointer = 0;
 
         /// <summary>
-        /// Set by DropPuyo when pieces dropped from the next row went on to cause more chains; a
-        /// path with this set gets no all-clear bonus.
+        /// Set when the path clears the board and earns the all-clear bonus. blDropAfterDel is set
+        /// by DropPuyo when pieces dropped from the next row went on to cause more chains; a path
+        /// with it set gets no all-clear bonus.
         /// </summary>
         public bool blAllDel = false;
         public bool blDropAfterDel = false;
@@ -888,16 +889,16 @@ namespace PuyottoAnlyzer
             if (NowPointPuyoColor[idx].Length == 2
                 && int.TryParse(NowPointPuyoColor[idx], out int iNowPointPuyoColor))
             {
-                int p_y = iNowPointPuyoColor / 10;
-                int tempPy = iNowPointPuyoColor % 10;
-                PuyoRensaInfo[p_y + 8 * tempPy] = (rensa + 1).ToString();
+                int p_x = iNowPointPuyoColor / 10;
+                int p_y = iNowPointPuyoColor % 10;
+                PuyoRensaInfo[p_x + 8 * p_y] = (rensa + 1).ToString();
             }
             else if (NowPointPuyoColor[idx].Length == 1 
-                     && int.TryParse(NowPointPuyoColor[idx], out int tempRensa))//ネクスト
+                     && int.TryParse(NowPointPuyoColor[idx], out int nextIndex))//ネクスト
             {
                 // A one-digit label is a next column; its digit is the index into
                 // NextPuyoRensaInfo.
-                NextPuyoRensaInfo[tempRensa] = (rensa + 1).ToString();
+                NextPuyoRensaInfo[nextIndex] = (rensa + 1).ToString();
             }
             // Clearing the label means the same piece is never credited twice.
             NowPointPuyoColor[idx] = string.Empty;
