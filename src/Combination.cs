@@ -43,8 +43,8 @@ namespace PuyottoAnlyzer
         /// <returns></returns>
         public static IEnumerable<int[]> GetNurikaePattern(int NurikaeNum)
         {
-            int intCols = 8;
-            int intRows = 6;
+            int intCols = PuyoInfo.PUYO_X;
+            int intRows = PuyoInfo.PUYO_Y;
             int[] NurikaeTypes = Enumerable.Range(0, intCols * intRows).ToArray();
             return Enumerate(NurikaeTypes, NurikaeNum, false);
         }

@@ -186,7 +186,7 @@ namespace PuyottoAnlyzer
             // chains add 1,400,000. A path that causes no chain gets nothing.
             if (NazoriAnalyzeAI.blOneChainMode && this.intRensaNum != 0)
             {
-                this.intDamage += 100000 * (17 - this.intRensaNum);
+                this.intDamage += 100000 * (MAX_RENSA_NUM - this.intRensaNum);
             }
             // All-clear bonus: 1,000,000 when LayerService.blAllDel is set, otherwise 1000. It is
             // skipped when next pieces went on to cause more chains.
@@ -262,7 +262,7 @@ namespace PuyottoAnlyzer
                     break;
             }
 
-            // Same one-chain weighting as the other constructor, written with the constant.
+            // Same one-chain weighting as the other constructor.
             if (NazoriAnalyzeAI.blOneChainMode && this.intRensaNum != 0)
             {
                 this.intDamage += 100000 * (PuyoNode.MAX_RENSA_NUM - this.intRensaNum);
@@ -420,8 +420,8 @@ namespace PuyottoAnlyzer
         {
             // Applies the trace to the board and runs the chain simulation. It returns the number
             // of chain steps from DropPuyo.
-            int px_num = 8;
-            int py_num = 6;
+            int px_num = PuyoInfo.PUYO_X;
+            int py_num = PuyoInfo.PUYO_Y;
 
             // Analysis mode gives this node fresh tally arrays. Display mode instead resets the
             // shared ResultView arrays, and in that mode Result is not written.
@@ -492,8 +492,8 @@ namespace PuyottoAnlyzer
         {
             // Applies gravity, removes groups, and calls itself again until neither a removal nor
             // a next-piece drop changes the board. It returns the final chain count.
-            int px_num = 8;
-            int py_num = 6;
+            int px_num = PuyoInfo.PUYO_X;
+            int py_num = PuyoInfo.PUYO_Y;
             // ぷよを落とす処理
             for (int x = 0; x < px_num; x++)
             {
@@ -555,7 +555,7 @@ namespace PuyottoAnlyzer
         /// <returns>ネクストのぷよが落ちたか</returns>
         private bool DropNextPuyo(int[] PuyoColors, int[] NextPuyoColors, bool blAnalyzeMode)
         {
-            int axis_num = 8;
+            int axis_num = PuyoInfo.PUYO_X;
             bool blNextPuyoChanged = false;
             for (int x = 0; x < axis_num; x++)
             {
@@ -589,8 +589,8 @@ namespace PuyottoAnlyzer
         /// <returns>連鎖回数</returns>
         private int PuyoDelete(int[] Puyoes, int rensa, bool blAnalyzeMode)
         {
-            int px_num = 8;
-            int py_num = 6;
+            int px_num = PuyoInfo.PUYO_X;
+            int py_num = PuyoInfo.PUYO_Y;
 
             bool blPuyoDeleted = false;
             int checkResult;
@@ -683,9 +683,9 @@ namespace PuyottoAnlyzer
             // Counts the cells connected to (px, py) by recursive flood fill. Each visited cell is
             // negated while the search runs, and the first call (at MotoPosition) restores them all
             // once the group is counted, so the board comes back unchanged.
-            const int PuyoMaxNum = 48;
-            int px_Num = 8;
-            int py_Num = 6;
+            const int PuyoMaxNum = PuyoInfo.PUYO_XY;
+            int px_Num = PuyoInfo.PUYO_X;
+            int py_Num = PuyoInfo.PUYO_Y;
 
             int tmpIndex = px + px_Num * py;
             int tmpPuyoColor = PuyoColors[tmpIndex];
@@ -753,8 +753,8 @@ namespace PuyottoAnlyzer
         private int PuyoVanish(int px, int py, int[] PuyoColors, int rensa, int rensaKata, bool blAnalyzeMode)
         {
             //連鎖の配列(Result)に、消えたぷよの数を記録する。
-            const int px_num = 8;
-            const int py_num = 6;
+            const int px_num = PuyoInfo.PUYO_X;
+            const int py_num = PuyoInfo.PUYO_Y;
 
             int Vanishnum = 0;
             int idx = px + px_num * py;
@@ -826,8 +826,8 @@ namespace PuyottoAnlyzer
         /// </summary>
         private void ProcessAdjacentPuyo(int x, int y, int[] PuyoColors, int rensa, bool blAnalyzeMode)
         {
-            const int px_num = 8;
-            const int py_num = 6;
+            const int px_num = PuyoInfo.PUYO_X;
+            const int py_num = PuyoInfo.PUYO_Y;
             // Neighbours off the board are ignored; PuyoVanish passes all four offsets without
             // checking them.
             if (x < 0 || px_num <= x || y < 0 || py_num <= y)
@@ -917,8 +917,8 @@ namespace PuyottoAnlyzer
             // Damage scorer. Chain-count bonuses weigh 100000 each, damage weighs 1000 per point,
             // special clears 10 each, and penalties cost 50 each. The number of traced cells is
             // added at the end.
-            int max_rensa_num = 17;
-            int puyo_type_num = 11;
+            int max_rensa_num = MAX_RENSA_NUM;
+            int puyo_type_num = PUYO_TYPE_NUM;
             double maxDamage = 0;
             int maxRensa = 0;
             int Damage = 0;
@@ -1129,12 +1129,12 @@ namespace PuyottoAnlyzer
         {
             // Removed-count scorer. Removals of displayed types weigh 1000 each, bonus units
             // 100000 each, penalties 50 each, and the number of traced cells is added at the end.
-            int max_rensa_num = 17;
-            int puyo_type_num = 11;
+            int max_rensa_num = MAX_RENSA_NUM;
+            int puyo_type_num = PUYO_TYPE_NUM;
             int Damage = 0;
 
-            const int px_num = 8;
-            const int py_num = 6;
+            const int px_num = PuyoInfo.PUYO_X;
+            const int py_num = PuyoInfo.PUYO_Y;
 
             double All_Damege = 0;
             int delPuyoNum = 0;
@@ -1268,12 +1268,12 @@ namespace PuyottoAnlyzer
         {
             // Chain-count scorer. Chain length weighs 1000, bonus units 100000, step-weighted
             // removals 10, penalties 50, and traced cells 1.
-            int max_rensa_num = 17;
-            int puyo_type_num = 11;
+            int max_rensa_num = MAX_RENSA_NUM;
+            int puyo_type_num = PUYO_TYPE_NUM;
             int Damage = 0;
             int tempRensa = 0;
-            const int px_num = 8;
-            const int py_num = 6;
+            const int px_num = PuyoInfo.PUYO_X;
+            const int py_num = PuyoInfo.PUYO_Y;
             double All_Damege = 0;
             int zero_PuyoNum = 0;
             int ojama_num = 0;
@@ -1412,13 +1412,13 @@ namespace PuyottoAnlyzer
             // True when every piece left on the board after tracing was removed during the
             // simulation.
             int puyoNum = 0;
-            const int max_rensa_num = 17;
+            const int max_rensa_num = MAX_RENSA_NUM;
             // Types 0 to 8 are counted. Type 9 is left out because a hit 9 is tallied without
             // being removed.
             const int puyo_type_num = 9;
 
-            const int px_num = 8;
-            const int py_num = 6;
+            const int px_num = PuyoInfo.PUYO_X;
+            const int py_num = PuyoInfo.PUYO_Y;
 
             for (int deletedPuyo_axis = 0; deletedPuyo_axis < px_num; deletedPuyo_axis++)
             {
