@@ -45,8 +45,8 @@ namespace PuyottoAnlyzer
         {
             int intCols = PuyoInfo.PUYO_X;
             int intRows = PuyoInfo.PUYO_Y;
-            int[] NurikaeTypes = Enumerable.Range(0, intCols * intRows).ToArray();
-            return Enumerate(NurikaeTypes, NurikaeNum, false);
+            int[] NurikaePositions = Enumerable.Range(0, intCols * intRows).ToArray();
+            return Enumerate(NurikaePositions, NurikaeNum, false);
         }
 
         /// <summary>
@@ -59,7 +59,7 @@ namespace PuyottoAnlyzer
             IEnumerable<int[]> val = null;
             try
             {
-                List<int> NurikaeTypes = new List<int>();
+                List<int> NurikaePositions = new List<int>();
 
                 for (int x = 0; x < 8; x++)
                 {
@@ -70,15 +70,15 @@ namespace PuyottoAnlyzer
                             string NowPoint = node.NowPointPuyoColor[x + (8 * y)];
                             if (NowPoint.Length > 1)
                             {
-                                int Num1 = int.Parse(NowPoint[0].ToString());
-                                int Num2 = int.Parse(NowPoint[1].ToString());
-                                NurikaeTypes.Add(Num1 + Num2 * 8);
+                                int PointX = int.Parse(NowPoint[0].ToString());
+                                int PointY = int.Parse(NowPoint[1].ToString());
+                                NurikaePositions.Add(PointX + PointY * 8);
                             }
                         }
                     }
                 }
 
-                val = Combination.Enumerate(NurikaeTypes, NurikaeNum, false);
+                val = Combination.Enumerate(NurikaePositions, NurikaeNum, false);
             }
             catch (Exception e)
             {
@@ -104,7 +104,7 @@ namespace PuyottoAnlyzer
                 //次のぬりかえ色に置き換え
                 int Count = 0;
                 PuyoNode NurikaeNode = new PuyoNode();
-                int NextNurikaeColor;
+                int OldPuyoColor;
                 for (int x = 0; x < 8; x++)
                 {
                     for (int y = 0; y < 6; y++)
@@ -113,11 +113,11 @@ namespace PuyottoAnlyzer
                         {
                             if (y - 1 >= 0 && Patterns[x + 8 * (y - 1)] != ResultView.NurikaePuyoColor && NurikaeCheck(Patterns[x + 8 * (y - 1)]))
                             {
-                                NextNurikaeColor = Patterns[x + 8 * (y - 1)];
+                                OldPuyoColor = Patterns[x + 8 * (y - 1)];
                                 Patterns[x + 8 * (y - 1)] = ResultView.NurikaePuyoColor;
                                 if (NurikaeNode.GetPuyoDelteNum(x, y - 1, 0, Patterns, x + (y - 1) * 8) >= 4)
                                 {
-                                    Patterns[x + 8 * (y - 1)] = NextNurikaeColor;
+                                    Patterns[x + 8 * (y - 1)] = OldPuyoColor;
                                 }
                                 else
                                 {
@@ -131,11 +131,11 @@ namespace PuyottoAnlyzer
                             }
                             if (y + 1 < 6 && Patterns[x + 8 * (y + 1)] != ResultView.NurikaePuyoColor && NurikaeCheck(Patterns[x + 8 * (y + 1)]))
                             {
-                                NextNurikaeColor = Patterns[x + 8 * (y + 1)];
+                                OldPuyoColor = Patterns[x + 8 * (y + 1)];
                                 Patterns[x + 8 * (y + 1)] = ResultView.NurikaePuyoColor;
                                 if (NurikaeNode.GetPuyoDelteNum(x, y + 1, 0, Patterns, x + (y + 1) * 8) >= 4)
                                 {
-                                    Patterns[x + 8 * (y + 1)] = NextNurikaeColor;
+                                    Patterns[x + 8 * (y + 1)] = OldPuyoColor;
                                 }
                                 else
                                 {
@@ -149,11 +149,11 @@ namespace PuyottoAnlyzer
                             }
                             if (x - 1 >= 0 && Patterns[x - 1 + 8 * y] != ResultView.NurikaePuyoColor && NurikaeCheck(Patterns[x - 1 + 8 * y]))
                             {
-                                NextNurikaeColor = Patterns[x - 1 + 8 * y];
+                                OldPuyoColor = Patterns[x - 1 + 8 * y];
                                 Patterns[x - 1 + 8 * y] = ResultView.NurikaePuyoColor;
                                 if (NurikaeNode.GetPuyoDelteNum(x - 1, y, 0, Patterns, x - 1 + y * 8) >= 4)
                                 {
-                                    Patterns[x - 1 + 8 * y] = NextNurikaeColor;
+                                    Patterns[x - 1 + 8 * y] = OldPuyoColor;
                                 }
                                 else
                                 {
@@ -167,11 +167,11 @@ namespace PuyottoAnlyzer
                             }
                             if (x + 1 < 8 && Patterns[x + 1 + 8 * y] != ResultView.NurikaePuyoColor && NurikaeCheck(Patterns[x + 1 + 8 * y]))
                             {
-                                NextNurikaeColor = Patterns[x + 1 + 8 * y];
+                                OldPuyoColor = Patterns[x + 1 + 8 * y];
                                 Patterns[x + 1 + 8 * y] = ResultView.NurikaePuyoColor;
                                 if (NurikaeNode.GetPuyoDelteNum(x + 1, y, 0, Patterns, x + 1 + y * 8) >= 4)
                                 {
-                                    Patterns[x + 1 + 8 * y] = NextNurikaeColor;
+                                    Patterns[x + 1 + 8 * y] = OldPuyoColor;
                                 }
                                 else
                                 {
@@ -194,11 +194,11 @@ namespace PuyottoAnlyzer
                     {
                         if (NurikaeCheck(Patterns[x + 8 * y]) && Patterns[x + 8 * y] != ResultView.NurikaePuyoColor)
                         {
-                            NextNurikaeColor = Patterns[x + 8 * y];
+                            OldPuyoColor = Patterns[x + 8 * y];
                             Patterns[x + 8 * y] = ResultView.NurikaePuyoColor;
                             if (NurikaeNode.GetPuyoDelteNum(x, y, 0, Patterns, x + y * 8) >= 4)
                             {
-                                Patterns[x + 8 * y] = NextNurikaeColor;
+                                Patterns[x + 8 * y] = OldPuyoColor;
                             }
                             else
                             {
@@ -230,7 +230,7 @@ namespace PuyottoAnlyzer
             IEnumerable<int[]> val = null;
             try
             {
-                List<int> NurikaeTypes = new List<int>();
+                List<int> NurikaePositions = new List<int>();
 
                 for (int x = 0; x < 8; x++)
                 {
@@ -241,35 +241,35 @@ namespace PuyottoAnlyzer
                             string NowPoint = node.NowPointPuyoColor[x + (8 * y)];
                             if (NowPoint.Length > 1)
                             {
-                                int Num1 = int.Parse(NowPoint[0].ToString());
-                                int Num2 = int.Parse(NowPoint[1].ToString());
+                                int PointX = int.Parse(NowPoint[0].ToString());
+                                int PointY = int.Parse(NowPoint[1].ToString());
                                 if (y - 1 >= 0 && node.PuyoRensaInfo[x + (8 * (y - 1))] != null)
                                 {
-                                    NurikaeTypes.Add(Num1 + Num2 * 8);
+                                    NurikaePositions.Add(PointX + PointY * 8);
                                 }
                                 else if (y + 1 < 6 && node.PuyoRensaInfo[x + (8 * (y + 1))] != null)
                                 {
-                                    NurikaeTypes.Add(Num1 + Num2 * 8);
+                                    NurikaePositions.Add(PointX + PointY * 8);
                                 }
                                 else if (x - 1 >= 0 && node.PuyoRensaInfo[x - 1 + (8 * y)] != null)
                                 {
-                                    NurikaeTypes.Add(Num1 + Num2 * 8);
+                                    NurikaePositions.Add(PointX + PointY * 8);
                                 }
                                 else if (x + 1 < 8 && node.PuyoRensaInfo[x + 1 + (8 * y)] != null)
                                 {
-                                    NurikaeTypes.Add(Num1 + Num2 * 8);
+                                    NurikaePositions.Add(PointX + PointY * 8);
                                 }
                             }
                         }
                     }
                 }
 
-                if (NurikaeTypes.Count < NurikaeNum)
+                if (NurikaePositions.Count < NurikaeNum)
                 {
-                    NurikaeNum = NurikaeTypes.Count;
+                    NurikaeNum = NurikaePositions.Count;
                 }
 
-                val = Combination.Enumerate(NurikaeTypes, NurikaeNum, false);
+                val = Combination.Enumerate(NurikaePositions, NurikaeNum, false);
             }
             catch (Exception e)
             {
