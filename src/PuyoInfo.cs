@@ -686,11 +686,10 @@ namespace PuyottoAnlyzer
             bitmap.GetPixels(pixels, 0, bitmapWidth, 0, 0, bitmapWidth, bitmapHeight);
 
             //スペシャルモード判定
-            int a = pixels[(rect.Right - (rect.Width() / 64)) + ((rect.Top + (rect.Width() / 64)) * bitmapWidth)];
             // The probe sits width / 64 in from the top-right corner on both axes; for a 640-wide
             // frame that is (Right - 10, Top + 10). All bounds are exclusive, so, for example,
             // (100, 200, 180) matches and (100, 170, 180) does not.
-            Android.Graphics.Color SpecialModeColor = new Android.Graphics.Color(a);
+            Android.Graphics.Color SpecialModeColor = new Android.Graphics.Color(pixels[(rect.Right - (rect.Width() / 64)) + ((rect.Top + (rect.Width() / 64)) * bitmapWidth)]);
 
             if ((85 < SpecialModeColor.R && SpecialModeColor.R < 115) &&
                 (PuyoInfo.THRESH < SpecialModeColor.G && SpecialModeColor.G < 235) &&
@@ -718,8 +717,7 @@ namespace PuyottoAnlyzer
 
             // The probe sits width / 128 in from the left and width / 32 down from the top; for a
             // 640-wide frame that is (Left + 5, Top + 20).
-            int a = pixels[(rect.Left + (rect.Width() / 128)) + ((rect.Top + (rect.Width() / 32)) * bitmapWidth)];
-            Android.Graphics.Color DarkModeColor = new Android.Graphics.Color(a);
+            Android.Graphics.Color DarkModeColor = new Android.Graphics.Color(pixels[(rect.Left + (rect.Width() / 128)) + ((rect.Top + (rect.Width() / 32)) * bitmapWidth)]);
 
             // Colours in this bright range are kept false on purpose. Two darker bands then count
             // as dark mode; for example (90, 105, 105) matches the first of them and (70, 80, 80)
@@ -792,13 +790,12 @@ namespace PuyottoAnlyzer
             // One pixel width / 64 in from the top-left corner is checked first. If it is in the
             // same bright band that GetDarkMode treats as not dark, the method returns false
             // without scanning any cells.
-            int a = pixels[(rect.Left + (rect.Width() / 64)) + ((rect.Top + (rect.Width() / 64)) * bitmapWidth)];
-            Android.Graphics.Color blColor = new Android.Graphics.Color(a);
+            Android.Graphics.Color ChanceModeColor = new Android.Graphics.Color(pixels[(rect.Left + (rect.Width() / 64)) + ((rect.Top + (rect.Width() / 64)) * bitmapWidth)]);
 
             //ここに入る = ぷよクエのため、上定番の背景色のまま
-            if ((THRESH < blColor.R && blColor.R < 200) &&
-                (195 < blColor.G && blColor.G < 225) &&
-                (190 < blColor.B && blColor.B < 220))
+            if ((THRESH < ChanceModeColor.R && ChanceModeColor.R < 200) &&
+                (195 < ChanceModeColor.G && ChanceModeColor.G < 225) &&
+                (190 < ChanceModeColor.B && ChanceModeColor.B < 220))
             {
                 return blFlag;
             }
@@ -814,10 +811,10 @@ namespace PuyottoAnlyzer
                 // The strip runs from a quarter row pitch above the centre to a quarter below,
                 // with the end excluded. With dy = 117 that is 29 above to 28 below, 58 pixels in
                 // all.
-                int s = p.Y - (dy / 4); //上
-                int e = p.Y + (dy / 4); //下
+                int start = p.Y - (dy / 4); //上
+                int end = p.Y + (dy / 4); //下
                 
-                for (int i = s; i < e; i++)
+                for (int i = start; i < end; i++)
                 {
                     // The strip is shifted left of centre by a sixth of the column pitch; with dx
                     // = 100 that is 16 pixels.
@@ -1001,9 +998,7 @@ namespace PuyottoAnlyzer
                 Color pixel = new Color(px);
 
                 // RGBからHSVに変換する
-                double hueRad = pixel.GetHue();
-
-                HueList.Add(hueRad);     //hue【色相】
+                HueList.Add(pixel.GetHue());     //hue【色相】
 
                 double Saturation = pixel.GetSaturation();
 
@@ -2538,8 +2533,8 @@ namespace PuyottoAnlyzer
             {
                 if (HueList[i] != 0)
                 {
-                    x += (double)Math.Cos(((double)HueList[i] / 180 * Math.PI));
-                    y += (double)Math.Sin(((double)HueList[i] / 180 * Math.PI));
+                    x += Math.Cos((HueList[i] / 180 * Math.PI));
+                    y += Math.Sin((HueList[i] / 180 * Math.PI));
                 }
                 else
                 {
@@ -2560,7 +2555,7 @@ namespace PuyottoAnlyzer
 
             // Atan2 returns -180 to 180 degrees, and Fmod maps that to the range 0 to under 360.
             // For example, 110 stays 110 and -90 becomes 270.
-            return Fmod(((double)Math.Atan2(y, x) * 180 / Math.PI), 360);
+            return Fmod((Math.Atan2(y, x) * 180 / Math.PI), 360);
         }
 
         /// <summary>
