@@ -289,9 +289,6 @@ namespace PuyottoAnlyzer
             PuyoNode BestNode = null;
 
 
-            var tasks = new List<Task>();
-
-            var THREAD_NUM_TMP = THREAD_NUM;
             try
             {
                 // A recolour colour of 1 to 5 takes the 5-colour path. The board is recoloured
@@ -361,7 +358,6 @@ namespace PuyottoAnlyzer
                         nurikaepoint_x = pos % 8;
                         nurikaepoint_y = pos / 8;
 
-                            var color = PuyoColorsTrial[pos];
                             PuyoColorsTrial[pos] = ResultView.NurikaePuyoColor;
 
                             if (best_nurikae.Result.GetPuyoDelteNum(nurikaepoint_x, nurikaepoint_y, 0, PuyoColorsTrial, pos) >= 4)
