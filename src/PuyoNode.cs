@@ -81,8 +81,9 @@ namespace PuyottoAnlyzer
         public long lngPointer = 0;
 
         /// <summary>
-        /// Set by DropPuyo when pieces dropped from the next row went on to cause more chains; a
-        /// path with this set gets no all-clear bonus.
+        /// Set when the path clears the board and earns the all-clear bonus. blDropAfterDel is set
+        /// by DropPuyo when pieces dropped from the next row went on to cause more chains; a path
+        /// with it set gets no all-clear bonus.
         /// </summary>
         public bool blAllDel = false;
         public bool blDropAfterDel = false;
@@ -185,7 +186,7 @@ namespace PuyottoAnlyzer
             // chains add 1,400,000. A path that causes no chain gets nothing.
             if (NazoriAnalyzeAI.blOneChainMode && this.intRensaNum != 0)
             {
-                this.intDamage += 100000 * (17 - this.intRensaNum);
+                this.intDamage += 100000 * (MAX_RENSA_NUM - this.intRensaNum);
             }
             // All-clear bonus: 1,000,000 when LayerService.blAllDel is set, otherwise 1000. It is
             // skipped when next pieces went on to cause more chains.
@@ -261,7 +262,7 @@ namespace PuyottoAnlyzer
                     break;
             }
 
-            // Same one-chain weighting as the other constructor, written with the constant.
+            // Same one-chain weighting as the other constructor.
             if (NazoriAnalyzeAI.blOneChainMode && this.intRensaNum != 0)
             {
                 this.intDamage += 100000 * (PuyoNode.MAX_RENSA_NUM - this.intRensaNum);
@@ -419,8 +420,8 @@ namespace PuyottoAnlyzer
         {
             // Applies the trace to the board and runs the chain simulation. It returns the number
             // of chain steps from DropPuyo.
-            int px_num = 8;
-            int py_num = 6;
+            int px_num = PuyoInfo.PUYO_X;
+            int py_num = PuyoInfo.PUYO_Y;
 
             // Analysis mode gives this node fresh tally arrays. Display mode instead resets the
             // shared ResultView arrays, and in that mode Result is not written.
@@ -491,8 +492,8 @@ namespace PuyottoAnlyzer
         {
             // Applies gravity, removes groups, and calls itself again until neither a removal nor
             // a next-piece drop changes the board. It returns the final chain count.
-            int px_num = 8;
-            int py_num = 6;
+            int px_num = PuyoInfo.PUYO_X;
+            int py_num = PuyoInfo.PUYO_Y;
             // ぷよを落とす処理
             for (int x = 0; x < px_num; x++)
             {
@@ -554,7 +555,7 @@ namespace PuyottoAnlyzer
         /// <returns>ネクストのぷよが落ちたか</returns>
         private bool DropNextPuyo(int[] PuyoColors, int[] NextPuyoColors, bool blAnalyzeMode)
         {
-            int axis_num = 8;
+            int axis_num = PuyoInfo.PUYO_X;
             bool blNextPuyoChanged = false;
             for (int x = 0; x < axis_num; x++)
             {
@@ -588,8 +589,8 @@ namespace PuyottoAnlyzer
         /// <returns>連鎖回数</returns>
         private int PuyoDelete(int[] Puyoes, int rensa, bool blAnalyzeMode)
         {
-            int px_num = 8;
-            int py_num = 6;
+            int px_num = PuyoInfo.PUYO_X;
+            int py_num = PuyoInfo.PUYO_Y;
 
             bool blPuyoDeleted = false;
             int checkResult;
@@ -682,9 +683,9 @@ namespace PuyottoAnlyzer
             // Counts the cells connected to (px, py) by recursive flood fill. Each visited cell is
             // negated while the search runs, and the first call (at MotoPosition) restores them all
             // once the group is counted, so the board comes back unchanged.
-            const int PuyoMaxNum = 48;
-            int px_Num = 8;
-            int py_Num = 6;
+            const int PuyoMaxNum = PuyoInfo.PUYO_XY;
+            int px_Num = PuyoInfo.PUYO_X;
+            int py_Num = PuyoInfo.PUYO_Y;
 
             int tmpIndex = px + px_Num * py;
             int tmpPuyoColor = PuyoColors[tmpIndex];
@@ -752,8 +753,8 @@ namespace PuyottoAnlyzer
         private int PuyoVanish(int px, int py, int[] PuyoColors, int rensa, int rensaKata, bool blAnalyzeMode)
         {
             //連鎖の配列(Result)に、消えたぷよの数を記録する。
-            const int px_num = 8;
-            const int py_num = 6;
+            const int px_num = PuyoInfo.PUYO_X;
+            const int py_num = PuyoInfo.PUYO_Y;
 
             int Vanishnum = 0;
             int idx = px + px_num * py;
@@ -825,8 +826,8 @@ namespace PuyottoAnlyzer
         /// </summary>
         private void ProcessAdjacentPuyo(int x, int y, int[] PuyoColors, int rensa, bool blAnalyzeMode)
         {
-            const int px_num = 8;
-            const int py_num = 6;
+            const int px_num = PuyoInfo.PUYO_X;
+            const int py_num = PuyoInfo.PUYO_Y;
             // Neighbours off the board are ignored; PuyoVanish passes all four offsets without
             // checking them.
             if (x < 0 || px_num <= x || y < 0 || py_num <= y)
@@ -888,16 +889,16 @@ namespace PuyottoAnlyzer
             if (NowPointPuyoColor[idx].Length == 2
                 && int.TryParse(NowPointPuyoColor[idx], out int iNowPointPuyoColor))
             {
-                int p_y = iNowPointPuyoColor / 10;
-                int tempPy = iNowPointPuyoColor % 10;
-                PuyoRensaInfo[p_y + 8 * tempPy] = (rensa + 1).ToString();
+                int p_x = iNowPointPuyoColor / 10;
+                int p_y = iNowPointPuyoColor % 10;
+                PuyoRensaInfo[p_x + 8 * p_y] = (rensa + 1).ToString();
             }
             else if (NowPointPuyoColor[idx].Length == 1 
-                     && int.TryParse(NowPointPuyoColor[idx], out int tempRensa))//ネクスト
+                     && int.TryParse(NowPointPuyoColor[idx], out int nextIndex))//ネクスト
             {
                 // A one-digit label is a next column; its digit is the index into
                 // NextPuyoRensaInfo.
-                NextPuyoRensaInfo[tempRensa] = (rensa + 1).ToString();
+                NextPuyoRensaInfo[nextIndex] = (rensa + 1).ToString();
             }
             // Clearing the label means the same piece is never credited twice.
             NowPointPuyoColor[idx] = string.Empty;
@@ -916,12 +917,12 @@ namespace PuyottoAnlyzer
             // Damage scorer. Chain-count bonuses weigh 100000 each, damage weighs 1000 per point,
             // special clears 10 each, and penalties cost 50 each. The number of traced cells is
             // added at the end.
-            int max_rensa_num = 17;
-            int puyo_type_num = 11;
+            int max_rensa_num = MAX_RENSA_NUM;
+            int puyo_type_num = PUYO_TYPE_NUM;
             double maxDamage = 0;
             int maxRensa = 0;
             int Damage = 0;
-            int tempRensa = 0;
+            int bonusNum = 0;
             int ShiziDamage = 0;
             int penaltyNum = 0;
             int prism_num = 0;
@@ -930,12 +931,12 @@ namespace PuyottoAnlyzer
             // Indexed by type; for colours 1 to 5, only displayed colours add damage.
             bool[] DispStates = LayerService.DispStates;
 
-            int kage_kari = 0;
+            int delPuyoNum = 0;
             int zero_puyonum = 0;
             int heart_num = 0;
             int ojama_puyo_num = 0;
-            int ojama_heart_num = 0;
-            int bloodonly_num = 0;
+            int deletedHeartNum = 0;
+            int chance_num = 0;
 
             // These settings are parsed on every call, and Parse throws if the stored string is
             // not a number in the current culture.
@@ -951,16 +952,16 @@ namespace PuyottoAnlyzer
                 {
                     if (delPuyo[px_index + 8 * py_index] >= 1)
                     {
-                        kage_kari++;
+                        delPuyoNum++;
                         int tmpIndx = px_index + 8 * py_index;
                         int tempPuyo = PuyoColor[tmpIndx];
                         if (tempPuyo == 6)
                         {
-                            ojama_heart_num++;
+                            deletedHeartNum++;
                         }
                         if (ResultView.ChancePuyoColors[tmpIndx] != 0)
                         {
-                            bloodonly_num++;
+                            chance_num++;
                         }
                     }
                 }
@@ -1060,7 +1061,7 @@ namespace PuyottoAnlyzer
                 // = 2, worth 200000.
                 if (NazoriAnalyzeAI.blDoujiDelMode && num >= 8)
                 {
-                    tempRensa += 1 + rensa + num - 8;
+                    bonusNum += 1 + rensa + num - 8;
                 }
             }
 
@@ -1083,21 +1084,21 @@ namespace PuyottoAnlyzer
             // set.
             if (NazoriAnalyzeAI.blHeartDelMode)
             {
-                tempRensa += heart_num;
-                penaltyNum += ojama_heart_num;
+                bonusNum += heart_num;
+                penaltyNum += deletedHeartNum;
             }
             if (NazoriAnalyzeAI.blHeartNotDelMode)
             {
-                tempRensa -= heart_num;
-                penaltyNum -= ojama_heart_num;
+                bonusNum -= heart_num;
+                penaltyNum -= deletedHeartNum;
             }
             if (NazoriAnalyzeAI.blPrizmDelMode)
             {
-                tempRensa += prism_num;
+                bonusNum += prism_num;
             }
             if (NazoriAnalyzeAI.blOjamaPuyoDelMode)
             {
-                tempRensa += ojama_puyo_num;
+                bonusNum += ojama_puyo_num;
             }
             // Removing at least one marked piece earns one bonus unit. Each extra marked piece and
             // each traced cell with a nonzero ChancePuyoColors entry costs 50.
@@ -1105,18 +1106,18 @@ namespace PuyottoAnlyzer
             {
                 if (intChancePuyoVanishNum > 0)
                 {
-                    tempRensa++;
-                    penaltyNum += intChancePuyoVanishNum - 1 + bloodonly_num;
+                    bonusNum++;
+                    penaltyNum += intChancePuyoVanishNum - 1 + chance_num;
                 }
                 else
                 {
-                    penaltyNum += bloodonly_num;
+                    penaltyNum += chance_num;
                 }
             }
 
             // The double is truncated to int before the traced-cell count is added.
-            int tmp_damage = (int)(maxDamage * 1000 + tempRensa * 100000 
-                + ShiziDamage * 10 - penaltyNum * 50) + kage_kari;
+            int tmp_damage = (int)(maxDamage * 1000 + bonusNum * 100000 
+                + ShiziDamage * 10 - penaltyNum * 50) + delPuyoNum;
             Damage += tmp_damage;
 
             return Damage;
@@ -1128,24 +1129,24 @@ namespace PuyottoAnlyzer
         {
             // Removed-count scorer. Removals of displayed types weigh 1000 each, bonus units
             // 100000 each, penalties 50 each, and the number of traced cells is added at the end.
-            int max_rensa_num = 17;
-            int puyo_type_num = 11;
+            int max_rensa_num = MAX_RENSA_NUM;
+            int puyo_type_num = PUYO_TYPE_NUM;
             int Damage = 0;
 
-            const int px_num = 8;
-            const int py_num = 6;
+            const int px_num = PuyoInfo.PUYO_X;
+            const int py_num = PuyoInfo.PUYO_Y;
 
             double All_Damege = 0;
-            int num = 0;
+            int delPuyoNum = 0;
             int zero_num = 0;
-            int ojama_num = 0;
-            int maxHeartGerege = 0;
             int heart_num = 0;
+            int penaltyNum = 0;
+            int bonusNum = 0;
             int Prism_num = 0;
-            int ojama_PuyoNum = 0;
+            int deletedHeartNum = 0;
             int ojamaPermanentPuyoNum = 0;
-            int kage_kari = 0;
-            int temp_bloodOnlyNum = 0;
+            int dispDeleteNum = 0;
+            int chance_num = 0;
             bool[] dispStates = LayerService.DispStates;
 
             // From the original board it counts traced cells, traced cells holding 6, and traced
@@ -1157,14 +1158,14 @@ namespace PuyottoAnlyzer
                     int tmpIndx = deletedPuyo_posX + px_num * deletedPuyo_posY;
                     if (delPuyo[deletedPuyo_posX + px_num * deletedPuyo_posY] >= 1)
                     {
-                        num++;
+                        delPuyoNum++;
                         if (PuyoColor[tmpIndx] == 6)
                         {
-                            ojama_PuyoNum++;
+                            deletedHeartNum++;
                         }
                         if (ResultView.ChancePuyoColors[tmpIndx] != 0)
                         {
-                            temp_bloodOnlyNum++;
+                            chance_num++;
                         }
                     }
                 }
@@ -1187,11 +1188,11 @@ namespace PuyottoAnlyzer
                     // whichever step removed it.
                     if (dispStates[puyo_type])
                     {
-                        kage_kari += Result[temp];
+                        dispDeleteNum += Result[temp];
                     }
                     if (puyo_type == 6)
                     {
-                        ojama_num += Result[temp];
+                        heart_num += Result[temp];
                     }
                     if (puyo_type == 7)
                     {
@@ -1214,31 +1215,30 @@ namespace PuyottoAnlyzer
                 //---------------
                 if (NazoriAnalyzeAI.blDoujiDelMode && RensaPuyoNum >= 8)
                 {
-                    // heart_num is the bonus-unit counter here; 9 pieces removed at step 1 add 1 +
-                    // 1 + 1 = 3.
-                    heart_num += 1 + rensa + RensaPuyoNum - 8;
+                    // 9 pieces removed at step 1 add 1 + 1 + 1 = 3 bonus units.
+                    bonusNum += 1 + rensa + RensaPuyoNum - 8;
                 }
             }
             // Example: 12 displayed pieces removed and 3 cells traced, with no bonuses, give 12 *
             // 1000 + 3 = 12003.
-            All_Damege += kage_kari;
+            All_Damege += dispDeleteNum;
             if (NazoriAnalyzeAI.blHeartDelMode)
             {
-                heart_num += ojama_num;
-                maxHeartGerege += ojama_PuyoNum;
+                bonusNum += heart_num;
+                penaltyNum += deletedHeartNum;
             }
             if (NazoriAnalyzeAI.blHeartNotDelMode)
             {
-                heart_num -= ojama_num;
-                maxHeartGerege -= ojama_PuyoNum;
+                bonusNum -= heart_num;
+                penaltyNum -= deletedHeartNum;
             }
             if (NazoriAnalyzeAI.blPrizmDelMode)
             {
-                heart_num += Prism_num;
+                bonusNum += Prism_num;
             }
             if (NazoriAnalyzeAI.blOjamaPuyoDelMode)
             {
-                heart_num += ojamaPermanentPuyoNum;
+                bonusNum += ojamaPermanentPuyoNum;
             }
             // Same marked-piece rule as CalcDamage: one bonus unit, then a 50 penalty for each
             // extra marked piece and each flagged traced cell.
@@ -1246,17 +1246,17 @@ namespace PuyottoAnlyzer
             {
                 if (intChancePuyoVanishNum > 0)
                 {
-                    heart_num++;
-                    maxHeartGerege += intChancePuyoVanishNum - 1 + temp_bloodOnlyNum;
+                    bonusNum++;
+                    penaltyNum += intChancePuyoVanishNum - 1 + chance_num;
                 }
                 else
                 {
-                    maxHeartGerege += temp_bloodOnlyNum;
+                    penaltyNum += chance_num;
                 }
             }
 
             // The weighted terms are truncated to int before the traced-cell count is added.
-            int tmp_damage = (int)(All_Damege * 1000 + heart_num * 100000 - maxHeartGerege * 50) + num;
+            int tmp_damage = (int)(All_Damege * 1000 + bonusNum * 100000 - penaltyNum * 50) + delPuyoNum;
             Damage += tmp_damage;
             return Damage;
         }
@@ -1268,24 +1268,24 @@ namespace PuyottoAnlyzer
         {
             // Chain-count scorer. Chain length weighs 1000, bonus units 100000, step-weighted
             // removals 10, penalties 50, and traced cells 1.
-            int max_rensa_num = 17;
-            int puyo_type_num = 11;
+            int max_rensa_num = MAX_RENSA_NUM;
+            int puyo_type_num = PUYO_TYPE_NUM;
             int Damage = 0;
             int tempRensa = 0;
-            const int px_num = 8;
-            const int py_num = 6;
+            const int px_num = PuyoInfo.PUYO_X;
+            const int py_num = PuyoInfo.PUYO_Y;
             double All_Damege = 0;
             int zero_PuyoNum = 0;
             int ojama_num = 0;
-            int bloodPuyoNum = 0;
-            int maxHeartGerege = 0;
+            int delPuyoNum = 0;
+            int bonusNum = 0;
             int heart_num = 0;
             int Prism_num = 0;
-            int ojama_PuyoNum = 0;
+            int weightedDeleteNum = 0;
             int deletedHeartNum = 0;
             int chance_num = 0;
             int tmpTotalRensaNum = 0;
-            int kage_kari = 0;
+            int penaltyNum = 0;
             bool[] dispStates = LayerService.DispStates;
 
             // From the original board it counts traced cells, traced cells holding 6, and traced
@@ -1297,7 +1297,7 @@ namespace PuyottoAnlyzer
                     int tmpIndx = pxIndx + px_num * pyIndx;
                     if (delPuyo[tmpIndx] >= 1)
                     {
-                        bloodPuyoNum++;
+                        delPuyoNum++;
                         if (PuyoColor[tmpIndx] == 6)
                         {
                             deletedHeartNum++;
@@ -1356,31 +1356,30 @@ namespace PuyottoAnlyzer
                 // Simultaneous-removal bonus units, counted the same way as in the other scorers.
                 if (NazoriAnalyzeAI.blDoujiDelMode && RensaPuyoNum >= 8)
                 {
-                    maxHeartGerege += 1 + rensa + RensaPuyoNum - 8;
+                    bonusNum += 1 + rensa + RensaPuyoNum - 8;
                 }
             }
             // Chain length is the main 1000-weighted term.
             All_Damege += tempRensa;
-            // The step-weighted removals are carried in ojama_PuyoNum, which is weighted by 10
-            // below.
-            ojama_PuyoNum += tmpTotalRensaNum;
+            // The step-weighted removals are weighted by 10 below.
+            weightedDeleteNum += tmpTotalRensaNum;
             if (NazoriAnalyzeAI.blHeartDelMode)
             {
-                maxHeartGerege += heart_num;
-                kage_kari += deletedHeartNum;
+                bonusNum += heart_num;
+                penaltyNum += deletedHeartNum;
             }
             if (NazoriAnalyzeAI.blHeartNotDelMode)
             {
-                maxHeartGerege -= heart_num;
-                kage_kari -= deletedHeartNum;
+                bonusNum -= heart_num;
+                penaltyNum -= deletedHeartNum;
             }
             if (NazoriAnalyzeAI.blPrizmDelMode)
             {
-                maxHeartGerege += Prism_num;
+                bonusNum += Prism_num;
             }
             if (NazoriAnalyzeAI.blOjamaPuyoDelMode)
             {
-                maxHeartGerege += ojama_num;
+                bonusNum += ojama_num;
             }
             // Marked-piece rule: one bonus unit if any marked piece was removed, and a 50 penalty
             // for each extra marked piece and each flagged traced cell.
@@ -1388,18 +1387,18 @@ namespace PuyottoAnlyzer
             {
                 if (intChancePuyoVanishNum > 0)
                 {
-                    maxHeartGerege++;
-                    kage_kari += intChancePuyoVanishNum - 1 + chance_num;
+                    bonusNum++;
+                    penaltyNum += intChancePuyoVanishNum - 1 + chance_num;
                 }
                 else
                 {
-                    kage_kari += chance_num;
+                    penaltyNum += chance_num;
                 }
             }
 
             // Example: a 3-step chain (tempRensa 2) with weighted removals of 12, 2 traced cells
             // and nothing else gives 2000 + 120 + 2 = 2122.
-            int tmp_damage = (int)(All_Damege * 1000 + maxHeartGerege * 100000 + ojama_PuyoNum * 10 - kage_kari * 50) + bloodPuyoNum;
+            int tmp_damage = (int)(All_Damege * 1000 + bonusNum * 100000 + weightedDeleteNum * 10 - penaltyNum * 50) + delPuyoNum;
 
             Damage += tmp_damage;
             return Damage;
@@ -1413,13 +1412,13 @@ namespace PuyottoAnlyzer
             // True when every piece left on the board after tracing was removed during the
             // simulation.
             int puyoNum = 0;
-            const int max_rensa_num = 17;
+            const int max_rensa_num = MAX_RENSA_NUM;
             // Types 0 to 8 are counted. Type 9 is left out because a hit 9 is tallied without
             // being removed.
             const int puyo_type_num = 9;
 
-            const int px_num = 8;
-            const int py_num = 6;
+            const int px_num = PuyoInfo.PUYO_X;
+            const int py_num = PuyoInfo.PUYO_Y;
 
             for (int deletedPuyo_axis = 0; deletedPuyo_axis < px_num; deletedPuyo_axis++)
             {
