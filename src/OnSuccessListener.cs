@@ -27,12 +27,12 @@ namespace PuyottoAnalyzer
 
 namespace PuyottoAnlyzer.Resources
 {
-    // Exists for `using PuyottoAnlyzer.Resources;` in LayerService.2.cs.
+    // Exists for `using PuyottoAnlyzer.Resources;` in LayerService.SettingsAndMainMenu.cs.
     static class Placeholder { }
 }
 
 namespace PuyottoAnlyzer
 {
-    // Exists for `using static PuyottoAnlyzer.ScreenCaptureService;` in LayerService.2.cs.
+    // Exists for `using static PuyottoAnlyzer.ScreenCaptureService;` in LayerService.SettingsAndMainMenu.cs.
     public static class ScreenCaptureService { }
 }
