@@ -51,7 +51,7 @@ namespace PuyottoAnlyzer
         /// <summary>操作メニューのオーバレイ用View</summary>
         public static View overLayView;
         /// <summary>結果のオーバレイ用View</summary>
-        public static View overLayView2;
+        public static View overLayResult;
         /// <summary>設定メニューのオーバレイ用View</summary>
         public static View overLaySetting;
         /// <summary>画面倍率設定メニューのオーバレイ用View</summary>
@@ -731,9 +731,9 @@ namespace PuyottoAnlyzer
                 windowManager.RemoveView(overLayView);
             }
 
-            if (overLayView2 != null)
+            if (overLayResult != null)
             {
-                windowManager.RemoveView(overLayView2);
+                windowManager.RemoveView(overLayResult);
             }
 
             if (overLaySetting != null)
@@ -952,7 +952,7 @@ namespace PuyottoAnlyzer
                 // Each panel is inflated with no parent, because its size and position come from
                 // the WindowManager parameters built in ParamSetting.
                 overLayView = overLayInflator.Inflate(Resource.Layout.overlay_main, null);
-                overLayView2 = overLayInflator.Inflate(Resource.Layout.overlay_result, null);
+                overLayResult = overLayInflator.Inflate(Resource.Layout.overlay_result, null);
                 overLaySetting = overLayInflator.Inflate(Resource.Layout.overlay_setting, null);
                 overLayScaling = overLayInflator.Inflate(Resource.Layout.overlay_scaling, null);
                 overLayLock = overLayInflator.Inflate(Resource.Layout.overlay_lock, null);
@@ -1005,7 +1005,7 @@ namespace PuyottoAnlyzer
                 overLayScaling.FindViewById(Resource.Id.btn_move_hide).Touch += OverLayScaling_Touch;
 
                 // resultView is the static drawing surface inside the result panel.
-                resultView = overLayView2.FindViewById<ResultView>(Resource.Id.result_view);
+                resultView = overLayResult.FindViewById<ResultView>(Resource.Id.result_view);
                 lockLayout = (LinearLayout)overLayLock.FindViewById(Resource.Id.resizeLinearLayout);
                 lockLayout.Touch += LockLayout_Touch;
 
@@ -1196,7 +1196,7 @@ namespace PuyottoAnlyzer
                 windowManager.AddView(overLayTraceNumArea, paramTraceNumArea);
                 windowManager.AddView(overLayChange, paramChange);
                 windowManager.AddView(overLayLock, paramLock);
-                windowManager.AddView(overLayView2, paramResult);
+                windowManager.AddView(overLayResult, paramResult);
                 windowManager.AddView(overLaySetting, paramSetting);
                 windowManager.AddView(overLayPreset, paramPreset);
                 windowManager.AddView(overLayView, paramMain);
