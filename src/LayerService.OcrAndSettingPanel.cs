@@ -70,10 +70,10 @@ namespace PuyottoAnlyzer
                         // uses jpn from the same folder.
                         mTessBaseAPI.Init(dataPath, "eng");
                     }
-                    if (mTessBaseAPI2 == null)
+                    if (mTessBaseAPIJpn == null)
                     {
-                        mTessBaseAPI2 = new Com.Googlecode.Tesseract.Android.TessBaseAPI();
-                        mTessBaseAPI2.Init(dataPath, "jpn");
+                        mTessBaseAPIJpn = new Com.Googlecode.Tesseract.Android.TessBaseAPI();
+                        mTessBaseAPIJpn.Init(dataPath, "jpn");
                     }
 
                     // Monocrome receives the area and the method name. The result is later cropped
@@ -115,9 +115,9 @@ namespace PuyottoAnlyzer
                     {
                         // Second attempt on the same monochrome image with the Japanese-trained
                         // engine, reached only when the English text is not a plain integer.
-                        mTessBaseAPI2.SetImage(WorkBitmap);
-                        mTessBaseAPI2.SetRectangle(ResultView.rctNazorikesiArea);
-                        strOcrRet = mTessBaseAPI2.UTF8Text;
+                        mTessBaseAPIJpn.SetImage(WorkBitmap);
+                        mTessBaseAPIJpn.SetRectangle(ResultView.rctNazorikesiArea);
+                        strOcrRet = mTessBaseAPIJpn.UTF8Text;
                         if (int.TryParse(strOcrRet, out ResultView.AutoNazorikesi) == false)
                         {
                             // Third stage: ML Kit's Japanese recogniser runs on the crop chosen

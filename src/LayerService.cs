@@ -233,7 +233,7 @@ namespace PuyottoAnlyzer
         /// statically.
         /// </summary>
         private static TessBaseAPI mTessBaseAPI;
-        private static TessBaseAPI mTessBaseAPI2;
+        private static TessBaseAPI mTessBaseAPIJpn;
         #endregion
 
         #region// Serviceのonstartの準備
@@ -487,8 +487,8 @@ namespace PuyottoAnlyzer
             string dataPath = context.FilesDir + "/tesseract" + "/";
             mTessBaseAPI = new TessBaseAPI();
             mTessBaseAPI.Init(dataPath, "eng");
-            mTessBaseAPI2 = new TessBaseAPI();
-            mTessBaseAPI2.Init(dataPath, "jpn");
+            mTessBaseAPIJpn = new TessBaseAPI();
+            mTessBaseAPIJpn.Init(dataPath, "jpn");
         }
 
         /// <summary>Serviceの初期化時の処理</summary>
