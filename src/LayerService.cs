@@ -572,9 +572,9 @@ namespace PuyottoAnlyzer
                         // status and navigation bars. For example, a 1080x2400 phone gives 1080
                         // and 2400 here.
                         WindowMetrics metrics = windowManager.CurrentWindowMetrics;
-                        Rect windowInsets = metrics.Bounds;
-                        intHardwareWidth = windowInsets.Width();
-                        intHardwareHeight = windowInsets.Height();
+                        Rect bounds = metrics.Bounds;
+                        intHardwareWidth = bounds.Width();
+                        intHardwareHeight = bounds.Height();
                     }
                 }
                 else
