@@ -1058,21 +1058,21 @@ namespace PuyottoAnlyzer
                 // NotFocusable keeps key input with the game, and NotTouchModal passes touches
                 // outside the panel through to it. LayoutNoLimits lets panels be placed partly off
                 // screen. For example, a height of 2400 puts the main menu at Y = 150.
-                paramMain = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+                paramMain = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.CenterHorizontal | GravityFlags.Top,
                     X = 0,
                     Y = intHardwareHeight / 16
                 };
                 // ビューの位置
-                paramResult = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+                paramResult = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.CenterHorizontal | GravityFlags.Top,
                     X = 0,
                     Y = 0
                 };
                 // ビューの位置
-                paramSetting = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+                paramSetting = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.CenterHorizontal | GravityFlags.Top,
                     X = 0,
@@ -1080,7 +1080,7 @@ namespace PuyottoAnlyzer
                 };
 
                 // ビューの位置
-                paramScaling = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+                paramScaling = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.Right | GravityFlags.Top,
                     X = 0,
@@ -1088,7 +1088,7 @@ namespace PuyottoAnlyzer
                 };
 
                 // ビューの位置
-                paramPreset = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+                paramPreset = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.CenterHorizontal | GravityFlags.Top,
                     X = 0,
@@ -1096,14 +1096,14 @@ namespace PuyottoAnlyzer
                 };
 
                 // ビューの位置
-                paramManualSave = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+                paramManualSave = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.CenterHorizontal | GravityFlags.Top,
                     X = 0,
                     Y = (intHardwareHeight / 32) * 5
                 };
                 // ビューの位置
-                paramChangeMenu = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+                paramChangeMenu = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.CenterHorizontal | GravityFlags.Top,
                     X = 0,
@@ -1112,7 +1112,7 @@ namespace PuyottoAnlyzer
             }
 
             // ビューの位置
-            paramLock = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+            paramLock = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.Left | GravityFlags.Top,
                     X = ResultView.rctPuyoArea.Left,
@@ -1122,7 +1122,7 @@ namespace PuyottoAnlyzer
                 };
 
             // ビューの位置
-            paramPuyoArea = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+            paramPuyoArea = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.Left | GravityFlags.Top,
                     X = ResultView.rctPuyoArea.Left,
@@ -1132,7 +1132,7 @@ namespace PuyottoAnlyzer
                 };
 
             // ビューの位置
-            paramTraceNumArea = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+            paramTraceNumArea = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.Left | GravityFlags.Top,
                     X = ResultView.rctNazorikesiArea.Left,
@@ -1142,7 +1142,7 @@ namespace PuyottoAnlyzer
                 };
 
             // ビューの位置
-            paramChange = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+            paramChange = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.Left | GravityFlags.Top,
                     X = ResultView.rctPuyoArea.Left,
