@@ -503,7 +503,7 @@ namespace PuyottoAnlyzer
 
                 if (bitmap == null)
                 {
-                    result = 1;
+                    result = ERR_GET_SCREEN_SHOT;
                     return result;
                 }
 
@@ -623,7 +623,7 @@ namespace PuyottoAnlyzer
                 case 2:
                     if (intAverageColor == 0)
                     {
-                        result = 2;
+                        result = ERR_NOT_SAVE;
                         return result;
                     }
                     break;
@@ -987,12 +987,12 @@ namespace PuyottoAnlyzer
                         // 4, and in both cases no result is shown.
                         if (resultView.BestNode == null)
                         {
-                            retint = 3;
+                            retint = ERR_NOT_RESULT;
                             return retint;
                         }
                         else if (resultView.BestNode.intDamage < 1000)
                         {
-                            retint = 4;
+                            retint = ERR_BAD_ANALYZE;
                             return retint;
                         }
                         resultView.SetAnalyzeResult(intMode);

@@ -977,22 +977,22 @@ namespace PuyottoAnlyzer
         {
             switch (intResult)
             {
-                case 1:
+                case ERR_GET_SCREEN_SHOT:
                     ToastAnywhere("スクリーンショットが取得できませんでした。解析結果を終了します。");
                     return false; //ここを消したら定期解析が止まらなくなってしまう！
-                case 2:
+                case ERR_NOT_SAVE:
                     ToastAnywhere("「設定」ボタンから保存を行ってください。解析結果を終了します。");
                     return false;
                 // Code 0 (analysed or skipped) and code 3 continue silently; support mode's next
                 // tick checks the screen against the analysed board before it traces.
                 case 0:
-                case 3: // なぞり
+                case ERR_NOT_RESULT: // なぞり
                     return true; 
                 // Code 4 continues either way, but the toast depends on DispStates[1] to [5]. The
                 // first time, any false entry means all five are set true without a toast. After
                 // that, each tick that returns 4 shows the toast. Example: two results of 4 in a
                 // row give no toast and then one toast. DispStates must have at least six entries.
-                case 4:                    
+                case ERR_BAD_ANALYZE:                    
                     if (DispStates[1] && DispStates[2] && DispStates[3] && DispStates[4] && DispStates[5])
                     {
                         ToastAnywhere("ぷよが消えるパターンが見つかりませんでした。");
@@ -1004,12 +1004,12 @@ namespace PuyottoAnlyzer
                     DispStates[4] = true;
                     DispStates[5] = true;
                     return true;
-                case 5:
+                case ERR_BAD_AREA:
                     ToastAnywhere("ぷよエリアが正しく取得できませんでした。\n正しい場所で保存しているか確認してください。");
                     return false;
                 // Code 6 and any code not listed above both stop the loop with the generic error
                 // toast.
-                case 6:                    
+                case ERR_NOT_ANALYZE:                    
                 default:
                     ToastAnywhere("予期せぬエラーが発生しました。");
                     return false;

@@ -90,7 +90,7 @@ namespace PuyottoAnlyzer
                 // message.
                 if (intReturn != 0)
                 {
-                    if (intReturn == 5)
+                    if (intReturn == ERR_BAD_AREA)
                     {
                         ToastAnywhere("ぷよエリアが正しく取得できませんでした。\n正しい場所で保存しているか確認してください。");
                     }
@@ -279,7 +279,7 @@ namespace PuyottoAnlyzer
 
                 if (intReturn != 0)
                 {
-                    if (intReturn == 5)
+                    if (intReturn == ERR_BAD_AREA)
                     {
                         ToastAnywhere("ぷよエリアが正しく取得できませんでした。\n正しい場所で保存しているか確認してください。");
                     }

@@ -671,7 +671,7 @@ namespace PuyottoAnlyzer
                         SendMyAccessibilityEvent();
                         break;
                     }
-                    else if (intError == 4)
+                    else if (intError == ERR_BAD_ANALYZE)
                     {
                         // Code 4 ends the loop only if the first five flags were already all on.
                         // Otherwise, all five are switched on and the next attempt searches every
@@ -690,18 +690,18 @@ namespace PuyottoAnlyzer
                             DispStates[5] = true;
                         }
                     }
-                    else if(intError == 2)
+                    else if(intError == ERR_NOT_SAVE)
                     {
                         // Codes 2, 5 and 99 stop at once with no retry. Code 99 shows no message.
                         ToastAnywhere("「設定」ボタンから保存を行ってください。");
                         break;
                     }
-                    else if (intError == 5)
+                    else if (intError == ERR_BAD_AREA)
                     {
                         ToastAnywhere("ぷよエリアが正しく取得できませんでした。\n正しい場所で保存しているか確認してください。");
                         break;
                     }
-                    else if(intError == 99)
+                    else if(intError == ERR)
                     {
                         break;
                     }
@@ -713,13 +713,13 @@ namespace PuyottoAnlyzer
                     {
                         switch (intError)
                         {
-                            case 1:
+                            case ERR_GET_SCREEN_SHOT:
                                 ToastAnywhere("スクリーンショットが取得できませんでした。");
                                 break;
-                            case 3:
+                            case ERR_NOT_RESULT:
                                 ToastAnywhere("解析結果が得られませんでした。画面の状態を確認して再度解析してください。");
                                 break;
-                            case 4:
+                            case ERR_BAD_ANALYZE:
                                 ToastAnywhere("ぷよが消えるパターンが見つかりませんでした。");
                                 break;
                             default:
@@ -779,7 +779,7 @@ namespace PuyottoAnlyzer
                         SendMyAccessibilityEvent();
                         break;
                     }
-                    else if (intError == 4)
+                    else if (intError == ERR_BAD_ANALYZE)
                     {
                         // As in the plain click, code 4 either ends the search or widens the first
                         // five flags for one more try, and the saved flags are put back in
@@ -798,17 +798,17 @@ namespace PuyottoAnlyzer
                             DispStates[5] = true;
                         }
                     }
-                    else if(intError == 2)
+                    else if(intError == ERR_NOT_SAVE)
                     {
                         ToastAnywhere("「設定」ボタンから保存を行ってください。");
                         break;
                     }
-                    else if (intError == 5)
+                    else if (intError == ERR_BAD_AREA)
                     {
                         ToastAnywhere("ぷよエリアが正しく取得できませんでした。\n正しい場所で保存しているか確認してください。");
                         break;
                     }
-                    else if (intError == 99)
+                    else if (intError == ERR)
                     {
                         break;
                     }
@@ -818,13 +818,13 @@ namespace PuyottoAnlyzer
                     {
                         switch (intError)
                         {
-                            case 1:
+                            case ERR_GET_SCREEN_SHOT:
                                 ToastAnywhere("スクリーンショットが取得できませんでした。");
                                 break;
-                            case 3:
+                            case ERR_NOT_RESULT:
                                 ToastAnywhere("解析結果が得られませんでした。画面の状態を確認して再度解析してください。");
                                 break;
-                            case 4:
+                            case ERR_BAD_ANALYZE:
                                 ToastAnywhere("ぷよが消えるパターンが見つかりませんでした。");
                                 break;
                             default:
@@ -961,7 +961,7 @@ namespace PuyottoAnlyzer
                 {
                     // Code 5 gets a specific message about the board area, and every other
                     // non-zero code gets the generic one.
-                    if (intError == 5)
+                    if (intError == ERR_BAD_AREA)
                     {
                         ToastAnywhere("ぷよエリアが正しく取得できませんでした。\n正しい場所で保存しているか確認してください。");
                     }

@@ -318,8 +318,8 @@ namespace PuyottoAnlyzer
             switch (intResult)
             {
                 case 0:
-                case 3:
-                case 4:
+                case ERR_NOT_RESULT:
+                case ERR_BAD_ANALYZE:
                     return true;
                 default:
                     return TimerAnalyzeNG(intResult);
