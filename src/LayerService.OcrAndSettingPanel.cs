@@ -252,12 +252,12 @@ namespace PuyottoAnlyzer
                     return true;
                 }
                 //ぷよの場所を取得
-                int[] BeforePuyoColors = mPuyoInfo.PuyoColorDetermination(bitmap, ResultView.PuyoPoints, true);
-                int[] BeforeNextPuyoColors = mPuyoInfo.NextPuyoColorDetermination(bitmap, ResultView.NextPuyoPoints, true);
+                int[] AfterPuyoColors = mPuyoInfo.PuyoColorDetermination(bitmap, ResultView.PuyoPoints, true);
+                int[] AfterNextPuyoColors = mPuyoInfo.NextPuyoColorDetermination(bitmap, ResultView.NextPuyoPoints, true);
 
                 // CheckPuyoColors returns true when the two readings agree. The next pieces are
                 // compared only after the board has matched.
-                if (CheckPuyoColors(resultView.PuyoColors, BeforePuyoColors) == false)
+                if (CheckPuyoColors(resultView.PuyoColors, AfterPuyoColors) == false)
                 {
                     return false;
                 }
@@ -265,7 +265,7 @@ namespace PuyottoAnlyzer
                 {
                     // blGetPuyoCorrect changes only here and any false leaves at once, so the
                     // final return is true exactly when every pass matched.
-                    blGetPuyoCorrect = CheckNextPuyoColors(resultView.NextPuyoColors, BeforeNextPuyoColors);
+                    blGetPuyoCorrect = CheckNextPuyoColors(resultView.NextPuyoColors, AfterNextPuyoColors);
                     if (blGetPuyoCorrect == false)
                     {
                         return false;
