@@ -279,10 +279,10 @@ namespace PuyottoAnlyzer
         //ぷよ配置が変化したかを判定
         private bool CheckPuyoColors(int[] BeforePuyoColors, int[] AfterPuyoColors)
         {
-            // true means the readings agree, despite the variable's name. Both arrays need at
+            // true means the readings agree. Both arrays need at
             // least 48 entries, indexed i + 8 * j, and the first cell whose adjusted codes differ
             // returns false.
-            bool blChangePuyo = true;
+            bool blSamePuyo = true;
             {
                 int intNum;
                 for (int j = 0; j < 6; j++)
@@ -310,14 +310,14 @@ namespace PuyottoAnlyzer
 
                             if (intAfterColor != intBeforeColor)
                             {
-                                blChangePuyo = false;
-                                return blChangePuyo;
+                                blSamePuyo = false;
+                                return blSamePuyo;
                             }
                         }
                     }
                 }
             }
-            return blChangePuyo;
+            return blSamePuyo;
         }
 
         //ネクストぷよ配置が変更したかを判定
@@ -325,7 +325,7 @@ namespace PuyottoAnlyzer
         {
             // Applies the same rule as CheckPuyoColors to the first 8 entries of the next-piece
             // arrays: codes above 100 drop by 100, and the first real difference yields false.
-            bool blChangePuyo = true;
+            bool blSamePuyo = true;
             for (int i = 0; i < 8; i++)
             {
                 if (AfterNextPuyoColors[i] != BeforeNextPuyoColors[i])
@@ -344,13 +344,13 @@ namespace PuyottoAnlyzer
 
                     if (intAfterColor != intBeforeColor)
                     {
-                        blChangePuyo = false;
+                        blSamePuyo = false;
                         break;
                     }
                 }
             }
 
-            return blChangePuyo;
+            return blSamePuyo;
         }
         #endregion
 
