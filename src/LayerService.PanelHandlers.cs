@@ -753,11 +753,11 @@ namespace PuyottoAnlyzer
                 overLayTraceNumArea.FindViewById(Resource.Id.frameTraceNumArea).Visibility = ViewStates.Visible;
             }
 
-            var tbtnAdjustMovePosition = manualSaveLayout.FindViewById<MaterialButton>(Resource.Id.btnSizeOne);
-            var tbtnAdjustMode = manualSaveLayout.FindViewById<MaterialButton>(Resource.Id.btnNext);
+            var btnSizeOne = manualSaveLayout.FindViewById<MaterialButton>(Resource.Id.btnSizeOne);
+            var btnNext = manualSaveLayout.FindViewById<MaterialButton>(Resource.Id.btnNext);
             // With btnSizeOne unchecked the window moves; when it is checked the window is resized
             // instead.
-            if (!tbtnAdjustMovePosition.Checked)
+            if (!btnSizeOne.Checked)
             {
                 // A move is applied only while the window stays strictly inside the screen on that
                 // axis: X must stay above 0, and X plus the width must stay below
@@ -791,7 +791,7 @@ namespace PuyottoAnlyzer
                 // at 49:64 in integer maths, so 640 wide gives 490 and 600 wide gives 459.
                 // Otherwise height is bounded like width, by intHardwareHeight / 5 and
                 // intHardwareHeight.
-                if (tbtnAdjustMode.Checked)
+                if (btnNext.Checked)
                 {
                     paramPuyoArea.Height = paramPuyoArea.Width * 49 / 64;
                 }
