@@ -46,27 +46,27 @@ namespace PuyottoAnlyzer
                 // selectMode1 and selectMode2 are two RadioGroups that act as one group, so that
                 // rb2, rb4, rbH and rbNH can be split across two rows while still excluding each
                 // other.
-                Android.Widget.RadioGroup radioGroup1 = overLayChangeMenu.FindViewById<Android.Widget.RadioGroup>(Resource.Id.selectMode1);
-                Android.Widget.RadioGroup radioGroup2 = overLayChangeMenu.FindViewById<Android.Widget.RadioGroup>(Resource.Id.selectMode2);
+                Android.Widget.RadioGroup rdgMode1 = overLayChangeMenu.FindViewById<Android.Widget.RadioGroup>(Resource.Id.selectMode1);
+                Android.Widget.RadioGroup rdgMode2 = overLayChangeMenu.FindViewById<Android.Widget.RadioGroup>(Resource.Id.selectMode2);
 
                 //RadioGroup内の選択のみ有効とする
-                radioGroup1.CheckedChange += (sender, e) =>
+                rdgMode1.CheckedChange += (sender, e) =>
                 {
                     // -1 is the RadioGroup id for "nothing checked". Clearing the other group
                     // raises its CheckedChange with -1, and this guard ignores that event, so the
                     // two handlers do not keep clearing each other.
                     if (e.CheckedId != -1)
                     {
-                        radioGroup2.Check(-1);
-                        radioGroup1.Check(e.CheckedId);
+                        rdgMode2.Check(-1);
+                        rdgMode1.Check(e.CheckedId);
                     }
                 };
-                radioGroup2.CheckedChange += (sender, e) =>
+                rdgMode2.CheckedChange += (sender, e) =>
                 {
                     if (e.CheckedId != -1)
                     {
-                        radioGroup1.Check(-1);
-                        radioGroup2.Check(e.CheckedId);
+                        rdgMode1.Check(-1);
+                        rdgMode2.Check(e.CheckedId);
                     }
                 };
                 TextView tvChangeMenuTip = overLayChangeMenu.FindViewById<TextView>(Resource.Id.tvChangeMenuTip);
@@ -342,23 +342,23 @@ namespace PuyottoAnlyzer
 
                 // selectColor1 and selectColor2 use the same two-group exclusivity as the mode
                 // groups above, with the -1 guard doing the same job.
-                Android.Widget.RadioGroup radioGroup11 = overLayChangeMenu.FindViewById<Android.Widget.RadioGroup>(Resource.Id.selectColor1);
-                Android.Widget.RadioGroup radioGroup12 = overLayChangeMenu.FindViewById<Android.Widget.RadioGroup>(Resource.Id.selectColor2);
+                Android.Widget.RadioGroup rdgColor1 = overLayChangeMenu.FindViewById<Android.Widget.RadioGroup>(Resource.Id.selectColor1);
+                Android.Widget.RadioGroup rdgColor2 = overLayChangeMenu.FindViewById<Android.Widget.RadioGroup>(Resource.Id.selectColor2);
 
-                radioGroup11.CheckedChange += (sender, e) =>
+                rdgColor1.CheckedChange += (sender, e) =>
                 {
                     if (e.CheckedId != -1)
                     {
-                        radioGroup12.Check(-1);
-                        radioGroup11.Check(e.CheckedId);
+                        rdgColor2.Check(-1);
+                        rdgColor1.Check(e.CheckedId);
                     }
                 };
-                radioGroup12.CheckedChange += (sender, e) =>
+                rdgColor2.CheckedChange += (sender, e) =>
                 {
                     if (e.CheckedId != -1)
                     {
-                        radioGroup11.Check(-1);
-                        radioGroup12.Check(e.CheckedId);
+                        rdgColor1.Check(-1);
+                        rdgColor2.Check(e.CheckedId);
                     }
                 };
 
