@@ -791,20 +791,16 @@ namespace PuyottoAnlyzer
                                 // code to "stop". Otherwise TimerAnalyzeStopTogu makes that choice.
                                 int intResult = await pActivity.TimerMode(intMode);
                                 bool blNazoriTimerAnalyzeOk;
-                                bool blNoPuyo;
-                                // Both branches give blNoPuyo the same value, and true means the loop
-                                // keeps running.
+                                // In both branches, true means the loop keeps running.
                                 if (NazoriAnalyzeAI.blNazoriSupportMode)
                                 {
                                     blNazoriTimerAnalyzeOk = TimerAnalyzeNG(intResult);
-                                    blNoPuyo = blNazoriTimerAnalyzeOk;
                                 }
                                 else
                                 {
                                     blNazoriTimerAnalyzeOk = TimerAnalyzeStopTogu(intResult);
-                                    blNoPuyo = blNazoriTimerAnalyzeOk;
                                 }                                      
-                                if (blNoPuyo)
+                                if (blNazoriTimerAnalyzeOk)
                                 {                                                                                                  
                                     // Support mode uses alternate ticks. A tick with blTimerNazoriOK
                                     // false flips intTiming between 0 and 1, clears the next-piece
