@@ -856,7 +856,7 @@ namespace PuyottoAnlyzer
         {
             // The intent is created before the try block, so finally can dispose it whether or not
             // starting the activity succeeds.
-            Intent i = new Intent(this, typeof(MainActivity));
+            Intent intent = new Intent(this, typeof(MainActivity));
             try
             {
                 // Clears the drawn result, stops this service and the screen capture, and then
@@ -866,8 +866,8 @@ namespace PuyottoAnlyzer
                 StopScreenCapture();
                 // NewTask is needed because the activity is started from a service context, not
                 // from another activity.
-                i.AddFlags(ActivityFlags.NewTask);
-                this.StartActivity(i);
+                intent.AddFlags(ActivityFlags.NewTask);
+                this.StartActivity(intent);
             }
             catch (Exception ex)
             {
@@ -875,8 +875,8 @@ namespace PuyottoAnlyzer
             }
             finally
             {
-                if(i != null)
-                    i.Dispose();
+                if(intent != null)
+                    intent.Dispose();
             }
         }
 
