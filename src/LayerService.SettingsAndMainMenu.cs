@@ -539,12 +539,12 @@ namespace PuyottoAnlyzer
                     // The delta is measured from the raw screen position of the previous event.
                     // Pressing at RawX 300 and moving to 320 adds 20 to both X values. The raw
                     // coordinates matter because the view itself moves under the finger.
-                    int _xx = (int)e.Event.RawX - _ox;
-                    int _yy = (int)e.Event.RawY - _oy;
-                    paramMain.X += _xx;
-                    paramMain.Y += _yy;
-                    paramSetting.X += _xx;
-                    paramSetting.Y += _yy;
+                    int dx = (int)e.Event.RawX - _ox;
+                    int dy = (int)e.Event.RawY - _oy;
+                    paramMain.X += dx;
+                    paramMain.Y += dy;
+                    paramSetting.X += dx;
+                    paramSetting.Y += dy;
                     // Both windows are updated on every move so neither lags behind the other.
                     windowManager.UpdateViewLayout(overLayView, paramMain);
                     windowManager.UpdateViewLayout(overLaySetting, paramSetting);
@@ -589,8 +589,8 @@ namespace PuyottoAnlyzer
                     }
 
                     // 上下位置の更新処理は従来通り
-                    int _yy = (int)e.Event.RawY - _oy;
-                    paramScaling.Y += _yy;
+                    int dy = (int)e.Event.RawY - _oy;
+                    paramScaling.Y += dy;
                     windowManager.UpdateViewLayout(overLayScaling, paramScaling);
                     break;
                 case MotionEventActions.Up: //離したとき
