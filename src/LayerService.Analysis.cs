@@ -124,11 +124,8 @@ namespace PuyottoAnlyzer
 
                 case MotionEventActions.Move:
 
-                    var posx = e.Event.RawX;
-                    var posy = e.Event.RawY;
-
-                    int moveX = (int)(posx - o_x);
-                    int moveY = (int)(posy - o_y);
+                    int moveX = (int)(e.Event.RawX - o_x);
+                    int moveY = (int)(e.Event.RawY - o_y);
 
                     // On a 1080-wide screen, with width 600 and X 470, a move of +20 gives 490 +
                     // 600 = 1090, which is not below 1080. X then stays at 470 while Y may still
@@ -170,11 +167,8 @@ namespace PuyottoAnlyzer
 
                 case MotionEventActions.Move:
 
-                    var posx = e.Event.RawX;
-                    var posy = e.Event.RawY;
-
-                    int moveX = (int)(posx - o_x);
-                    int moveY = (int)(posy - o_y);
+                    int moveX = (int)(e.Event.RawX - o_x);
+                    int moveY = (int)(e.Event.RawY - o_y);
 
                     if (paramTraceNumArea.X + moveX > 0 && (paramTraceNumArea.X + moveX) + paramTraceNumArea.Width < intHardwareWidth)
                     {
