@@ -54,9 +54,9 @@ namespace PuyottoAnlyzer
                 NumberPicker npcRensaColor = overLaySetting.FindViewById<NumberPicker>(Resource.Id.RensaColorPicker);
                 NumberPicker npcRensaKeisu = overLaySetting.FindViewById<NumberPicker>(Resource.Id.rensaKeisuPicker);
                 NumberPicker npcDoujiKeisu = overLaySetting.FindViewById<NumberPicker>(Resource.Id.doujiKeisuPicker);
-                MaterialButton btnColorPriOn = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityHiEn);
-                MaterialButton btnColorPriOns = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityLowSonData);
-                MaterialButton btnColorPriA = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityMiddle);
+                MaterialButton btnPriorityHiEn = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityHiEn);
+                MaterialButton btnPriorityLowSonData = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityLowSonData);
+                MaterialButton btnPriorityMiddle = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityMiddle);
                 CheckBox cbxAllDel = overLaySetting.FindViewById<CheckBox>(Resource.Id.chkAllDel);
                 NumberPicker nspLevel = overLaySetting.FindViewById<NumberPicker>(Resource.Id.threadNumPicker);
                 NumberPicker nspParallel = overLaySetting.FindViewById<NumberPicker>(Resource.Id.numberPickerThreadMax);
@@ -253,9 +253,9 @@ namespace PuyottoAnlyzer
                     NumberPicker npcRensaColor = overLaySetting.FindViewById<NumberPicker>(Resource.Id.RensaColorPicker);
                     NumberPicker npcRensaKeisu = overLaySetting.FindViewById<NumberPicker>(Resource.Id.rensaKeisuPicker);
                     NumberPicker npcDoujiKeisu = overLaySetting.FindViewById<NumberPicker>(Resource.Id.doujiKeisuPicker);
-                    MaterialButton btnColorPriOn = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityHiEn);
-                    MaterialButton btnColorPriOns = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityLowSonData);
-                    MaterialButton btnColorPriA = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityMiddle);
+                    MaterialButton btnPriorityHiEn = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityHiEn);
+                    MaterialButton btnPriorityLowSonData = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityLowSonData);
+                    MaterialButton btnPriorityMiddle = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityMiddle);
                     CheckBox cbxAllDel = overLaySetting.FindViewById<CheckBox>(Resource.Id.chkAllDel);
                     NumberPicker nspLevel = overLaySetting.FindViewById<NumberPicker>(Resource.Id.threadNumPicker);
                     NumberPicker nspParallel = overLaySetting.FindViewById<NumberPicker>(Resource.Id.numberPickerThreadMax);
@@ -299,16 +299,16 @@ namespace PuyottoAnlyzer
                     switch (intWk)
                     {
                         case 0:
-                            btnColorPriOn.Checked = true;
+                            btnPriorityHiEn.Checked = true;
                             break;
                         case 1:
-                            btnColorPriOns.Checked = true;
+                            btnPriorityLowSonData.Checked = true;
                             break;
                         case 2:
-                            btnColorPriA.Checked = true;
+                            btnPriorityMiddle.Checked = true;
                             break;
                         default:
-                            btnColorPriOn.Checked = true;
+                            btnPriorityHiEn.Checked = true;
                             break;
                     }
                     cbxAllDel.Checked = pref.GetBoolean("blAllDel", true);
