@@ -680,8 +680,8 @@ namespace PuyottoAnlyzer
                     if (BeforePuyoColors == null)
                     {
                         //初回解析時
-                        BeforePuyoColors = new int[8 * 6];
-                        BeforeNextPuyoColors = new int[2 * 4];
+                        BeforePuyoColors = new int[PuyoInfo.PUYO_XY];
+                        BeforeNextPuyoColors = new int[PuyoInfo.PUYO_X];
                         blSame = true;
                         blNextSame = true;
                     }
@@ -858,13 +858,13 @@ namespace PuyottoAnlyzer
 
                 }
 
-                for (int x = 0; x < 8; x++)
+                for (int x = 0; x < PuyoInfo.PUYO_X; x++)
                 {
-                    for (int y = 0; y < 6; y++)
+                    for (int y = 0; y < PuyoInfo.PUYO_Y; y++)
                     {
                         // Cells are indexed as x + 8*y with x from 0 to 7 and y from 0 to 5,
                         // covering 0 to 47. For example, x=3, y=2 gives index 19.
-                        n = x + (8 * y);
+                        n = x + (PuyoInfo.PUYO_X * y);
 
                         // A nonzero manual override replaces the detected colour in that cell, and
                         // 0 leaves the detected colour in place.
@@ -883,7 +883,7 @@ namespace PuyottoAnlyzer
                     }
                 }
 
-                for (int x = 0; x < 8; x++)
+                for (int x = 0; x < PuyoInfo.PUYO_X; x++)
                 {
                     // The next-piece overrides work the same way over all 8 slots.
                     puyocolor = ResultView.ChangeNextPuyoColors[x];
@@ -899,8 +899,8 @@ namespace PuyottoAnlyzer
                 {
                     // The reset happens when more than 24 of the 48 cells are marked, that is, 25
                     // or more. Both chance arrays are replaced with zero-filled ones.
-                    ResultView.ChancePuyoColors = new int[8 * 6];
-                    ResultView.ChanceNextPuyoColors = new int[2 * 4];
+                    ResultView.ChancePuyoColors = new int[PuyoInfo.PUYO_XY];
+                    ResultView.ChanceNextPuyoColors = new int[PuyoInfo.PUYO_X];
                 }
 
                 switch (intMode)
@@ -949,7 +949,7 @@ namespace PuyottoAnlyzer
 
                         // The 48-cell repaint result array is cleared before every search,
                         // whichever search mode is active.
-                        ResultView.NurikaePuyoColors = new int[48];
+                        ResultView.NurikaePuyoColors = new int[PuyoInfo.PUYO_XY];
 
                         if (NazoriAnalyzeAI.intMode == 2)
                         {

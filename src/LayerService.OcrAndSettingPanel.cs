@@ -285,12 +285,12 @@ namespace PuyottoAnlyzer
             bool blSamePuyo = true;
             {
                 int intNum;
-                for (int j = 0; j < 6; j++)
+                for (int j = 0; j < PuyoInfo.PUYO_Y; j++)
                 {
-                    for (int i = 0; i < 8; i++)
+                    for (int i = 0; i < PuyoInfo.PUYO_X; i++)
                     {
                         // i runs 0 to 7 inside j 0 to 5; for example, i 3 with j 2 gives index 19.
-                        intNum = i + (8 * j);
+                        intNum = i + (PuyoInfo.PUYO_X * j);
                         if (AfterPuyoColors[intNum] != BeforePuyoColors[intNum])
                         {
                             int intAfterColor = AfterPuyoColors[intNum];
@@ -326,7 +326,7 @@ namespace PuyottoAnlyzer
             // Applies the same rule as CheckPuyoColors to the first 8 entries of the next-piece
             // arrays: codes above 100 drop by 100, and the first real difference yields false.
             bool blSamePuyo = true;
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < PuyoInfo.PUYO_X; i++)
             {
                 if (AfterNextPuyoColors[i] != BeforeNextPuyoColors[i])
                 {

@@ -431,7 +431,7 @@ namespace PuyottoAnlyzer
             // Half the spacing between neighbouring centres. Index 8 is the first cell of the next
             // group of eight, and index 1 is the next cell in the same group. Example: centres
             // (100,500), (180,500) and (100,580) give 40 for both values.
-            int tmpHeight = (ResultView.PuyoPoints[8].Y - ResultView.PuyoPoints[0].Y) / 2;
+            int tmpHeight = (ResultView.PuyoPoints[PuyoInfo.PUYO_X].Y - ResultView.PuyoPoints[0].Y) / 2;
             int tmpWidth = (ResultView.PuyoPoints[1].X - ResultView.PuyoPoints[0].X) / 2;
 
             // Raw coordinates are screen-based, the same space as the PuyoPoints centres, because
@@ -455,22 +455,22 @@ namespace PuyottoAnlyzer
             // hit when the tap lies strictly inside a box of half-spacings around its centre. With
             // the example values, a tap at (120,510) falls within 60..140 by 460..540 and hits
             // cell 0, while a tap exactly on x=140 hits neither cell 0 nor cell 1.
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < PuyoInfo.PUYO_X; i++)
             {
 
-                for (int j = 0; j < 6; j++)
+                for (int j = 0; j < PuyoInfo.PUYO_Y; j++)
                 {
-                    if (ResultView.PuyoPoints[i + (8 * j)].X - tmpWidth < intClickX && ResultView.PuyoPoints[i + (8 * j)].X + tmpWidth > intClickX && ResultView.PuyoPoints[i + (8 * j)].Y - tmpHeight < intClickY && ResultView.PuyoPoints[i + (8 * j)].Y + tmpHeight > intClickY)
+                    if (ResultView.PuyoPoints[i + (PuyoInfo.PUYO_X * j)].X - tmpWidth < intClickX && ResultView.PuyoPoints[i + (PuyoInfo.PUYO_X * j)].X + tmpWidth > intClickX && ResultView.PuyoPoints[i + (PuyoInfo.PUYO_X * j)].Y - tmpHeight < intClickY && ResultView.PuyoPoints[i + (PuyoInfo.PUYO_X * j)].Y + tmpHeight > intClickY)
                     {
                         // Each hit flips the flag, so a second tap on the same cell undoes the
                         // first.
-                        if (ResultView.NotDelPuyoPoints[i + (8 * j)])
+                        if (ResultView.NotDelPuyoPoints[i + (PuyoInfo.PUYO_X * j)])
                         {
-                            ResultView.NotDelPuyoPoints[i + (8 * j)] = false;
+                            ResultView.NotDelPuyoPoints[i + (PuyoInfo.PUYO_X * j)] = false;
                         }
                         else
                         {
-                            ResultView.NotDelPuyoPoints[i + (8 * j)] = true;
+                            ResultView.NotDelPuyoPoints[i + (PuyoInfo.PUYO_X * j)] = true;
                         }
                     }
                 }
@@ -520,7 +520,7 @@ namespace PuyottoAnlyzer
         {
             if (ResultView.PuyoPoints == null || ResultView.NextPuyoPoints == null)
                 return;
-            int tmpHeight = (ResultView.PuyoPoints[8].Y - ResultView.PuyoPoints[0].Y) / 2;
+            int tmpHeight = (ResultView.PuyoPoints[PuyoInfo.PUYO_X].Y - ResultView.PuyoPoints[0].Y) / 2;
             int tmpWidth = (ResultView.PuyoPoints[1].X - ResultView.PuyoPoints[0].X) / 2;
             // Hit-box half-size for next-piece cells: the vertical distance from the first board
             // centre to the first next centre, minus half a board cell. Example: board cell 0 at
@@ -544,37 +544,37 @@ namespace PuyottoAnlyzer
                     return;
             }
 
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < PuyoInfo.PUYO_X; i++)
             {
-                for (int j = 0; j < 6; j++)
+                for (int j = 0; j < PuyoInfo.PUYO_Y; j++)
                 {
-                    if (ResultView.PuyoPoints[i + (8 * j)].X - tmpWidth < intClickX && ResultView.PuyoPoints[i + (8 * j)].X + tmpWidth > intClickX && ResultView.PuyoPoints[i + (8 * j)].Y - tmpHeight < intClickY && ResultView.PuyoPoints[i + (8 * j)].Y + tmpHeight > intClickY)
+                    if (ResultView.PuyoPoints[i + (PuyoInfo.PUYO_X * j)].X - tmpWidth < intClickX && ResultView.PuyoPoints[i + (PuyoInfo.PUYO_X * j)].X + tmpWidth > intClickX && ResultView.PuyoPoints[i + (PuyoInfo.PUYO_X * j)].Y - tmpHeight < intClickY && ResultView.PuyoPoints[i + (PuyoInfo.PUYO_X * j)].Y + tmpHeight > intClickY)
                     {
                         switch (intChangeMode)
                         {
                             case 0:
                                 break;
                             case 1:
-                                ResultView.ChangePuyoColors[i + (8 * j)] = intChangeColor;
+                                ResultView.ChangePuyoColors[i + (PuyoInfo.PUYO_X * j)] = intChangeColor;
                                 break;
                             case 2:
-                                if (ResultView.DelPuyoPoints[i + (8 * j)])
+                                if (ResultView.DelPuyoPoints[i + (PuyoInfo.PUYO_X * j)])
                                 {
-                                    ResultView.DelPuyoPoints[i + (8 * j)] = false;
+                                    ResultView.DelPuyoPoints[i + (PuyoInfo.PUYO_X * j)] = false;
                                 }
                                 else
                                 {
-                                    ResultView.DelPuyoPoints[i + (8 * j)] = true;
+                                    ResultView.DelPuyoPoints[i + (PuyoInfo.PUYO_X * j)] = true;
                                 }
                                 break;
                             case 3:
-                                if (ResultView.NotDelPuyoPoints[i + (8 * j)])
+                                if (ResultView.NotDelPuyoPoints[i + (PuyoInfo.PUYO_X * j)])
                                 {
-                                    ResultView.NotDelPuyoPoints[i + (8 * j)] = false;
+                                    ResultView.NotDelPuyoPoints[i + (PuyoInfo.PUYO_X * j)] = false;
                                 }
                                 else
                                 {
-                                    ResultView.NotDelPuyoPoints[i + (8 * j)] = true;
+                                    ResultView.NotDelPuyoPoints[i + (PuyoInfo.PUYO_X * j)] = true;
                                 }
                                 break;
                         }

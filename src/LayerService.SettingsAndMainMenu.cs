@@ -888,14 +888,14 @@ namespace PuyottoAnlyzer
                 // Fresh arrays are assigned for the 48 board flags and colours and the 8
                 // next-piece colours. Nothing is cleared in place, so any reference to the old
                 // arrays keeps its old contents.
-                ResultView.NotDelPuyoPoints = new bool[48] { false, false, false, false, false, false, false, false, false, false, false, false,
+                ResultView.NotDelPuyoPoints = new bool[PuyoInfo.PUYO_XY] { false, false, false, false, false, false, false, false, false, false, false, false,
                     false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false,
                     false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false};
-                ResultView.DelPuyoPoints = new bool[48] { false, false, false, false, false, false, false, false, false, false, false, false,
+                ResultView.DelPuyoPoints = new bool[PuyoInfo.PUYO_XY] { false, false, false, false, false, false, false, false, false, false, false, false,
                     false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false,
                     false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false};
-                ResultView.ChangePuyoColors = new int[48];
-                ResultView.ChangeNextPuyoColors = new int[8];
+                ResultView.ChangePuyoColors = new int[PuyoInfo.PUYO_XY];
+                ResultView.ChangeNextPuyoColors = new int[PuyoInfo.PUYO_X];
                 resultView.ClearResult();
                 // The timing counters and previous colour snapshots are reset so the next analysis
                 // does not compare against a board from before the clear.

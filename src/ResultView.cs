@@ -28,21 +28,21 @@ namespace PuyottoAnlyzer
         /// <summary>ネクスト8マスの中心座標</summary>
         public static Point[] NextPuyoPoints;
         /// <summary>なぞらないマス（ロック）</summary>
-        public static bool[] NotDelPuyoPoints = new bool[48];
+        public static bool[] NotDelPuyoPoints = new bool[PuyoInfo.PUYO_XY];
         /// <summary>消すマス（配色変更の消す指定）</summary>
-        public static bool[] DelPuyoPoints = new bool[48];
+        public static bool[] DelPuyoPoints = new bool[PuyoInfo.PUYO_XY];
         /// <summary>手動で変えた色（0は変更なし）</summary>
-        public static int[] ChangePuyoColors = new int[48];
-        public static int[] ChangeNextPuyoColors = new int[8];
+        public static int[] ChangePuyoColors = new int[PuyoInfo.PUYO_XY];
+        public static int[] ChangeNextPuyoColors = new int[PuyoInfo.PUYO_X];
         /// <summary>チャンス時に見た目の変わったマスの色</summary>
-        public static int[] ChancePuyoColors = new int[48];
-        public static int[] ChanceNextPuyoColors = new int[8];
+        public static int[] ChancePuyoColors = new int[PuyoInfo.PUYO_XY];
+        public static int[] ChanceNextPuyoColors = new int[PuyoInfo.PUYO_X];
         /// <summary>ブーストのついたマス</summary>
-        public static bool[] BoostPuyoPoints = new bool[48];
+        public static bool[] BoostPuyoPoints = new bool[PuyoInfo.PUYO_XY];
         /// <summary>ぬりかえる色（0はなし）</summary>
         public static int NurikaePuyoColor;
         /// <summary>ぬりかえるマスとその色</summary>
-        public static int[] NurikaePuyoColors = new int[48];
+        public static int[] NurikaePuyoColors = new int[PuyoInfo.PUYO_XY];
         /// <summary>ぬりかえる個数（設定の初期表示と同じ8）</summary>
         public static int NurikaePuyoNum = 8;
         /// <summary>連鎖・色ごとの分離数（表示用）</summary>
@@ -55,9 +55,9 @@ namespace PuyottoAnlyzer
         #endregion
 
         /// <summary>読み取った盤面の色</summary>
-        public int[] PuyoColors = new int[48];
+        public int[] PuyoColors = new int[PuyoInfo.PUYO_XY];
         /// <summary>読み取ったネクストの色</summary>
-        public int[] NextPuyoColors = new int[8];
+        public int[] NextPuyoColors = new int[PuyoInfo.PUYO_X];
         /// <summary>最善のなぞり順</summary>
         public PuyoNode BestNode;
 
@@ -88,7 +88,7 @@ namespace PuyottoAnlyzer
                     List<Point> route = new List<Point>();
                     foreach (var dp in BestNode.DeletePuyoPointOrder)
                     {
-                        route.Add(PuyoPoints[dp.X + 8 * dp.Y]);
+                        route.Add(PuyoPoints[dp.X + PuyoInfo.PUYO_X * dp.Y]);
                     }
                     items.Add(canvas =>
                     {
