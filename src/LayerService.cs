@@ -51,7 +51,7 @@ namespace PuyottoAnlyzer
         /// <summary>操作メニューのオーバレイ用View</summary>
         public static View overLayView;
         /// <summary>結果のオーバレイ用View</summary>
-        public static View overLayView2;
+        public static View overLayResult;
         /// <summary>設定メニューのオーバレイ用View</summary>
         public static View overLaySetting;
         /// <summary>画面倍率設定メニューのオーバレイ用View</summary>
@@ -233,7 +233,7 @@ namespace PuyottoAnlyzer
         /// statically.
         /// </summary>
         private static TessBaseAPI mTessBaseAPI;
-        private static TessBaseAPI mTessBaseAPI2;
+        private static TessBaseAPI mTessBaseAPIJpn;
         #endregion
 
         #region// Serviceのonstartの準備
@@ -318,8 +318,8 @@ namespace PuyottoAnlyzer
             switch (intResult)
             {
                 case 0:
-                case 3:
-                case 4:
+                case ERR_NOT_RESULT:
+                case ERR_BAD_ANALYZE:
                     return true;
                 default:
                     return TimerAnalyzeNG(intResult);
@@ -487,8 +487,8 @@ namespace PuyottoAnlyzer
             string dataPath = context.FilesDir + "/tesseract" + "/";
             mTessBaseAPI = new TessBaseAPI();
             mTessBaseAPI.Init(dataPath, "eng");
-            mTessBaseAPI2 = new TessBaseAPI();
-            mTessBaseAPI2.Init(dataPath, "jpn");
+            mTessBaseAPIJpn = new TessBaseAPI();
+            mTessBaseAPIJpn.Init(dataPath, "jpn");
         }
 
         /// <summary>Serviceの初期化時の処理</summary>
@@ -572,9 +572,9 @@ namespace PuyottoAnlyzer
                         // status and navigation bars. For example, a 1080x2400 phone gives 1080
                         // and 2400 here.
                         WindowMetrics metrics = windowManager.CurrentWindowMetrics;
-                        Rect windowInsets = metrics.Bounds;
-                        intHardwareWidth = windowInsets.Width();
-                        intHardwareHeight = windowInsets.Height();
+                        Rect bounds = metrics.Bounds;
+                        intHardwareWidth = bounds.Width();
+                        intHardwareHeight = bounds.Height();
                     }
                 }
                 else
@@ -731,9 +731,9 @@ namespace PuyottoAnlyzer
                 windowManager.RemoveView(overLayView);
             }
 
-            if (overLayView2 != null)
+            if (overLayResult != null)
             {
-                windowManager.RemoveView(overLayView2);
+                windowManager.RemoveView(overLayResult);
             }
 
             if (overLaySetting != null)
@@ -952,7 +952,7 @@ namespace PuyottoAnlyzer
                 // Each panel is inflated with no parent, because its size and position come from
                 // the WindowManager parameters built in ParamSetting.
                 overLayView = overLayInflator.Inflate(Resource.Layout.overlay_main, null);
-                overLayView2 = overLayInflator.Inflate(Resource.Layout.overlay_result, null);
+                overLayResult = overLayInflator.Inflate(Resource.Layout.overlay_result, null);
                 overLaySetting = overLayInflator.Inflate(Resource.Layout.overlay_setting, null);
                 overLayScaling = overLayInflator.Inflate(Resource.Layout.overlay_scaling, null);
                 overLayLock = overLayInflator.Inflate(Resource.Layout.overlay_lock, null);
@@ -1005,7 +1005,7 @@ namespace PuyottoAnlyzer
                 overLayScaling.FindViewById(Resource.Id.btn_move_hide).Touch += OverLayScaling_Touch;
 
                 // resultView is the static drawing surface inside the result panel.
-                resultView = overLayView2.FindViewById<ResultView>(Resource.Id.result_view);
+                resultView = overLayResult.FindViewById<ResultView>(Resource.Id.result_view);
                 lockLayout = (LinearLayout)overLayLock.FindViewById(Resource.Id.resizeLinearLayout);
                 lockLayout.Touch += LockLayout_Touch;
 
@@ -1058,21 +1058,21 @@ namespace PuyottoAnlyzer
                 // NotFocusable keeps key input with the game, and NotTouchModal passes touches
                 // outside the panel through to it. LayoutNoLimits lets panels be placed partly off
                 // screen. For example, a height of 2400 puts the main menu at Y = 150.
-                paramMain = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+                paramMain = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.CenterHorizontal | GravityFlags.Top,
                     X = 0,
                     Y = intHardwareHeight / 16
                 };
                 // ビューの位置
-                paramResult = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+                paramResult = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.CenterHorizontal | GravityFlags.Top,
                     X = 0,
                     Y = 0
                 };
                 // ビューの位置
-                paramSetting = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+                paramSetting = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.CenterHorizontal | GravityFlags.Top,
                     X = 0,
@@ -1080,7 +1080,7 @@ namespace PuyottoAnlyzer
                 };
 
                 // ビューの位置
-                paramScaling = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+                paramScaling = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.Right | GravityFlags.Top,
                     X = 0,
@@ -1088,7 +1088,7 @@ namespace PuyottoAnlyzer
                 };
 
                 // ビューの位置
-                paramPreset = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+                paramPreset = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.CenterHorizontal | GravityFlags.Top,
                     X = 0,
@@ -1096,14 +1096,14 @@ namespace PuyottoAnlyzer
                 };
 
                 // ビューの位置
-                paramManualSave = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+                paramManualSave = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.CenterHorizontal | GravityFlags.Top,
                     X = 0,
                     Y = (intHardwareHeight / 32) * 5
                 };
                 // ビューの位置
-                paramChangeMenu = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+                paramChangeMenu = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.CenterHorizontal | GravityFlags.Top,
                     X = 0,
@@ -1112,7 +1112,7 @@ namespace PuyottoAnlyzer
             }
 
             // ビューの位置
-            paramLock = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+            paramLock = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.Left | GravityFlags.Top,
                     X = ResultView.rctPuyoArea.Left,
@@ -1122,7 +1122,7 @@ namespace PuyottoAnlyzer
                 };
 
             // ビューの位置
-            paramPuyoArea = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+            paramPuyoArea = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.Left | GravityFlags.Top,
                     X = ResultView.rctPuyoArea.Left,
@@ -1132,7 +1132,7 @@ namespace PuyottoAnlyzer
                 };
 
             // ビューの位置
-            paramTraceNumArea = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+            paramTraceNumArea = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.Left | GravityFlags.Top,
                     X = ResultView.rctNazorikesiArea.Left,
@@ -1142,7 +1142,7 @@ namespace PuyottoAnlyzer
                 };
 
             // ビューの位置
-            paramChange = new WindowManagerLayoutParams((int)WindowManagerLayoutParams.WrapContent, (int)WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
+            paramChange = new WindowManagerLayoutParams(WindowManagerLayoutParams.WrapContent, WindowManagerLayoutParams.WrapContent, windowManagerTypes, WindowManagerFlags.NotFocusable | WindowManagerFlags.NotTouchModal | WindowManagerFlags.LayoutInScreen | WindowManagerFlags.LayoutNoLimits | WindowManagerFlags.Fullscreen | WindowManagerFlags.LayoutInsetDecor, Android.Graphics.Format.Translucent)
                 {
                     Gravity = GravityFlags.Left | GravityFlags.Top,
                     X = ResultView.rctPuyoArea.Left,
@@ -1196,7 +1196,7 @@ namespace PuyottoAnlyzer
                 windowManager.AddView(overLayTraceNumArea, paramTraceNumArea);
                 windowManager.AddView(overLayChange, paramChange);
                 windowManager.AddView(overLayLock, paramLock);
-                windowManager.AddView(overLayView2, paramResult);
+                windowManager.AddView(overLayResult, paramResult);
                 windowManager.AddView(overLaySetting, paramSetting);
                 windowManager.AddView(overLayPreset, paramPreset);
                 windowManager.AddView(overLayView, paramMain);

@@ -124,11 +124,8 @@ namespace PuyottoAnlyzer
 
                 case MotionEventActions.Move:
 
-                    var posx = e.Event.RawX;
-                    var posy = e.Event.RawY;
-
-                    int moveX = (int)(posx - o_x);
-                    int moveY = (int)(posy - o_y);
+                    int moveX = (int)(e.Event.RawX - o_x);
+                    int moveY = (int)(e.Event.RawY - o_y);
 
                     // On a 1080-wide screen, with width 600 and X 470, a move of +20 gives 490 +
                     // 600 = 1090, which is not below 1080. X then stays at 470 while Y may still
@@ -170,11 +167,8 @@ namespace PuyottoAnlyzer
 
                 case MotionEventActions.Move:
 
-                    var posx = e.Event.RawX;
-                    var posy = e.Event.RawY;
-
-                    int moveX = (int)(posx - o_x);
-                    int moveY = (int)(posy - o_y);
+                    int moveX = (int)(e.Event.RawX - o_x);
+                    int moveY = (int)(e.Event.RawY - o_y);
 
                     if (paramTraceNumArea.X + moveX > 0 && (paramTraceNumArea.X + moveX) + paramTraceNumArea.Width < intHardwareWidth)
                     {
@@ -503,7 +497,7 @@ namespace PuyottoAnlyzer
 
                 if (bitmap == null)
                 {
-                    result = 1;
+                    result = ERR_GET_SCREEN_SHOT;
                     return result;
                 }
 
@@ -623,7 +617,7 @@ namespace PuyottoAnlyzer
                 case 2:
                     if (intAverageColor == 0)
                     {
-                        result = 2;
+                        result = ERR_NOT_SAVE;
                         return result;
                     }
                     break;
@@ -686,8 +680,8 @@ namespace PuyottoAnlyzer
                     if (BeforePuyoColors == null)
                     {
                         //初回解析時
-                        BeforePuyoColors = new int[8 * 6];
-                        BeforeNextPuyoColors = new int[2 * 4];
+                        BeforePuyoColors = new int[PuyoInfo.PUYO_XY];
+                        BeforeNextPuyoColors = new int[PuyoInfo.PUYO_X];
                         blSame = true;
                         blNextSame = true;
                     }
@@ -864,13 +858,13 @@ namespace PuyottoAnlyzer
 
                 }
 
-                for (int x = 0; x < 8; x++)
+                for (int x = 0; x < PuyoInfo.PUYO_X; x++)
                 {
-                    for (int y = 0; y < 6; y++)
+                    for (int y = 0; y < PuyoInfo.PUYO_Y; y++)
                     {
                         // Cells are indexed as x + 8*y with x from 0 to 7 and y from 0 to 5,
                         // covering 0 to 47. For example, x=3, y=2 gives index 19.
-                        n = x + (8 * y);
+                        n = x + (PuyoInfo.PUYO_X * y);
 
                         // A nonzero manual override replaces the detected colour in that cell, and
                         // 0 leaves the detected colour in place.
@@ -889,7 +883,7 @@ namespace PuyottoAnlyzer
                     }
                 }
 
-                for (int x = 0; x < 8; x++)
+                for (int x = 0; x < PuyoInfo.PUYO_X; x++)
                 {
                     // The next-piece overrides work the same way over all 8 slots.
                     puyocolor = ResultView.ChangeNextPuyoColors[x];
@@ -905,8 +899,8 @@ namespace PuyottoAnlyzer
                 {
                     // The reset happens when more than 24 of the 48 cells are marked, that is, 25
                     // or more. Both chance arrays are replaced with zero-filled ones.
-                    ResultView.ChancePuyoColors = new int[8 * 6];
-                    ResultView.ChanceNextPuyoColors = new int[2 * 4];
+                    ResultView.ChancePuyoColors = new int[PuyoInfo.PUYO_XY];
+                    ResultView.ChanceNextPuyoColors = new int[PuyoInfo.PUYO_X];
                 }
 
                 switch (intMode)
@@ -955,7 +949,7 @@ namespace PuyottoAnlyzer
 
                         // The 48-cell repaint result array is cleared before every search,
                         // whichever search mode is active.
-                        ResultView.NurikaePuyoColors = new int[48];
+                        ResultView.NurikaePuyoColors = new int[PuyoInfo.PUYO_XY];
 
                         if (NazoriAnalyzeAI.intMode == 2)
                         {
@@ -987,12 +981,12 @@ namespace PuyottoAnlyzer
                         // 4, and in both cases no result is shown.
                         if (resultView.BestNode == null)
                         {
-                            retint = 3;
+                            retint = ERR_NOT_RESULT;
                             return retint;
                         }
                         else if (resultView.BestNode.intDamage < 1000)
                         {
-                            retint = 4;
+                            retint = ERR_BAD_ANALYZE;
                             return retint;
                         }
                         resultView.SetAnalyzeResult(intMode);

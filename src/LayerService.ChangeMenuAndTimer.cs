@@ -46,27 +46,27 @@ namespace PuyottoAnlyzer
                 // selectMode1 and selectMode2 are two RadioGroups that act as one group, so that
                 // rb2, rb4, rbH and rbNH can be split across two rows while still excluding each
                 // other.
-                Android.Widget.RadioGroup radioGroup1 = overLayChangeMenu.FindViewById<Android.Widget.RadioGroup>(Resource.Id.selectMode1);
-                Android.Widget.RadioGroup radioGroup2 = overLayChangeMenu.FindViewById<Android.Widget.RadioGroup>(Resource.Id.selectMode2);
+                Android.Widget.RadioGroup rdgMode1 = overLayChangeMenu.FindViewById<Android.Widget.RadioGroup>(Resource.Id.selectMode1);
+                Android.Widget.RadioGroup rdgMode2 = overLayChangeMenu.FindViewById<Android.Widget.RadioGroup>(Resource.Id.selectMode2);
 
                 //RadioGroup内の選択のみ有効とする
-                radioGroup1.CheckedChange += (sender, e) =>
+                rdgMode1.CheckedChange += (sender, e) =>
                 {
                     // -1 is the RadioGroup id for "nothing checked". Clearing the other group
                     // raises its CheckedChange with -1, and this guard ignores that event, so the
                     // two handlers do not keep clearing each other.
                     if (e.CheckedId != -1)
                     {
-                        radioGroup2.Check(-1);
-                        radioGroup1.Check(e.CheckedId);
+                        rdgMode2.Check(-1);
+                        rdgMode1.Check(e.CheckedId);
                     }
                 };
-                radioGroup2.CheckedChange += (sender, e) =>
+                rdgMode2.CheckedChange += (sender, e) =>
                 {
                     if (e.CheckedId != -1)
                     {
-                        radioGroup1.Check(-1);
-                        radioGroup2.Check(e.CheckedId);
+                        rdgMode1.Check(-1);
+                        rdgMode2.Check(e.CheckedId);
                     }
                 };
                 TextView tvChangeMenuTip = overLayChangeMenu.FindViewById<TextView>(Resource.Id.tvChangeMenuTip);
@@ -342,23 +342,23 @@ namespace PuyottoAnlyzer
 
                 // selectColor1 and selectColor2 use the same two-group exclusivity as the mode
                 // groups above, with the -1 guard doing the same job.
-                Android.Widget.RadioGroup radioGroup11 = overLayChangeMenu.FindViewById<Android.Widget.RadioGroup>(Resource.Id.selectColor1);
-                Android.Widget.RadioGroup radioGroup12 = overLayChangeMenu.FindViewById<Android.Widget.RadioGroup>(Resource.Id.selectColor2);
+                Android.Widget.RadioGroup rdgColor1 = overLayChangeMenu.FindViewById<Android.Widget.RadioGroup>(Resource.Id.selectColor1);
+                Android.Widget.RadioGroup rdgColor2 = overLayChangeMenu.FindViewById<Android.Widget.RadioGroup>(Resource.Id.selectColor2);
 
-                radioGroup11.CheckedChange += (sender, e) =>
+                rdgColor1.CheckedChange += (sender, e) =>
                 {
                     if (e.CheckedId != -1)
                     {
-                        radioGroup12.Check(-1);
-                        radioGroup11.Check(e.CheckedId);
+                        rdgColor2.Check(-1);
+                        rdgColor1.Check(e.CheckedId);
                     }
                 };
-                radioGroup12.CheckedChange += (sender, e) =>
+                rdgColor2.CheckedChange += (sender, e) =>
                 {
                     if (e.CheckedId != -1)
                     {
-                        radioGroup11.Check(-1);
-                        radioGroup12.Check(e.CheckedId);
+                        rdgColor1.Check(-1);
+                        rdgColor2.Check(e.CheckedId);
                     }
                 };
 
@@ -791,20 +791,16 @@ namespace PuyottoAnlyzer
                                 // code to "stop". Otherwise TimerAnalyzeStopTogu makes that choice.
                                 int intResult = await pActivity.TimerMode(intMode);
                                 bool blNazoriTimerAnalyzeOk;
-                                bool blNoPuyo;
-                                // Both branches give blNoPuyo the same value, and true means the loop
-                                // keeps running.
+                                // In both branches, true means the loop keeps running.
                                 if (NazoriAnalyzeAI.blNazoriSupportMode)
                                 {
                                     blNazoriTimerAnalyzeOk = TimerAnalyzeNG(intResult);
-                                    blNoPuyo = blNazoriTimerAnalyzeOk;
                                 }
                                 else
                                 {
                                     blNazoriTimerAnalyzeOk = TimerAnalyzeStopTogu(intResult);
-                                    blNoPuyo = blNazoriTimerAnalyzeOk;
                                 }                                      
-                                if (blNoPuyo)
+                                if (blNazoriTimerAnalyzeOk)
                                 {                                                                                                  
                                     // Support mode uses alternate ticks. A tick with blTimerNazoriOK
                                     // false flips intTiming between 0 and 1, clears the next-piece
@@ -977,22 +973,22 @@ namespace PuyottoAnlyzer
         {
             switch (intResult)
             {
-                case 1:
+                case ERR_GET_SCREEN_SHOT:
                     ToastAnywhere("スクリーンショットが取得できませんでした。解析結果を終了します。");
                     return false; //ここを消したら定期解析が止まらなくなってしまう！
-                case 2:
+                case ERR_NOT_SAVE:
                     ToastAnywhere("「設定」ボタンから保存を行ってください。解析結果を終了します。");
                     return false;
                 // Code 0 (analysed or skipped) and code 3 continue silently; support mode's next
                 // tick checks the screen against the analysed board before it traces.
                 case 0:
-                case 3: // なぞり
+                case ERR_NOT_RESULT: // なぞり
                     return true; 
                 // Code 4 continues either way, but the toast depends on DispStates[1] to [5]. The
                 // first time, any false entry means all five are set true without a toast. After
                 // that, each tick that returns 4 shows the toast. Example: two results of 4 in a
                 // row give no toast and then one toast. DispStates must have at least six entries.
-                case 4:                    
+                case ERR_BAD_ANALYZE:                    
                     if (DispStates[1] && DispStates[2] && DispStates[3] && DispStates[4] && DispStates[5])
                     {
                         ToastAnywhere("ぷよが消えるパターンが見つかりませんでした。");
@@ -1004,12 +1000,12 @@ namespace PuyottoAnlyzer
                     DispStates[4] = true;
                     DispStates[5] = true;
                     return true;
-                case 5:
+                case ERR_BAD_AREA:
                     ToastAnywhere("ぷよエリアが正しく取得できませんでした。\n正しい場所で保存しているか確認してください。");
                     return false;
                 // Code 6 and any code not listed above both stop the loop with the generic error
                 // toast.
-                case 6:                    
+                case ERR_NOT_ANALYZE:                    
                 default:
                     ToastAnywhere("予期せぬエラーが発生しました。");
                     return false;

@@ -54,9 +54,9 @@ namespace PuyottoAnlyzer
                 NumberPicker npcRensaColor = overLaySetting.FindViewById<NumberPicker>(Resource.Id.RensaColorPicker);
                 NumberPicker npcRensaKeisu = overLaySetting.FindViewById<NumberPicker>(Resource.Id.rensaKeisuPicker);
                 NumberPicker npcDoujiKeisu = overLaySetting.FindViewById<NumberPicker>(Resource.Id.doujiKeisuPicker);
-                MaterialButton btnColorPriOn = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityHiEn);
-                MaterialButton btnColorPriOns = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityLowSonData);
-                MaterialButton btnColorPriA = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityMiddle);
+                MaterialButton btnPriorityHiEn = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityHiEn);
+                MaterialButton btnPriorityLowSonData = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityLowSonData);
+                MaterialButton btnPriorityMiddle = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityMiddle);
                 CheckBox cbxAllDel = overLaySetting.FindViewById<CheckBox>(Resource.Id.chkAllDel);
                 NumberPicker nspLevel = overLaySetting.FindViewById<NumberPicker>(Resource.Id.threadNumPicker);
                 NumberPicker nspParallel = overLaySetting.FindViewById<NumberPicker>(Resource.Id.numberPickerThreadMax);
@@ -253,9 +253,9 @@ namespace PuyottoAnlyzer
                     NumberPicker npcRensaColor = overLaySetting.FindViewById<NumberPicker>(Resource.Id.RensaColorPicker);
                     NumberPicker npcRensaKeisu = overLaySetting.FindViewById<NumberPicker>(Resource.Id.rensaKeisuPicker);
                     NumberPicker npcDoujiKeisu = overLaySetting.FindViewById<NumberPicker>(Resource.Id.doujiKeisuPicker);
-                    MaterialButton btnColorPriOn = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityHiEn);
-                    MaterialButton btnColorPriOns = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityLowSonData);
-                    MaterialButton btnColorPriA = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityMiddle);
+                    MaterialButton btnPriorityHiEn = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityHiEn);
+                    MaterialButton btnPriorityLowSonData = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityLowSonData);
+                    MaterialButton btnPriorityMiddle = overLaySetting.FindViewById<MaterialButton>(Resource.Id.btnPriorityMiddle);
                     CheckBox cbxAllDel = overLaySetting.FindViewById<CheckBox>(Resource.Id.chkAllDel);
                     NumberPicker nspLevel = overLaySetting.FindViewById<NumberPicker>(Resource.Id.threadNumPicker);
                     NumberPicker nspParallel = overLaySetting.FindViewById<NumberPicker>(Resource.Id.numberPickerThreadMax);
@@ -299,16 +299,16 @@ namespace PuyottoAnlyzer
                     switch (intWk)
                     {
                         case 0:
-                            btnColorPriOn.Checked = true;
+                            btnPriorityHiEn.Checked = true;
                             break;
                         case 1:
-                            btnColorPriOns.Checked = true;
+                            btnPriorityLowSonData.Checked = true;
                             break;
                         case 2:
-                            btnColorPriA.Checked = true;
+                            btnPriorityMiddle.Checked = true;
                             break;
                         default:
-                            btnColorPriOn.Checked = true;
+                            btnPriorityHiEn.Checked = true;
                             break;
                     }
                     cbxAllDel.Checked = pref.GetBoolean("blAllDel", true);
@@ -539,12 +539,12 @@ namespace PuyottoAnlyzer
                     // The delta is measured from the raw screen position of the previous event.
                     // Pressing at RawX 300 and moving to 320 adds 20 to both X values. The raw
                     // coordinates matter because the view itself moves under the finger.
-                    int _xx = (int)e.Event.RawX - _ox;
-                    int _yy = (int)e.Event.RawY - _oy;
-                    paramMain.X += _xx;
-                    paramMain.Y += _yy;
-                    paramSetting.X += _xx;
-                    paramSetting.Y += _yy;
+                    int dx = (int)e.Event.RawX - _ox;
+                    int dy = (int)e.Event.RawY - _oy;
+                    paramMain.X += dx;
+                    paramMain.Y += dy;
+                    paramSetting.X += dx;
+                    paramSetting.Y += dy;
                     // Both windows are updated on every move so neither lags behind the other.
                     windowManager.UpdateViewLayout(overLayView, paramMain);
                     windowManager.UpdateViewLayout(overLaySetting, paramSetting);
@@ -589,8 +589,8 @@ namespace PuyottoAnlyzer
                     }
 
                     // 上下位置の更新処理は従来通り
-                    int _yy = (int)e.Event.RawY - _oy;
-                    paramScaling.Y += _yy;
+                    int dy = (int)e.Event.RawY - _oy;
+                    paramScaling.Y += dy;
                     windowManager.UpdateViewLayout(overLayScaling, paramScaling);
                     break;
                 case MotionEventActions.Up: //離したとき
@@ -671,7 +671,7 @@ namespace PuyottoAnlyzer
                         SendMyAccessibilityEvent();
                         break;
                     }
-                    else if (intError == 4)
+                    else if (intError == ERR_BAD_ANALYZE)
                     {
                         // Code 4 ends the loop only if the first five flags were already all on.
                         // Otherwise, all five are switched on and the next attempt searches every
@@ -690,18 +690,18 @@ namespace PuyottoAnlyzer
                             DispStates[5] = true;
                         }
                     }
-                    else if(intError == 2)
+                    else if(intError == ERR_NOT_SAVE)
                     {
                         // Codes 2, 5 and 99 stop at once with no retry. Code 99 shows no message.
                         ToastAnywhere("「設定」ボタンから保存を行ってください。");
                         break;
                     }
-                    else if (intError == 5)
+                    else if (intError == ERR_BAD_AREA)
                     {
                         ToastAnywhere("ぷよエリアが正しく取得できませんでした。\n正しい場所で保存しているか確認してください。");
                         break;
                     }
-                    else if(intError == 99)
+                    else if(intError == ERR)
                     {
                         break;
                     }
@@ -713,13 +713,13 @@ namespace PuyottoAnlyzer
                     {
                         switch (intError)
                         {
-                            case 1:
+                            case ERR_GET_SCREEN_SHOT:
                                 ToastAnywhere("スクリーンショットが取得できませんでした。");
                                 break;
-                            case 3:
+                            case ERR_NOT_RESULT:
                                 ToastAnywhere("解析結果が得られませんでした。画面の状態を確認して再度解析してください。");
                                 break;
-                            case 4:
+                            case ERR_BAD_ANALYZE:
                                 ToastAnywhere("ぷよが消えるパターンが見つかりませんでした。");
                                 break;
                             default:
@@ -779,7 +779,7 @@ namespace PuyottoAnlyzer
                         SendMyAccessibilityEvent();
                         break;
                     }
-                    else if (intError == 4)
+                    else if (intError == ERR_BAD_ANALYZE)
                     {
                         // As in the plain click, code 4 either ends the search or widens the first
                         // five flags for one more try, and the saved flags are put back in
@@ -798,17 +798,17 @@ namespace PuyottoAnlyzer
                             DispStates[5] = true;
                         }
                     }
-                    else if(intError == 2)
+                    else if(intError == ERR_NOT_SAVE)
                     {
                         ToastAnywhere("「設定」ボタンから保存を行ってください。");
                         break;
                     }
-                    else if (intError == 5)
+                    else if (intError == ERR_BAD_AREA)
                     {
                         ToastAnywhere("ぷよエリアが正しく取得できませんでした。\n正しい場所で保存しているか確認してください。");
                         break;
                     }
-                    else if (intError == 99)
+                    else if (intError == ERR)
                     {
                         break;
                     }
@@ -818,13 +818,13 @@ namespace PuyottoAnlyzer
                     {
                         switch (intError)
                         {
-                            case 1:
+                            case ERR_GET_SCREEN_SHOT:
                                 ToastAnywhere("スクリーンショットが取得できませんでした。");
                                 break;
-                            case 3:
+                            case ERR_NOT_RESULT:
                                 ToastAnywhere("解析結果が得られませんでした。画面の状態を確認して再度解析してください。");
                                 break;
-                            case 4:
+                            case ERR_BAD_ANALYZE:
                                 ToastAnywhere("ぷよが消えるパターンが見つかりませんでした。");
                                 break;
                             default:
@@ -856,7 +856,7 @@ namespace PuyottoAnlyzer
         {
             // The intent is created before the try block, so finally can dispose it whether or not
             // starting the activity succeeds.
-            Intent i = new Intent(this, typeof(MainActivity));
+            Intent intent = new Intent(this, typeof(MainActivity));
             try
             {
                 // Clears the drawn result, stops this service and the screen capture, and then
@@ -866,8 +866,8 @@ namespace PuyottoAnlyzer
                 StopScreenCapture();
                 // NewTask is needed because the activity is started from a service context, not
                 // from another activity.
-                i.AddFlags(ActivityFlags.NewTask);
-                this.StartActivity(i);
+                intent.AddFlags(ActivityFlags.NewTask);
+                this.StartActivity(intent);
             }
             catch (Exception ex)
             {
@@ -875,8 +875,8 @@ namespace PuyottoAnlyzer
             }
             finally
             {
-                if(i != null)
-                    i.Dispose();
+                if(intent != null)
+                    intent.Dispose();
             }
         }
 
@@ -888,14 +888,14 @@ namespace PuyottoAnlyzer
                 // Fresh arrays are assigned for the 48 board flags and colours and the 8
                 // next-piece colours. Nothing is cleared in place, so any reference to the old
                 // arrays keeps its old contents.
-                ResultView.NotDelPuyoPoints = new bool[48] { false, false, false, false, false, false, false, false, false, false, false, false,
+                ResultView.NotDelPuyoPoints = new bool[PuyoInfo.PUYO_XY] { false, false, false, false, false, false, false, false, false, false, false, false,
                     false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false,
                     false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false};
-                ResultView.DelPuyoPoints = new bool[48] { false, false, false, false, false, false, false, false, false, false, false, false,
+                ResultView.DelPuyoPoints = new bool[PuyoInfo.PUYO_XY] { false, false, false, false, false, false, false, false, false, false, false, false,
                     false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false,
                     false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false, false};
-                ResultView.ChangePuyoColors = new int[48];
-                ResultView.ChangeNextPuyoColors = new int[8];
+                ResultView.ChangePuyoColors = new int[PuyoInfo.PUYO_XY];
+                ResultView.ChangeNextPuyoColors = new int[PuyoInfo.PUYO_X];
                 resultView.ClearResult();
                 // The timing counters and previous colour snapshots are reset so the next analysis
                 // does not compare against a board from before the clear.
@@ -961,7 +961,7 @@ namespace PuyottoAnlyzer
                 {
                     // Code 5 gets a specific message about the board area, and every other
                     // non-zero code gets the generic one.
-                    if (intError == 5)
+                    if (intError == ERR_BAD_AREA)
                     {
                         ToastAnywhere("ぷよエリアが正しく取得できませんでした。\n正しい場所で保存しているか確認してください。");
                     }

@@ -70,10 +70,10 @@ namespace PuyottoAnlyzer
                         // uses jpn from the same folder.
                         mTessBaseAPI.Init(dataPath, "eng");
                     }
-                    if (mTessBaseAPI2 == null)
+                    if (mTessBaseAPIJpn == null)
                     {
-                        mTessBaseAPI2 = new Com.Googlecode.Tesseract.Android.TessBaseAPI();
-                        mTessBaseAPI2.Init(dataPath, "jpn");
+                        mTessBaseAPIJpn = new Com.Googlecode.Tesseract.Android.TessBaseAPI();
+                        mTessBaseAPIJpn.Init(dataPath, "jpn");
                     }
 
                     // Monocrome receives the area and the method name. The result is later cropped
@@ -115,9 +115,9 @@ namespace PuyottoAnlyzer
                     {
                         // Second attempt on the same monochrome image with the Japanese-trained
                         // engine, reached only when the English text is not a plain integer.
-                        mTessBaseAPI2.SetImage(WorkBitmap);
-                        mTessBaseAPI2.SetRectangle(ResultView.rctNazorikesiArea);
-                        strOcrRet = mTessBaseAPI2.UTF8Text;
+                        mTessBaseAPIJpn.SetImage(WorkBitmap);
+                        mTessBaseAPIJpn.SetRectangle(ResultView.rctNazorikesiArea);
+                        strOcrRet = mTessBaseAPIJpn.UTF8Text;
                         if (int.TryParse(strOcrRet, out ResultView.AutoNazorikesi) == false)
                         {
                             // Third stage: ML Kit's Japanese recogniser runs on the crop chosen
@@ -252,12 +252,12 @@ namespace PuyottoAnlyzer
                     return true;
                 }
                 //ぷよの場所を取得
-                int[] BeforePuyoColors = mPuyoInfo.PuyoColorDetermination(bitmap, ResultView.PuyoPoints, true);
-                int[] BeforeNextPuyoColors = mPuyoInfo.NextPuyoColorDetermination(bitmap, ResultView.NextPuyoPoints, true);
+                int[] AfterPuyoColors = mPuyoInfo.PuyoColorDetermination(bitmap, ResultView.PuyoPoints, true);
+                int[] AfterNextPuyoColors = mPuyoInfo.NextPuyoColorDetermination(bitmap, ResultView.NextPuyoPoints, true);
 
                 // CheckPuyoColors returns true when the two readings agree. The next pieces are
                 // compared only after the board has matched.
-                if (CheckPuyoColors(resultView.PuyoColors, BeforePuyoColors) == false)
+                if (CheckPuyoColors(resultView.PuyoColors, AfterPuyoColors) == false)
                 {
                     return false;
                 }
@@ -265,7 +265,7 @@ namespace PuyottoAnlyzer
                 {
                     // blGetPuyoCorrect changes only here and any false leaves at once, so the
                     // final return is true exactly when every pass matched.
-                    blGetPuyoCorrect = CheckNextPuyoColors(resultView.NextPuyoColors, BeforeNextPuyoColors);
+                    blGetPuyoCorrect = CheckNextPuyoColors(resultView.NextPuyoColors, AfterNextPuyoColors);
                     if (blGetPuyoCorrect == false)
                     {
                         return false;
@@ -279,18 +279,18 @@ namespace PuyottoAnlyzer
         //ぷよ配置が変化したかを判定
         private bool CheckPuyoColors(int[] BeforePuyoColors, int[] AfterPuyoColors)
         {
-            // true means the readings agree, despite the variable's name. Both arrays need at
+            // true means the readings agree. Both arrays need at
             // least 48 entries, indexed i + 8 * j, and the first cell whose adjusted codes differ
             // returns false.
-            bool blChangePuyo = true;
+            bool blSamePuyo = true;
             {
                 int intNum;
-                for (int j = 0; j < 6; j++)
+                for (int j = 0; j < PuyoInfo.PUYO_Y; j++)
                 {
-                    for (int i = 0; i < 8; i++)
+                    for (int i = 0; i < PuyoInfo.PUYO_X; i++)
                     {
                         // i runs 0 to 7 inside j 0 to 5; for example, i 3 with j 2 gives index 19.
-                        intNum = i + (8 * j);
+                        intNum = i + (PuyoInfo.PUYO_X * j);
                         if (AfterPuyoColors[intNum] != BeforePuyoColors[intNum])
                         {
                             int intAfterColor = AfterPuyoColors[intNum];
@@ -310,14 +310,14 @@ namespace PuyottoAnlyzer
 
                             if (intAfterColor != intBeforeColor)
                             {
-                                blChangePuyo = false;
-                                return blChangePuyo;
+                                blSamePuyo = false;
+                                return blSamePuyo;
                             }
                         }
                     }
                 }
             }
-            return blChangePuyo;
+            return blSamePuyo;
         }
 
         //ネクストぷよ配置が変更したかを判定
@@ -325,8 +325,8 @@ namespace PuyottoAnlyzer
         {
             // Applies the same rule as CheckPuyoColors to the first 8 entries of the next-piece
             // arrays: codes above 100 drop by 100, and the first real difference yields false.
-            bool blChangePuyo = true;
-            for (int i = 0; i < 8; i++)
+            bool blSamePuyo = true;
+            for (int i = 0; i < PuyoInfo.PUYO_X; i++)
             {
                 if (AfterNextPuyoColors[i] != BeforeNextPuyoColors[i])
                 {
@@ -344,13 +344,13 @@ namespace PuyottoAnlyzer
 
                     if (intAfterColor != intBeforeColor)
                     {
-                        blChangePuyo = false;
+                        blSamePuyo = false;
                         break;
                     }
                 }
             }
 
-            return blChangePuyo;
+            return blSamePuyo;
         }
         #endregion
 
