@@ -141,9 +141,9 @@ namespace PuyottoAnlyzer
             // Arrays are fixed at 48 cells and 8 next slots, and the inputs are copied in. The
             // simulation therefore never changes the caller's arrays, which GetNextAllNodes reuses
             // for sibling nodes.
-            this.NowPuyoColor = new int[48];
-            this.NowNextPuyoColor = new int[8];
-            this.DeletePuyoPoint = new int[48];
+            this.NowPuyoColor = new int[PuyoInfo.PUYO_XY];
+            this.NowNextPuyoColor = new int[PuyoInfo.PUYO_X];
+            this.DeletePuyoPoint = new int[PuyoInfo.PUYO_XY];
             System.Array.Copy(PuyoColor, this.NowPuyoColor, PuyoColor.Length);
             System.Array.Copy(NextPuyoColor, this.NowNextPuyoColor, NextPuyoColor.Length);
             System.Array.Copy(DeletePuyo, this.DeletePuyoPoint, DeletePuyo.Length);
@@ -160,8 +160,8 @@ namespace PuyottoAnlyzer
                                                    "04","14","24","34","44","54","64","74",
                                                    "05","15","25","35","45","55","65","75"};
             this.NowPointNextPuyoColor = new string[] { "0", "1", "2", "3", "4", "5", "6", "7" };
-            this.PuyoRensaInfo = new string[48];
-            this.NextPuyoRensaInfo = new string[8];
+            this.PuyoRensaInfo = new string[PuyoInfo.PUYO_XY];
+            this.NextPuyoRensaInfo = new string[PuyoInfo.PUYO_X];
             // Runs the whole simulation. This changes NowPuyoColor, NowNextPuyoColor and the
             // labels, and fills Result, ResultBunriNum and intChancePuyoVanishNum. It returns the
             // number of chain steps.
@@ -197,8 +197,8 @@ namespace PuyottoAnlyzer
             }
 
             // The end state is kept before the working arrays are reset.
-            this.LastPuyoColor = new int[48];
-            this.LastNextPuyoColor = new int[8];
+            this.LastPuyoColor = new int[PuyoInfo.PUYO_XY];
+            this.LastNextPuyoColor = new int[PuyoInfo.PUYO_X];
             System.Array.Copy(this.NowPuyoColor, this.LastPuyoColor, this.NowPuyoColor.Length);
             System.Array.Copy(this.NowNextPuyoColor, this.LastNextPuyoColor, this.NowNextPuyoColor.Length);
 
@@ -243,8 +243,8 @@ namespace PuyottoAnlyzer
                                                    "04","14","24","34","44","54","64","74",
                                                    "05","15","25","35","45","55","65","75"};
             this.NowPointNextPuyoColor = new string[] { "0", "1", "2", "3", "4", "5", "6", "7" };
-            this.PuyoRensaInfo = new string[48];
-            this.NextPuyoRensaInfo = new string[8];
+            this.PuyoRensaInfo = new string[PuyoInfo.PUYO_XY];
+            this.NextPuyoRensaInfo = new string[PuyoInfo.PUYO_X];
             // Simulates on the copies; the parameters themselves stay unchanged for the scorers
             // and for the reset below.
             this.intRensaNum = GetResult(this.NowPuyoColor, this.NowNextPuyoColor, this.DeletePuyoPoint, true);
@@ -305,7 +305,7 @@ namespace PuyottoAnlyzer
                     nextx = this.point_x + this.dx[i];
                     nexty = this.point_y + this.dy[i];
                     // This index is used only after the bounds check below.
-                    int NextPointIndex = nextx + 8 * nexty;
+                    int NextPointIndex = nextx + PuyoInfo.PUYO_X * nexty;
 
                     // The neighbour must be on the board and allowed by IsDeleteOK for the current
                     // board.
@@ -342,7 +342,7 @@ namespace PuyottoAnlyzer
         private bool IsOutOfBoard(int px, int py)
         {
             // The board is 8 columns (x 0 to 7) by 6 rows (y 0 to 5).
-            if (px < 0 || py < 0 || px >= 8 || py >= 6)
+            if (px < 0 || py < 0 || px >= PuyoInfo.PUYO_X || py >= PuyoInfo.PUYO_Y)
             {
                 return true;
             }
@@ -883,7 +883,7 @@ namespace PuyottoAnlyzer
         /// </summary>
         private void GetRensaInfo(int px, int py, int rensa)//解析→表示
         {
-            int idx = px + 8 * py;
+            int idx = px + PuyoInfo.PUYO_X * py;
             // A two-digit label holds the original column then row: "35" gives 35 / 10 = 3 and 35
             // % 10 = 5, so index 3 + 8 * 5 = 43.
             if (NowPointPuyoColor[idx].Length == 2
@@ -891,7 +891,7 @@ namespace PuyottoAnlyzer
             {
                 int p_x = iNowPointPuyoColor / 10;
                 int p_y = iNowPointPuyoColor % 10;
-                PuyoRensaInfo[p_x + 8 * p_y] = (rensa + 1).ToString();
+                PuyoRensaInfo[p_x + PuyoInfo.PUYO_X * p_y] = (rensa + 1).ToString();
             }
             else if (NowPointPuyoColor[idx].Length == 1 
                      && int.TryParse(NowPointPuyoColor[idx], out int nextIndex))//ネクスト
@@ -946,14 +946,14 @@ namespace PuyottoAnlyzer
 
             // Counts traced cells, traced cells holding 6, and traced cells with a nonzero
             // ChancePuyoColors entry, all read from the original board.
-            for (int px_index = 0; px_index < 8; px_index++)
+            for (int px_index = 0; px_index < PuyoInfo.PUYO_X; px_index++)
             {
-                for (int py_index = 0; py_index < 6; py_index++)
+                for (int py_index = 0; py_index < PuyoInfo.PUYO_Y; py_index++)
                 {
-                    if (delPuyo[px_index + 8 * py_index] >= 1)
+                    if (delPuyo[px_index + PuyoInfo.PUYO_X * py_index] >= 1)
                     {
                         delPuyoNum++;
-                        int tmpIndx = px_index + 8 * py_index;
+                        int tmpIndx = px_index + PuyoInfo.PUYO_X * py_index;
                         int tempPuyo = PuyoColor[tmpIndx];
                         if (tempPuyo == 6)
                         {
