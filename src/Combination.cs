@@ -61,18 +61,18 @@ namespace PuyottoAnlyzer
             {
                 List<int> NurikaePositions = new List<int>();
 
-                for (int x = 0; x < 8; x++)
+                for (int x = 0; x < PuyoInfo.PUYO_X; x++)
                 {
-                    for (int y = 0; y < 6; y++)
+                    for (int y = 0; y < PuyoInfo.PUYO_Y; y++)
                     {
-                        if (NurikaeCheck(node.NowPuyoColor[x + (8 * y)]) && node.NowPuyoColor[x + (8 * y)] != ResultView.NurikaePuyoColor)
+                        if (NurikaeCheck(node.NowPuyoColor[x + (PuyoInfo.PUYO_X * y)]) && node.NowPuyoColor[x + (PuyoInfo.PUYO_X * y)] != ResultView.NurikaePuyoColor)
                         {
-                            string NowPoint = node.NowPointPuyoColor[x + (8 * y)];
+                            string NowPoint = node.NowPointPuyoColor[x + (PuyoInfo.PUYO_X * y)];
                             if (NowPoint.Length > 1)
                             {
                                 int PointX = int.Parse(NowPoint[0].ToString());
                                 int PointY = int.Parse(NowPoint[1].ToString());
-                                NurikaePositions.Add(PointX + PointY * 8);
+                                NurikaePositions.Add(PointX + PointY * PuyoInfo.PUYO_X);
                             }
                         }
                     }
@@ -94,7 +94,7 @@ namespace PuyottoAnlyzer
         /// <returns></returns>
         public static int[] GetNurikaePattern_5colors(int[] PuyoColor, int NurikaeNum)
         {
-            int[] Patterns = new int[48];
+            int[] Patterns = new int[PuyoInfo.PUYO_XY];
 
             try
             {
@@ -105,78 +105,78 @@ namespace PuyottoAnlyzer
                 int Count = 0;
                 PuyoNode NurikaeNode = new PuyoNode();
                 int OldPuyoColor;
-                for (int x = 0; x < 8; x++)
+                for (int x = 0; x < PuyoInfo.PUYO_X; x++)
                 {
-                    for (int y = 0; y < 6; y++)
+                    for (int y = 0; y < PuyoInfo.PUYO_Y; y++)
                     {
-                        if (NurikaeCheck(Patterns[x + (8 * y)]) && Patterns[x + (8 * y)] == ResultView.NurikaePuyoColor)
+                        if (NurikaeCheck(Patterns[x + (PuyoInfo.PUYO_X * y)]) && Patterns[x + (PuyoInfo.PUYO_X * y)] == ResultView.NurikaePuyoColor)
                         {
-                            if (y - 1 >= 0 && Patterns[x + 8 * (y - 1)] != ResultView.NurikaePuyoColor && NurikaeCheck(Patterns[x + 8 * (y - 1)]))
+                            if (y - 1 >= 0 && Patterns[x + PuyoInfo.PUYO_X * (y - 1)] != ResultView.NurikaePuyoColor && NurikaeCheck(Patterns[x + PuyoInfo.PUYO_X * (y - 1)]))
                             {
-                                OldPuyoColor = Patterns[x + 8 * (y - 1)];
-                                Patterns[x + 8 * (y - 1)] = ResultView.NurikaePuyoColor;
-                                if (NurikaeNode.GetPuyoDelteNum(x, y - 1, 0, Patterns, x + (y - 1) * 8) >= 4)
+                                OldPuyoColor = Patterns[x + PuyoInfo.PUYO_X * (y - 1)];
+                                Patterns[x + PuyoInfo.PUYO_X * (y - 1)] = ResultView.NurikaePuyoColor;
+                                if (NurikaeNode.GetPuyoDelteNum(x, y - 1, 0, Patterns, x + (y - 1) * PuyoInfo.PUYO_X) >= 4)
                                 {
-                                    Patterns[x + 8 * (y - 1)] = OldPuyoColor;
+                                    Patterns[x + PuyoInfo.PUYO_X * (y - 1)] = OldPuyoColor;
                                 }
                                 else
                                 {
                                     Count++;
-                                    ResultView.NurikaePuyoColors[x + 8 * (y - 1)] = ResultView.NurikaePuyoColor;
+                                    ResultView.NurikaePuyoColors[x + PuyoInfo.PUYO_X * (y - 1)] = ResultView.NurikaePuyoColor;
                                     if (Count >= NurikaeNum)
                                     {
                                         return Patterns;
                                     }
                                 }
                             }
-                            if (y + 1 < 6 && Patterns[x + 8 * (y + 1)] != ResultView.NurikaePuyoColor && NurikaeCheck(Patterns[x + 8 * (y + 1)]))
+                            if (y + 1 < PuyoInfo.PUYO_Y && Patterns[x + PuyoInfo.PUYO_X * (y + 1)] != ResultView.NurikaePuyoColor && NurikaeCheck(Patterns[x + PuyoInfo.PUYO_X * (y + 1)]))
                             {
-                                OldPuyoColor = Patterns[x + 8 * (y + 1)];
-                                Patterns[x + 8 * (y + 1)] = ResultView.NurikaePuyoColor;
-                                if (NurikaeNode.GetPuyoDelteNum(x, y + 1, 0, Patterns, x + (y + 1) * 8) >= 4)
+                                OldPuyoColor = Patterns[x + PuyoInfo.PUYO_X * (y + 1)];
+                                Patterns[x + PuyoInfo.PUYO_X * (y + 1)] = ResultView.NurikaePuyoColor;
+                                if (NurikaeNode.GetPuyoDelteNum(x, y + 1, 0, Patterns, x + (y + 1) * PuyoInfo.PUYO_X) >= 4)
                                 {
-                                    Patterns[x + 8 * (y + 1)] = OldPuyoColor;
+                                    Patterns[x + PuyoInfo.PUYO_X * (y + 1)] = OldPuyoColor;
                                 }
                                 else
                                 {
                                     Count++;
-                                    ResultView.NurikaePuyoColors[x + 8 * (y + 1)] = ResultView.NurikaePuyoColor;
+                                    ResultView.NurikaePuyoColors[x + PuyoInfo.PUYO_X * (y + 1)] = ResultView.NurikaePuyoColor;
                                     if (Count >= NurikaeNum)
                                     {
                                         return Patterns;
                                     }
                                 }
                             }
-                            if (x - 1 >= 0 && Patterns[x - 1 + 8 * y] != ResultView.NurikaePuyoColor && NurikaeCheck(Patterns[x - 1 + 8 * y]))
+                            if (x - 1 >= 0 && Patterns[x - 1 + PuyoInfo.PUYO_X * y] != ResultView.NurikaePuyoColor && NurikaeCheck(Patterns[x - 1 + PuyoInfo.PUYO_X * y]))
                             {
-                                OldPuyoColor = Patterns[x - 1 + 8 * y];
-                                Patterns[x - 1 + 8 * y] = ResultView.NurikaePuyoColor;
-                                if (NurikaeNode.GetPuyoDelteNum(x - 1, y, 0, Patterns, x - 1 + y * 8) >= 4)
+                                OldPuyoColor = Patterns[x - 1 + PuyoInfo.PUYO_X * y];
+                                Patterns[x - 1 + PuyoInfo.PUYO_X * y] = ResultView.NurikaePuyoColor;
+                                if (NurikaeNode.GetPuyoDelteNum(x - 1, y, 0, Patterns, x - 1 + y * PuyoInfo.PUYO_X) >= 4)
                                 {
-                                    Patterns[x - 1 + 8 * y] = OldPuyoColor;
+                                    Patterns[x - 1 + PuyoInfo.PUYO_X * y] = OldPuyoColor;
                                 }
                                 else
                                 {
                                     Count++;
-                                    ResultView.NurikaePuyoColors[x - 1 + 8 * y] = ResultView.NurikaePuyoColor;
+                                    ResultView.NurikaePuyoColors[x - 1 + PuyoInfo.PUYO_X * y] = ResultView.NurikaePuyoColor;
                                     if (Count >= NurikaeNum)
                                     {
                                         return Patterns;
                                     }
                                 }
                             }
-                            if (x + 1 < 8 && Patterns[x + 1 + 8 * y] != ResultView.NurikaePuyoColor && NurikaeCheck(Patterns[x + 1 + 8 * y]))
+                            if (x + 1 < PuyoInfo.PUYO_X && Patterns[x + 1 + PuyoInfo.PUYO_X * y] != ResultView.NurikaePuyoColor && NurikaeCheck(Patterns[x + 1 + PuyoInfo.PUYO_X * y]))
                             {
-                                OldPuyoColor = Patterns[x + 1 + 8 * y];
-                                Patterns[x + 1 + 8 * y] = ResultView.NurikaePuyoColor;
-                                if (NurikaeNode.GetPuyoDelteNum(x + 1, y, 0, Patterns, x + 1 + y * 8) >= 4)
+                                OldPuyoColor = Patterns[x + 1 + PuyoInfo.PUYO_X * y];
+                                Patterns[x + 1 + PuyoInfo.PUYO_X * y] = ResultView.NurikaePuyoColor;
+                                if (NurikaeNode.GetPuyoDelteNum(x + 1, y, 0, Patterns, x + 1 + y * PuyoInfo.PUYO_X) >= 4)
                                 {
-                                    Patterns[x + 1 + 8 * y] = OldPuyoColor;
+                                    Patterns[x + 1 + PuyoInfo.PUYO_X * y] = OldPuyoColor;
                                 }
                                 else
                                 {
                                     Count++;
-                                    ResultView.NurikaePuyoColors[x + 1 + 8 * y] = ResultView.NurikaePuyoColor;
+                                    ResultView.NurikaePuyoColors[x + 1 + PuyoInfo.PUYO_X * y] = ResultView.NurikaePuyoColor;
                                     if (Count >= NurikaeNum)
                                     {
                                         return Patterns;
@@ -188,22 +188,22 @@ namespace PuyottoAnlyzer
                 }
 
                 // 置き換えられていない色を置き換え
-                for (int x = 0; x < 8; x++)
+                for (int x = 0; x < PuyoInfo.PUYO_X; x++)
                 {
-                    for (int y = 0; y < 6; y++)
+                    for (int y = 0; y < PuyoInfo.PUYO_Y; y++)
                     {
-                        if (NurikaeCheck(Patterns[x + 8 * y]) && Patterns[x + 8 * y] != ResultView.NurikaePuyoColor)
+                        if (NurikaeCheck(Patterns[x + PuyoInfo.PUYO_X * y]) && Patterns[x + PuyoInfo.PUYO_X * y] != ResultView.NurikaePuyoColor)
                         {
-                            OldPuyoColor = Patterns[x + 8 * y];
-                            Patterns[x + 8 * y] = ResultView.NurikaePuyoColor;
-                            if (NurikaeNode.GetPuyoDelteNum(x, y, 0, Patterns, x + y * 8) >= 4)
+                            OldPuyoColor = Patterns[x + PuyoInfo.PUYO_X * y];
+                            Patterns[x + PuyoInfo.PUYO_X * y] = ResultView.NurikaePuyoColor;
+                            if (NurikaeNode.GetPuyoDelteNum(x, y, 0, Patterns, x + y * PuyoInfo.PUYO_X) >= 4)
                             {
-                                Patterns[x + 8 * y] = OldPuyoColor;
+                                Patterns[x + PuyoInfo.PUYO_X * y] = OldPuyoColor;
                             }
                             else
                             {
                                 Count++;
-                                ResultView.NurikaePuyoColors[x + 8 * y] = ResultView.NurikaePuyoColor;
+                                ResultView.NurikaePuyoColors[x + PuyoInfo.PUYO_X * y] = ResultView.NurikaePuyoColor;
                                 if (Count >= NurikaeNum)
                                 {
                                     return Patterns;
@@ -232,32 +232,32 @@ namespace PuyottoAnlyzer
             {
                 List<int> NurikaePositions = new List<int>();
 
-                for (int x = 0; x < 8; x++)
+                for (int x = 0; x < PuyoInfo.PUYO_X; x++)
                 {
-                    for (int y = 0; y < 6; y++)
+                    for (int y = 0; y < PuyoInfo.PUYO_Y; y++)
                     {
-                        if (NurikaeCheck(node.LastPuyoColor[x + (8 * y)]) && node.LastPuyoColor[x + (8 * y)] != ResultView.NurikaePuyoColor) //次のぬりかえ色以外
+                        if (NurikaeCheck(node.LastPuyoColor[x + (PuyoInfo.PUYO_X * y)]) && node.LastPuyoColor[x + (PuyoInfo.PUYO_X * y)] != ResultView.NurikaePuyoColor) //次のぬりかえ色以外
                         {
-                            string NowPoint = node.NowPointPuyoColor[x + (8 * y)];
+                            string NowPoint = node.NowPointPuyoColor[x + (PuyoInfo.PUYO_X * y)];
                             if (NowPoint.Length > 1)
                             {
                                 int PointX = int.Parse(NowPoint[0].ToString());
                                 int PointY = int.Parse(NowPoint[1].ToString());
-                                if (y - 1 >= 0 && node.PuyoRensaInfo[x + (8 * (y - 1))] != null)
+                                if (y - 1 >= 0 && node.PuyoRensaInfo[x + (PuyoInfo.PUYO_X * (y - 1))] != null)
                                 {
-                                    NurikaePositions.Add(PointX + PointY * 8);
+                                    NurikaePositions.Add(PointX + PointY * PuyoInfo.PUYO_X);
                                 }
-                                else if (y + 1 < 6 && node.PuyoRensaInfo[x + (8 * (y + 1))] != null)
+                                else if (y + 1 < PuyoInfo.PUYO_Y && node.PuyoRensaInfo[x + (PuyoInfo.PUYO_X * (y + 1))] != null)
                                 {
-                                    NurikaePositions.Add(PointX + PointY * 8);
+                                    NurikaePositions.Add(PointX + PointY * PuyoInfo.PUYO_X);
                                 }
-                                else if (x - 1 >= 0 && node.PuyoRensaInfo[x - 1 + (8 * y)] != null)
+                                else if (x - 1 >= 0 && node.PuyoRensaInfo[x - 1 + (PuyoInfo.PUYO_X * y)] != null)
                                 {
-                                    NurikaePositions.Add(PointX + PointY * 8);
+                                    NurikaePositions.Add(PointX + PointY * PuyoInfo.PUYO_X);
                                 }
-                                else if (x + 1 < 8 && node.PuyoRensaInfo[x + 1 + (8 * y)] != null)
+                                else if (x + 1 < PuyoInfo.PUYO_X && node.PuyoRensaInfo[x + 1 + (PuyoInfo.PUYO_X * y)] != null)
                                 {
-                                    NurikaePositions.Add(PointX + PointY * 8);
+                                    NurikaePositions.Add(PointX + PointY * PuyoInfo.PUYO_X);
                                 }
                             }
                         }
