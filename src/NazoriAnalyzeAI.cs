@@ -90,7 +90,7 @@ namespace PuyottoAnlyzer
                     case 1:
                         tasks.Add(Task.Run(() =>
                         {
-                            return GetBestRootsParallel_Detail(PuyoColors, NextPuyoColors, 0, 8);
+                            return GetBestRootsParallel_Detail(PuyoColors, NextPuyoColors, 0, PuyoInfo.PUYO_X);
                         })
                         );
                         break;
@@ -101,7 +101,7 @@ namespace PuyottoAnlyzer
                         }));
                         tasks.Add(Task.Run(() =>
                         {
-                            return GetBestRootsParallel_Detail(PuyoColors, NextPuyoColors, 4, 8);
+                            return GetBestRootsParallel_Detail(PuyoColors, NextPuyoColors, 4, PuyoInfo.PUYO_X);
                         }));
                         break;
                     case 4:
@@ -119,7 +119,7 @@ namespace PuyottoAnlyzer
                         }));
                         tasks.Add(Task.Run(() =>
                         {
-                            return GetBestRootsParallel_Detail(PuyoColors, NextPuyoColors, 6, 8);
+                            return GetBestRootsParallel_Detail(PuyoColors, NextPuyoColors, 6, PuyoInfo.PUYO_X);
                         }));
                         break;
                     case 8:
@@ -153,13 +153,13 @@ namespace PuyottoAnlyzer
                         }));
                         tasks.Add(Task.Run(() =>
                         {
-                            return GetBestRootsParallel_Detail(PuyoColors, NextPuyoColors, 7, 8);
+                            return GetBestRootsParallel_Detail(PuyoColors, NextPuyoColors, 7, PuyoInfo.PUYO_X);
                         }));
                         break;
                     default:
                         tasks.Add(Task.Run(() =>
                         {
-                            return GetBestRootsParallel_Detail(PuyoColors, NextPuyoColors, 0, 8);
+                            return GetBestRootsParallel_Detail(PuyoColors, NextPuyoColors, 0, PuyoInfo.PUYO_X);
                         })
                         );
                         break;
@@ -231,8 +231,8 @@ namespace PuyottoAnlyzer
                     // left over, so 3 threads give [0,2), [2,4) and [4,8). start and end are
                     // declared inside the loop, so each lambda captures its own pair rather than a
                     // shared loop variable.
-                    var start = tidx * (8 / THREAD_NUM_TMP);
-                    var end = tidx == THREAD_NUM_TMP - 1 ? 8 : (tidx + 1) * (8 / THREAD_NUM_TMP);
+                    var start = tidx * (PuyoInfo.PUYO_X / THREAD_NUM_TMP);
+                    var end = tidx == THREAD_NUM_TMP - 1 ? PuyoInfo.PUYO_X : (tidx + 1) * (PuyoInfo.PUYO_X / THREAD_NUM_TMP);
 
                     tasks.Add(Task.Run(() =>
                            {
@@ -329,8 +329,8 @@ namespace PuyottoAnlyzer
                 // only the recoloured cells and leaves the rest at 0.
                 foreach (var NurikaePosList in NurikaePatterns)
                 {
-                    NurikaePuyoColor = new Int32[48];
-                    PuyoColorsTrial = new Int32[48];
+                    NurikaePuyoColor = new Int32[PuyoInfo.PUYO_XY];
+                    PuyoColorsTrial = new Int32[PuyoInfo.PUYO_XY];
 
                     Array.Copy(PuyoColors, PuyoColorsTrial, PuyoColors.Length);
 
@@ -355,8 +355,8 @@ namespace PuyottoAnlyzer
                         }
 
                         // Position to coordinates: pos 19 gives x 3, y 2.
-                        nurikaepoint_x = pos % 8;
-                        nurikaepoint_y = pos / 8;
+                        nurikaepoint_x = pos % PuyoInfo.PUYO_X;
+                        nurikaepoint_y = pos / PuyoInfo.PUYO_X;
 
                             PuyoColorsTrial[pos] = ResultView.NurikaePuyoColor;
 
@@ -415,7 +415,7 @@ namespace PuyottoAnlyzer
             {
                 //共通化
                 int createpos = 0;
-                int[] deletePuyoPoint = new Int32[48];
+                int[] deletePuyoPoint = new Int32[PuyoInfo.PUYO_XY];
 
                 List<Point> deletePuyoPointOrder = new List<Point>();
 
@@ -460,9 +460,9 @@ namespace PuyottoAnlyzer
                 // IsDeleteOK are never enqueued.
                 for (int i = from_x; i < to_x && !blAllDelFound; i++)       // x
                 {
-                    for (int j = 0; j < 6; j++)    // y
+                    for (int j = 0; j < PuyoInfo.PUYO_Y; j++)    // y
                     {
-                        createpos = i + 8 * j;
+                        createpos = i + PuyoInfo.PUYO_X * j;
                         deletePuyoPoint[createpos] = 1;
                         deletePuyoPointOrder.Add(new Point(i, j));
 
