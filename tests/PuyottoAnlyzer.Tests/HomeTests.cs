@@ -12,7 +12,7 @@ using Chip = Google.Android.Material.Chip.Chip;
 
 namespace PuyottoAnlyzer.Tests
 {
-    /// <summary>Issue 4: the home page's modes, rewarded ads, help, banner and the overlay starts, through MainActivity as the phone runs it.</summary>
+    /// <summary>The home page's modes, rewarded ads, help, banner and the overlay starts, through MainActivity as the phone runs it.</summary>
     public class HomeTests : PhoneTest
     {
         private static ISharedPreferences Rewarded => Application.Context.GetSharedPreferences("Rewarded", FileCreationMode.Private);

@@ -7,7 +7,7 @@ using static PuyottoAnlyzer.Tests.OverlayTests;
 
 namespace PuyottoAnlyzer.Tests
 {
-    /// <summary>Issue 7: the trace-count mode reads the number in the trace-count area through Tesseract and ML Kit.</summary>
+    /// <summary>The trace-count mode reads the number in the trace-count area through Tesseract and ML Kit.</summary>
     public class OcrTests : PhoneTest
     {
         /// <summary>The digits 0-9 as 5x7 pixel glyphs, row by row.</summary>

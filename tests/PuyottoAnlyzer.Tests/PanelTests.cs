@@ -11,7 +11,7 @@ using static PuyottoAnlyzer.Tests.OverlayTests;
 
 namespace PuyottoAnlyzer.Tests
 {
-    /// <summary>The overlay's panels (issue 6), with LayerService started as the home page starts it.</summary>
+    /// <summary>The overlay's panels, with LayerService started as the home page starts it.</summary>
     public class PanelTests : PhoneTest
     {
         private static readonly int[] Next = { 2, 3, 4, 5, 2, 3, 4, 5 };

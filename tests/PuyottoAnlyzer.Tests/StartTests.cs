@@ -6,7 +6,7 @@ using Xunit;
 
 namespace PuyottoAnlyzer.Tests
 {
-    /// <summary>Issue 3: MainActivity as the phone launches it, the bottom navigation, the info and settings pages.</summary>
+    /// <summary>MainActivity as the phone launches it, the bottom navigation, the info and settings pages.</summary>
     public class StartTests : PhoneTest
     {
         private static ISharedPreferences DefaultPrefs => PreferenceManager.GetDefaultSharedPreferences(Application.Context);

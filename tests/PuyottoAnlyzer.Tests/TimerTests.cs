@@ -7,7 +7,7 @@ using static PuyottoAnlyzer.Tests.OverlayTests;
 
 namespace PuyottoAnlyzer.Tests
 {
-    /// <summary>Issue 8: the auto button's loop analyses every tick and traces once the board stays still.</summary>
+    /// <summary>The auto button's loop analyses every tick and traces once the board stays still.</summary>
     public class TimerTests : PhoneTest
     {
         /// <summary>The auto-analysis mode unlocked and switched on, the overlay started on the game screen, accessibility on.</summary>
