@@ -115,7 +115,7 @@ namespace PuyottoAnlyzer
                             {
                                 OldPuyoColor = Patterns[x + PuyoInfo.PUYO_X * (y - 1)];
                                 Patterns[x + PuyoInfo.PUYO_X * (y - 1)] = ResultView.NurikaePuyoColor;
-                                if (NurikaeNode.GetPuyoDelteNum(x, y - 1, 0, Patterns, x + (y - 1) * PuyoInfo.PUYO_X) >= 4)
+                                if (NurikaeNode.GetPuyoDelteNum(x, y - 1, 0, Patterns, x + (y - 1) * PuyoInfo.PUYO_X) >= PuyoNode.PUYO_DEL_NUM)
                                 {
                                     Patterns[x + PuyoInfo.PUYO_X * (y - 1)] = OldPuyoColor;
                                 }
@@ -133,7 +133,7 @@ namespace PuyottoAnlyzer
                             {
                                 OldPuyoColor = Patterns[x + PuyoInfo.PUYO_X * (y + 1)];
                                 Patterns[x + PuyoInfo.PUYO_X * (y + 1)] = ResultView.NurikaePuyoColor;
-                                if (NurikaeNode.GetPuyoDelteNum(x, y + 1, 0, Patterns, x + (y + 1) * PuyoInfo.PUYO_X) >= 4)
+                                if (NurikaeNode.GetPuyoDelteNum(x, y + 1, 0, Patterns, x + (y + 1) * PuyoInfo.PUYO_X) >= PuyoNode.PUYO_DEL_NUM)
                                 {
                                     Patterns[x + PuyoInfo.PUYO_X * (y + 1)] = OldPuyoColor;
                                 }
@@ -151,7 +151,7 @@ namespace PuyottoAnlyzer
                             {
                                 OldPuyoColor = Patterns[x - 1 + PuyoInfo.PUYO_X * y];
                                 Patterns[x - 1 + PuyoInfo.PUYO_X * y] = ResultView.NurikaePuyoColor;
-                                if (NurikaeNode.GetPuyoDelteNum(x - 1, y, 0, Patterns, x - 1 + y * PuyoInfo.PUYO_X) >= 4)
+                                if (NurikaeNode.GetPuyoDelteNum(x - 1, y, 0, Patterns, x - 1 + y * PuyoInfo.PUYO_X) >= PuyoNode.PUYO_DEL_NUM)
                                 {
                                     Patterns[x - 1 + PuyoInfo.PUYO_X * y] = OldPuyoColor;
                                 }
@@ -169,7 +169,7 @@ namespace PuyottoAnlyzer
                             {
                                 OldPuyoColor = Patterns[x + 1 + PuyoInfo.PUYO_X * y];
                                 Patterns[x + 1 + PuyoInfo.PUYO_X * y] = ResultView.NurikaePuyoColor;
-                                if (NurikaeNode.GetPuyoDelteNum(x + 1, y, 0, Patterns, x + 1 + y * PuyoInfo.PUYO_X) >= 4)
+                                if (NurikaeNode.GetPuyoDelteNum(x + 1, y, 0, Patterns, x + 1 + y * PuyoInfo.PUYO_X) >= PuyoNode.PUYO_DEL_NUM)
                                 {
                                     Patterns[x + 1 + PuyoInfo.PUYO_X * y] = OldPuyoColor;
                                 }
@@ -196,7 +196,7 @@ namespace PuyottoAnlyzer
                         {
                             OldPuyoColor = Patterns[x + PuyoInfo.PUYO_X * y];
                             Patterns[x + PuyoInfo.PUYO_X * y] = ResultView.NurikaePuyoColor;
-                            if (NurikaeNode.GetPuyoDelteNum(x, y, 0, Patterns, x + y * PuyoInfo.PUYO_X) >= 4)
+                            if (NurikaeNode.GetPuyoDelteNum(x, y, 0, Patterns, x + y * PuyoInfo.PUYO_X) >= PuyoNode.PUYO_DEL_NUM)
                             {
                                 Patterns[x + PuyoInfo.PUYO_X * y] = OldPuyoColor;
                             }

@@ -360,7 +360,7 @@ namespace PuyottoAnlyzer
 
                             PuyoColorsTrial[pos] = ResultView.NurikaePuyoColor;
 
-                            if (best_nurikae.Result.GetPuyoDelteNum(nurikaepoint_x, nurikaepoint_y, 0, PuyoColorsTrial, pos) >= 4)
+                            if (best_nurikae.Result.GetPuyoDelteNum(nurikaepoint_x, nurikaepoint_y, 0, PuyoColorsTrial, pos) >= PuyoNode.PUYO_DEL_NUM)
                             {
                                 blDel = false;
                                 break;
