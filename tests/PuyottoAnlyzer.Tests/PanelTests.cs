@@ -198,6 +198,8 @@ namespace PuyottoAnlyzer.Tests
 
             Do("tap fab_setting", "longtap btnSaveManual");
             Assert.True(Until(() => !menu.FindViewById<Chip>(Resource.Id.chipH).Enabled));
+            // The toast comes after every expired mode's flag and chip, which the worker and the looper change apart.
+            Assert.True(ToastShown("有効期限が切れて使用できなくなったモードがあります。"));
 
             Assert.False(menu.FindViewById<Chip>(Resource.Id.chipH).Checked || NazoriAnalyzeAI.blHeartDelMode || LayerService.blHeartDelMode);
             Assert.True(menu.FindViewById<Chip>(Resource.Id.chipO).Checked && menu.FindViewById<Chip>(Resource.Id.chipO).Enabled && NazoriAnalyzeAI.blOjamaPuyoDelMode);
@@ -209,7 +211,6 @@ namespace PuyottoAnlyzer.Tests
             // The expired real-time mode leaves only the one-shot analyse control.
             Assert.False(menu.FindViewById<Chip>(Resource.Id.chipRT).Enabled || LayerService.overLayView.FindViewById<View>(Resource.Id.fab_camera_auto).IsShown);
             Assert.True(LayerService.overLayView.FindViewById<View>(Resource.Id.fab_camera).IsShown);
-            Assert.True(ToastShown("有効期限が切れて使用できなくなったモードがあります。"));
         }
     }
 }
