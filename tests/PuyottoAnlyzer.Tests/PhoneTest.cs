@@ -13,11 +13,12 @@ namespace PuyottoAnlyzer.Tests
         {
             Phone.Install(typeof(MainActivity).Assembly);
             Phone.Reset(DataDir);
-            // Statics outlive a service, as in one process: no marks or repaint mode left by an earlier test.
+            // Statics outlive a service, as in one process: no marks, repaint mode or gesture in flight left by an earlier test.
             ResultView.NotDelPuyoPoints = new bool[48];
             ResultView.ChangePuyoColors = new int[48];
             ResultView.ChangeNextPuyoColors = new int[8];
             NazoriAnalyzeAI.intMode = 0;
+            MyAccessibilityService.blAction = false;
         }
 
         /// <summary>Launches MainActivity as the phone does for the launcher icon.</summary>
